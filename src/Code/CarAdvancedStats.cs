@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Assets.Code {
+  /// <summary>
+  /// Per-car tuning values, with the defaults below.
+  /// </summary>
+  public class CarAdvancedStats : MonoBehaviour {
+    public Sprite buttonImage;
+    public float wheelsFriction = 4;
+    public float acceleration = 80;
+    public float maxSpeed = 80;
+    public float tilt = 250;
+  }
+}
