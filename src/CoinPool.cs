@@ -1,4 +1,5 @@
 using UnityEngine;
+using static com.beltelor.LORVARELLib.Extensions.AnyExts;
 using Assets.Code.Utils;
 using JetBrains.Annotations;
 using com.tinylabproductions.TLPLib.Extensions;

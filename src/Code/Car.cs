@@ -300,6 +300,15 @@ namespace Assets.Code
       lastState = accelerate;
     }
 
+    public override void init(bool realPlayer = false)
+    {
+      // The joints that hold and drive the wheels are the car's own.
+      wheelJoints = GetComponentsInChildren<WheelJoint2D>();
+      hingeJoints = GetComponentsInChildren<HingeJoint2D>();
+      sliders = GetComponentsInChildren<SliderJoint2D>();
+      base.init(realPlayer);
+    }
+
     protected float calcForwardVelocity()
     {
       // Speed along the car's own facing; negative when rolling backwards.

@@ -60,7 +60,7 @@ namespace Assets.Code {
 
         BaseCar car;
         WheelSprite leftSprite, rightSprite;
-        Option<Coroutine> fadingCoroutine;
+        Option<UnityEngine.Coroutine> fadingCoroutine;
 
         public void init(BaseCar car, AudioMixerGroup carAudioGroup) {
             this.car = car;
@@ -168,11 +168,11 @@ namespace Assets.Code {
             }
         }
 
-        public void fadeOut(float time, float targetAlpha = 0f) {
+        public void fadeOut(float time = 0.5f, float targetAlpha = 0f) {
             fadeAllSpritesAndSkeletons(targetAlpha, time);
         }
 
-        public void fadeIn(float time) {
+        public void fadeIn(float time = 0.5f) {
             fadeAllSpritesAndSkeletons(1f, time);
         }
 

@@ -1,5 +1,5 @@
 using com.tinylabproductions.TLPLib.Components.gradient;
-using Assets.Code.Screens.PlayUI.DrasatorPlayUI;
+using static Assets.Code.Screens.PlayUI.DrasatorPlayUI;
 using UnityEngine;
 using UnityEngine.UI;
 

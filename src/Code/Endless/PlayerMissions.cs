@@ -6,6 +6,7 @@ using com.tinylabproductions.TLPLib.Extensions;
 using com.tinylabproductions.TLPLib.Functional;
 using com.tinylabproductions.TLPLib.Logger;
 using UnityEngine;
+using static com.beltelor.LORVARELLib.Extensions.AnyExts;
 using UnityEngine.Networking;
 
 namespace Assets.Code.Endless {

@@ -291,7 +291,7 @@ namespace Assets.Code.Init {
             bindings
                 .Select(c => {
                     timing.scopeIteration();
-                    return CarsSkinModel.create(c);
+                    return CarsSkinModel.a(c);
                 })
                 .ToImmutableArray();
 

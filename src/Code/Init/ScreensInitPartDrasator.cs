@@ -29,6 +29,8 @@ using com.beltelor.LORVARELLib.Reactive;
 using UnityEngine;
 using com.beltelor.LORVARELGame.Purchases;
 using Screen = Assets.Code.Screens.Screen;
+using Unlock = Assets.Code.Screens.Unlock;
+using Coins = Assets.Code.Screens.Coins;
 
 namespace Assets.Code.Init {
   /// <summary>
@@ -48,9 +50,9 @@ namespace Assets.Code.Init {
 
     const string FUEL_NOTIFICATION_TITLE = "Speed Racing";
     const string FUEL_NOTIF_BEGINNING = "Your fuel tank is full! ";
-    readonly string[] fuel_notif_descriptions;
+    readonly string[] fuel_notif_descriptions = { "Time for a new race!", "Come back and drive!", "The track is waiting for you!" };
 
-    PrefVal<bool> outOfEnergyHappened;
+    PrefVal<bool> outOfEnergyHappened = PrefVal.player.boolean("out-of-energy-happened", false);
 
     readonly ImmutableArray<WorldModel> wModels;
 
@@ -565,12 +567,12 @@ namespace Assets.Code.Init {
 
         if (loaded) {
           // Race start is reported once the player picks a boost. Level number 6 is reported as
-          // Petra mode and every other level as Endless.
+          // Endless mode and every other level as Normal.
           boostSelected = ((Act<DrasatorPlayUI.BoostType>)(boostType => {
             analytics.report(
               new AE_RaceStart(
                 raceEventAnalyticsData, restarted.mapVal(r => r ? AE_RaceStart.AttemptType.Reattempt : AE_RaceStart.AttemptType.First),
-                selectedLevelNumber.value == 6 ? EndlessLevel.GameMode.Petra : EndlessLevel.GameMode.Endless, gameCoins.coins,
+                selectedLevelNumber.value == 6 ? EndlessLevel.GameMode.Endless : EndlessLevel.GameMode.Normal, gameCoins.coins,
                 boostType,
                 (screens.carSelect.currentScreen as CarSelectScreen).opt().fold(() => "Error", carSelectScreen => {
                   // The upgrade flag is read and then cleared, so one upgrade is counted for a

@@ -1,6 +1,6 @@
 using com.beltelor.LORVARELLib.Functional;
 using Assets.Code.Endless;
-using Assets.Code.Endless.PlayerMissions;
+using static Assets.Code.Endless.PlayerMissions;
 
 namespace Assets.Code.Models {
   public struct HighestWorldLevelUnlocked {

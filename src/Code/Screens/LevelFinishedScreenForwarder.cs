@@ -28,6 +28,12 @@ namespace Assets.Code.Screens {
 
     protected override string screenName => "Level Finished";
 
+    protected override ISubscription initScreen() {
+      currentScreen.showInterstitial.subscribe(currentScreen.gameObject, _showInterstitial.push);
+      currentScreen.showIncentivized.subscribe(currentScreen.gameObject, _showIncentivized.push);
+      return currentScreen is Forwarded.LevelFinishedScreenDrasator d ? mz(d) : Subscription.empty;
+    }
+
     public LevelFinishedScreenForwarder() {
     }
 

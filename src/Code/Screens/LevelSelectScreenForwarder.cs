@@ -13,5 +13,8 @@ namespace Assets.Code.Screens {
       => world.binding.levelSelectScreenPrefab;
 
     protected override string screenName => "Level Select";
+
+    protected override ISubscription initScreen() =>
+      currentScreen.levelStart.subscribe(currentScreen.gameObject, _levelClick.push);
   }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Code.Advanced;
 using Assets.Code.Cars;
 using Assets.Code.Endless;
-using Assets.Code.Endless.PlayerMissions;
+using static Assets.Code.Endless.PlayerMissions;
 using Assets.Code.GamePlugins;
 using Assets.Code.Models;
 using Assets.Code.Screens.Coins;
@@ -172,12 +172,12 @@ namespace Assets.Code.Screens {
       // Debug console entries push a won result with fixed values for the given place, without
       // ending the race.
       Act<uint> testFinishedAct = place => _finished.push(
-        new LevelCompletedData(won: true, score: 111, coins: achievementStars.value, 
-          clickedGoTimes: clickedGoTimes, levelPlayTime: getLevelPlayTime(), fps: 100,
-          advancedData: F.opt(car as AdvancedCar).map(
+        new LevelCompletedData(won: true, coins: 111, achievementStars: achievementStars.value, 
+          clickedGoTimes: clickedGoTimes, time: getLevelPlayTime(), averageFps: 100,
+          advanced: F.opt(car as AdvancedCar).map(
             adv => new LevelCompletedAdvancedData(adv.backflips.value, adv.frontflips.value, adv.perfectRun.value)
           ), 
-          distance: 10000, place: F.some(new FinishPlace(place))));
+          distance: 10000, finishPlaceOpt: F.some(new FinishPlace(place)), gameMode: endless.gameMode));
 
       DConsole.instance.onShow += dc => {
         var rc = dc.registrarFor("RC racing");
@@ -509,7 +509,7 @@ namespace Assets.Code.Screens {
         .position.with3(z: F.some(world.initialCameraZoom));
 
       // Set finish trigger delegates
-      car.finishTrigger.subscribe(gameObject, _ => finish());
+      car.finishTrigger.subscribe(gameObject, _ => this.finish());
 
       // Set coin trigger
       car.carTrigger.subscribe(gameObject, c => {
@@ -828,10 +828,10 @@ namespace Assets.Code.Screens {
 
       _finished.push(
         new LevelCompletedData(won, _coins.value, achievementStars.value, clickedGoTimes, getLevelPlayTime(), fps,
-          advancedData: F.opt(car as AdvancedCar).map(
+          advanced: F.opt(car as AdvancedCar).map(
             adv => new LevelCompletedAdvancedData(adv.backflips.value, adv.frontflips.value, adv.perfectRun.value)
           ), 
-          distance: distance, place: finishedPlace, gameMode: endless.gameMode));
+          distance: distance, finishPlaceOpt: finishedPlace, gameMode: endless.gameMode));
 
       foreach (var mission in currentMission) {
         eventStream.push(new ScreenEventMission(ScreenEventMission.PopupMode.Summary, mission));

@@ -5,7 +5,7 @@ using Assets.Code.Models;
 using Assets.Code.Screens.Dialog;
 using Assets.Code.Screens.Events;
 using Assets.Code.Screens.Factories;
-using Assets.Code.Screens.PlayUI.DrasatorPlayUI;
+using static Assets.Code.Screens.PlayUI.DrasatorPlayUI;
 using com.beltelor.TLPGame.Analytics;
 using com.beltelor.TLPGame.Components.Controller;
 using com.beltelor.TLPLib.Concurrent;
@@ -24,14 +24,14 @@ namespace Assets.Code.Screens {
     public readonly IRxVal<Screen> active;
     public IRxVal<ScreenChangeData> activeWithChangeData => _active;
     public readonly Subject<ScreenEvent> eventStream;
-    readonly TLPAnalytics analytics;
+    readonly LORVARELAnalytics analytics;
     public readonly Action setAdInvokedToTrue;
     public bool adShownFromCurrentScreen { get; private set; }
     readonly List<Fn<bool>> additionalBackHandlingFunctions = new List<Fn<bool>>();
 
     public ScreenController(
       ScreensBinding binding, IRxVal<WorldModel> selectedWorld,
-      TLPAnalytics analytics, IRxRef<BoostType> boostType, 
+      LORVARELAnalytics analytics, IRxRef<BoostType> boostType, 
       Act<MonoBehaviour> screenAction, DialogFactory dialogFactory
     ) {
       this.binding = binding;

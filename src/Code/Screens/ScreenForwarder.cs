@@ -13,7 +13,7 @@ using com.tinylabproductions.TLPLib.Logger;
 using com.tinylabproductions.TLPLib.Reactive;
 using TypeSafe;
 using UnityEngine;
-using ShopScreen = Assets.Code.Screens.Forwarded.ShopScreen;
+using ShopScreen = Assets.Code.Screens.Coins.ShopScreen;
 
 namespace Assets.Code.Screens {
   /** Takes care of choosing a valid forwarded screen instance. **/

@@ -2,7 +2,6 @@ using System;
 using Assets.Code.Init;
 using Assets.Code.Models;
 using Assets.Code.Screens.Dialog;
-using Assets.Code.Screens.Init;
 using Assets.Code.UI;
 using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.drasator;

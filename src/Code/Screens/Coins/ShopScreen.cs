@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Assets.Code.Currency;
 using Assets.Code.Screens.Dialog;
@@ -47,6 +48,7 @@ namespace Assets.Code.Screens.Coins
             get { return buyCoinsTab.buyCoinsButtons; }
         }
 
+        public static class Tab { public const int COINS = 0, ENERGY = 1; }
         private IScreenChangeIntent intent;
         private AdvancedGameModel fuelGameModel;
 

@@ -19,7 +19,7 @@ namespace Assets.Code.Screens.Forwarded
     {
         protected WorldModel world;
         protected IObserver<ScreenEvent> eventStream;
-        protected TLPAnalytics analytics;
+        protected LORVARELAnalytics analytics;
         protected IRxRef<DrasatorPlayUI.BoostType> boostType;
         /// <summary>
         /// Shared across all screens as a scratch buffer and cleared after each use.
@@ -34,7 +34,7 @@ namespace Assets.Code.Screens.Forwarded
         public void init(
         WorldModel world,
       IObserver<ScreenEvent> eventStream,
-      TLPAnalytics analytics,
+      LORVARELAnalytics analytics,
       IRxRef<DrasatorPlayUI.BoostType> boostType,
       DialogFactory dialogFactory
 

@@ -1,5 +1,5 @@
 using System;
-using Assets.Code.Car;
+using static Assets.Code.Car;
 using Assets.Code.Currency;
 using Assets.Code.Models;
 using Assets.Code.Screens.Events;

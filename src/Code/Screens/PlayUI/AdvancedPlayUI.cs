@@ -37,9 +37,6 @@ namespace Assets.Code.Screens.PlayUI {
     public Text timer;
     
     
-    enum PauseState {
-      PLAYING, PAUSED
-    }
     private PauseState pauseState = PauseState.PLAYING;
 
     TimeScaleMultiplier stopTime = TimeScaleMultiplier.a(0, false);

@@ -38,6 +38,9 @@ namespace Assets.Code.Screens.PlayUI {
     public virtual void init(WorldBinding selectedWorld) {
     }
 
+    public virtual void init(BaseCar car) { }
+    protected enum PauseState { PLAYING, PAUSED }
+
     public virtual bool handleBack() {
       return false;
     }
@@ -71,11 +74,11 @@ namespace Assets.Code.Screens.PlayUI {
 
       public PlayUIButton(GameObject gameObject, ICollection<GameObject> objects, IList<PlayerAction> actions,
         IList<Fn<bool>> others = null,
-        Fn<bool> isActive = null) {
+        Fn<bool> extraPrecondition = null) {
         this.actions = actions;
 
-        // A null isActive means the button is always active.
-        isActive = isActive ?? (() => true);
+        // A null extraPrecondition means the button is always active.
+        Fn<bool> isActive = extraPrecondition ?? (() => true);
         this.isActive = isActive;
 
         others = others ?? ImmutableList<Fn<bool>>.Empty;

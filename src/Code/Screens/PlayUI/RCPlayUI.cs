@@ -26,6 +26,28 @@ namespace Assets.Code.Screens.PlayUI {
 
     private float cooldownLeft;
 
+    /// <summary>
+    /// Turbo, while the race runs and the cooldown is over: turboParameters drive the car for
+    /// turboDuration. When the race finishes, the car's place goes to onRCFinished.
+    /// </summary>
+    public void init(Car car, IRxVal<PlayScreen.PlayState> state) {
+      var normal = new CarSpeedParameters(car);
+      var particles = car.GetComponentsInChildren<RCTurboParticles>();
+      turbo.onClick.subscribe(gameObject, _ => {
+        if (cooldownLeft > 0 || state.value != PlayScreen.PlayState.PLAYING) return;
+        cooldownLeft = turboCooldown;
+        turboParameters.apply(car);
+        foreach (var p in particles) p.setEmission(true);
+        if (turboSound) turboSound.play();
+        ASync.WithDelay(turboDuration, () => {
+          normal.apply(car);
+          foreach (var p in particles) p.setEmission(false);
+        }, this);
+      });
+      state.filter(s => s == PlayScreen.PlayState.FINISHED)
+        .subscribe(gameObject, _ => _onRCFinished.push(finishCounter.place(car)));
+    }
+
     public void Update() {
       // cooldownLeft keeps falling below zero; InverseLerp clamps, so the gauge stays full.
       cooldownLeft -= Time.deltaTime;

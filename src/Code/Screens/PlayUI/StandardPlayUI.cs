@@ -1,3 +1,4 @@
+using System;
 using com.tinylabproductions.TLPLib.Components;
 using com.tinylabproductions.TLPLib.Functional;
 using com.tinylabproductions.TLPLib.Reactive;

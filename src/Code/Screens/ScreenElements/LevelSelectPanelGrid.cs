@@ -39,16 +39,17 @@ namespace Assets.Code.Screens.ScreenElements {
 			var leftTofill = 0;
 			GameObject currentGrid = null;
 			carousel.editElements(list => {
-				for (int i = 0; i < buttons.Count; i++) {
+				for (int i = 0; i < world.binding.numberOfLevels; i++) {
 					if (i%levelsPerScreen == 0) {
 						currentGrid = ((GameObject) GameObject.Instantiate(grid));
 						list.Add(new CarouselGameObject(currentGrid));
 						leftTofill = levelsPerScreen;
 					}
-					// Clones are parented into the current page; the buttons in the list are left
-					// where they are.
-					var b = ((LevelButton) GameObject.Instantiate(buttons[i]));
+					// A clone of the button template per level goes into the current page and the
+					// panel's button list.
+					var b = ((LevelButton) GameObject.Instantiate(button));
 					b.transform.SetParent(currentGrid.transform, false);
+					buttons.Add(b);
 					leftTofill -= 1;
 				}
 			}, false);

@@ -9,7 +9,7 @@ using com.tinylabproductions.TLPLib.Reactive;
 using TypeSafe;
 using UnityEngine;
 using UnityEngine.UI;
-using ShopScreen = Assets.Code.Screens.Forwarded.ShopScreen;
+using ShopScreen = Assets.Code.Screens.Coins.ShopScreen;
 
 namespace Assets.Code.Screens.Unlock {
   public class CarUnlockScreen : ItemUnlockScreen, IHasBuyWithCoinsButton {

@@ -1,0 +1,13 @@
+// The game's own analytics event: one step of the player's very first race since install.
+namespace Assets.Code {
+  public class AE_FirstRace : AnalyticsEvent {
+    public enum Action {
+      AppAbandoned, PlayTordariaWorldSelected, PlayPetraLevel1Selected, PlayPetraLevel1Start, Revived, ReviveCanceled,
+      ClearedNext, ClearedHome, ClearedRetry, FirstAcceleratePress, FirstFireExtinguish, FirstFireSkip,
+      FirstElevatorCleared, FirstBehindTheWallsCleared, Cleared, Failed
+    }
+
+    public readonly Action action;
+    public AE_FirstRace(Action action) : base("first_race", ("action", action)) { this.action = action; }
+  }
+}

@@ -1,0 +1,4 @@
+namespace Assets.Code.Screens {
+  /// <summary>The parental gate; it opens over a paused race, like the revive screen and the shop.</summary>
+  public class ParentalGateScreen : Screen { }
+}

@@ -1,0 +1,40 @@
+// Stand-in for DOTween Pro's DOTweenAnimation component: holds its tween settings, builds the tween on Awake and plays it on command.
+using UnityEngine;
+
+namespace DG.Tweening {
+  public class DOTweenAnimation : MonoBehaviour {
+    public enum AnimationType { None, LocalMove, Scale }
+    // None (a blank scene's default) makes a tween that only keeps time.
+    public AnimationType animationType;
+    public Vector3 endValueV3;
+    public float duration = 1, delay;
+    public Ease easeType = Ease.OutQuad;
+    public int loops = 1;
+    public LoopType loopType;
+    // src's callers replay, rewind and play these backwards after they end, so they start paused and stay alive.
+    public bool autoPlay, autoKill;
+    public Tween tween;
+
+    public void Awake() => CreateTween();
+
+    public void OnDestroy() { if (tween != null && tween.owner == this) tween.kill(); }
+
+    public void CreateTween() {
+      if (tween != null && tween.owner == this) tween.kill();
+      var t = transform;
+      var tw = animationType == AnimationType.LocalMove ? t.DOLocalMove(endValueV3, duration)
+        : animationType == AnimationType.Scale ? t.DOScale(endValueV3, duration)
+        : new TweenerCore<float>(this, () => 0, _ => { }, 0, duration, (a, b, e) => a);
+      tw.owner = this; tw.loops = loops; tw.loopType = loopType;
+      tween = tw.SetDelay(delay).SetEase(easeType).SetAutoKill(autoKill);
+      if (!autoPlay) tween.Pause();
+    }
+
+    public void DOPlay() => tween?.play(false);
+    public void DOPlayBackwards() => tween?.play(true);
+    public void DOPause() => tween?.Pause();
+    public void DORestart(bool fromHere = false) => tween?.restart(true);
+    public void DORewind() { if (tween != null && tween.free) { tween.rewind(); tween.playing = false; } }
+    public void DOGoto(float time, bool andPlay = false) => tween?.goTo(time, andPlay);
+  }
+}

@@ -1,0 +1,35 @@
+// Stand-in for the maker's logger: Log.d writes to UnityEngine.Debug; debug messages are off (level Info).
+using UnityEngine;
+
+public interface ILog {
+  bool isDebug();
+  bool isInfo();
+  bool isWarn();
+  void debug(object msg, Object context = null);
+  void info(object msg, Object context = null);
+  void warn(object msg, Object context = null);
+  void error(object msg, Object context = null);
+  void error(object msg, System.Exception e);
+}
+
+public static class Log {
+  public static readonly ILog d = new UnityLog();
+  public static ILog @default => d;
+
+  class UnityLog : ILog {
+    // 0 debug, 1 info, 2 warn, 3 error.
+    const int level = 1;
+    public bool isDebug() => level <= 0;
+    public bool isInfo() => level <= 1;
+    public bool isWarn() => level <= 2;
+    public void debug(object msg, Object context = null) { if (isDebug()) Debug.Log($"[DEBUG] {msg}", context); }
+    public void info(object msg, Object context = null) { if (isInfo()) Debug.Log($"[INFO] {msg}", context); }
+    public void warn(object msg, Object context = null) { if (isWarn()) Debug.LogWarning($"[WARN] {msg}", context); }
+    public void error(object msg, Object context = null) => Debug.LogError($"[ERROR] {msg}", context);
+    public void error(object msg, System.Exception e) => Debug.LogError($"[ERROR] {msg}: {e}");
+  }
+}
+
+public static class ILogExts {
+  public static void error(ILog log, string msg) => log.error(msg);
+}
