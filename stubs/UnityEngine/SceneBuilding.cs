@@ -17,6 +17,13 @@ namespace UnityEngine {
       Engine.activateAll();
     }
 
+    // host: sets a serialized field (a private [SerializeField] one too), as a scene's data would.
+    public static T set<T>(T target, string field, object value) {
+      foreach (var f in fields(target.GetType()))
+        if (f.Name == field) { f.SetValue(target, value); return target; }
+      throw new ArgumentException($"{target.GetType().Name} has no serialized field {field}");
+    }
+
     static IEnumerable<FieldInfo> fields(Type type) {
       for (var t = type; t != null && t != typeof(object) && t != typeof(Object); t = t.BaseType)
         foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
