@@ -9,8 +9,9 @@ namespace Assets.Code {
     static DrasatorPrefs _instance;
     public static DrasatorPrefs instance => _instance ?? (_instance = new DrasatorPrefs());
 
-    /// <summary>Called once per game start: counts the session.</summary>
+    /// <summary>Called once per game start: counts the session and reads the settings.</summary>
     public static void init() {
+      Settings.init();
       _instance = new DrasatorPrefs();
       _instance.sessions.value++;
     }

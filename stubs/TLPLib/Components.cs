@@ -115,8 +115,10 @@ namespace com.tinylabproductions.TLPLib.Components.ui {
     public IObservable<Unit> movementComplete => _movementComplete;
     public int elementsCount => elements.Count;
 
+    // The pages are the carousel's children.
     public void editElements(Act<List<CarouselGameObject>> edit, bool animate = true) {
       edit(elements);
+      foreach (var e in elements) e.gameObject.transform.SetParent(transform, false);
       setPageInstantly(_page.value);
     }
 

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests {
   /// <summary>Each test runs on a fresh engine with its own player prefs file.</summary>
   public abstract class GameTest : IDisposable {
-    readonly string prefsFile = Path.Combine(Path.GetTempPath(), $"game-test-{Guid.NewGuid():N}.prefs");
+    protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), $"game-test-{Guid.NewGuid():N}.prefs");
 
     protected GameTest() {
       Engine.reset();

@@ -52,6 +52,7 @@ namespace Assets.Code.Screens.Dialog {
     /// the top dialog through its close action.
     /// </summary>
     public static bool handleBack() {
+      dialogList.RemoveAll(d => !d.gameObject);
       if (dialogList.Count == 0) return false;
       var md = dialogList[dialogList.Count - 1];
       md.onBack.push(md.closeAction);

@@ -1,0 +1,328 @@
+// The engine's part that scene files hold: the scenes' objects and data, art left blank (SceneBuilding.fillBlanks).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Assets.Code;
+using Assets.Code.Bindings;
+using Assets.Code.Cars;
+using Assets.Code.Currency;
+using Assets.Code.Endless;
+using Assets.Code.GameType;
+using Assets.Code.Init;
+using Assets.Code.Screens;
+using Assets.Code.Screens.Bindings;
+using Assets.Code.Screens.Coins;
+using Assets.Code.Screens.Forwarded;
+using Assets.Code.Screens.PlayUI;
+using Assets.Code.Screens.ScreenElements;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using static UnityEngine.SceneBuilding;
+using BoostType = Assets.Code.Screens.PlayUI.DrasatorPlayUI.BoostType;
+using WorldLevelId = Assets.Code.Endless.PlayerMissions.WorldLevelId;
+
+namespace Host {
+  public static class Scenes {
+    public const string MainScene = "Main", World = "Drasator World ";
+    public const int Worlds = 6, Levels = 6;
+    // The loader's status text and slider, as the host watches them.
+    public static Text loaderStatus;
+    public static Slider loaderSlider;
+
+    // Build order: Loader (0), Empty (1, SRScenes.Empty), the main scene, then every level scene.
+    public static void register() {
+      SceneManager.register("Loader", loader);
+      SceneManager.register("Empty", () => { });
+      SceneManager.register(MainScene, main);
+      for (var w = 1; w <= Worlds; w++)
+        for (var l = 1; l <= Levels; l++) SceneManager.register($"{World}{w} Level {l}", level);
+    }
+
+    // --- helpers
+    static GameObject go(string name, Transform parent, bool ui = false, float x = 0, float y = 0) {
+      var g = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+      if (parent) g.transform.SetParent(parent, false);
+      g.transform.localPosition = new Vector3(x, y);
+      return g;
+    }
+    static T add<T>(string name, Transform parent, bool ui = false, float x = 0, float y = 0) where T : Component =>
+      go(name, parent, ui, x, y).AddComponent<T>();
+    // An inactive holder: what is under it is a prefab (an asset), not a live object.
+    static Transform holder(string name, Transform parent) { var h = go(name, parent); h.SetActive(false); return h.transform; }
+    // A value of a private serialized type, as the scene's data holds it: fields by name.
+    static object data(Type owner, string type, params object[] fields) {
+      var t = owner.GetNestedType(type, BindingFlags.NonPublic | BindingFlags.Public);
+      var o = Activator.CreateInstance(t);
+      for (var i = 0; i < fields.Length; i += 2) t.GetField((string) fields[i]).SetValue(o, fields[i + 1]);
+      return o;
+    }
+    static Array array(Type owner, string type, IList<object> items) {
+      var a = Array.CreateInstance(owner.GetNestedType(type, BindingFlags.NonPublic | BindingFlags.Public), items.Count);
+      for (var i = 0; i < items.Count; i++) a.SetValue(items[i], i);
+      return a;
+    }
+    // A reference the scene leaves empty: its blank placeholder goes.
+    static void none<T>(ref T field) where T : Component { UnityEngine.Object.DestroyImmediate(field.gameObject); field = null; }
+    static Text text(string name, Transform parent, string value) { var t = add<Text>(name, parent, true); t.text = value; return t; }
+    // A settings switch: it says "on" or "off".
+    static T toggle<T>(string name, Transform parent) where T : ToggleBinding {
+      var t = add<T>(name, parent, true);
+      t.whenEnabled = text("on", t.transform, "on").gameObject;
+      t.whenDisabled = text("off", t.transform, "off").gameObject;
+      return t;
+    }
+    static GameObject box(string name, Transform parent, float x, float y, float w, float h, bool trigger = false, string tag = null) {
+      var c = add<BoxCollider2D>(name, parent, false, x, y);
+      c.size = new Vector2(w, h);
+      c.isTrigger = trigger;
+      if (tag != null) c.gameObject.tag = tag;
+      return c.gameObject;
+    }
+
+    // --- the loader scene; its status text for each init stage, in InitStageName order
+    public static readonly string[] stageTexts = {
+      "Fetching configs", "Setting up", "Waiting for configs", "Reading configs", "Starting game services", "Loading worlds and cars",
+      "Loading", "Starting ads", "Preparing ads", "Loading screens", "Loading the shop", "Almost there", "Cleaning up"
+    };
+
+    static void loader() {
+      var root = go("Loader", null);
+      var l = root.AddComponent<Loader>();
+      var canvas = add<Canvas>("Canvas", root.transform);
+      var prefabs = holder("Prefabs", root.transform);
+      set(l, "mainScene", new RuntimeSceneRef { name = MainScene });
+      set(l, "canvas", canvas);
+      set(l, "slider", loaderSlider = add<Slider>("slider", canvas.transform));
+      set(l, "status", loaderStatus = add<Text>("status", canvas.transform));
+      set(l, "consentAndAgeGatePrefab", new ConsentAndAgeGate.Prefab { prefab = add<ConsentAndAgeGate>("ageGate", prefabs, true) });
+      set(l, "gdprConsentPrefab", new GDPRConsentBinding.GDPRConsentBindingPrefab { prefab = add<GDPRConsentBinding>("gdprGate", prefabs, true) });
+      var stages = Enum.GetValues(typeof(InitStageName)).Cast<InitStageName>()
+        .Select(s => data(typeof(Loader), "InitStageText", "stage", s, "text", stageTexts[(int) s])).ToList();
+      set(l, "texts", data(typeof(Loader), "Texts", "stageTexts", array(typeof(Loader), "InitStageText", stages),
+        "startInitialization", "Starting", "loadingMainScene", "Loading the game", "loaded", "Ready"));
+      fillBlanks(root);
+    }
+
+    // --- the main scene
+    static readonly (string title, int price)[] cars = { ("Jeep", 0), ("Buggy", 500), ("Monster Truck", 1500) };
+    static readonly (int amount, int cents)[] coinPacks = { (1000, 99), (5000, 399), (12000, 799) };
+    static string boostName(BoostType t) => t switch {
+      BoostType.BOOST => "Boost", BoostType.BREAK => "Brake", BoostType.ROCKET => "Rocket", BoostType.JUMP => "Jump",
+      BoostType.SANDS_OF_TIME => "Time Shift", _ => "None"
+    };
+    // In the order of the worlds that unlock them (world 2 unlocks the boost, ...).
+    static readonly BoostType[] boosts = { BoostType.BOOST, BoostType.BREAK, BoostType.ROCKET, BoostType.JUMP, BoostType.SANDS_OF_TIME, BoostType.NONE };
+
+    static void main() {
+      var root = go("Main", null);
+      var m = root.AddComponent<Main>();
+      var canvas = m.canvas = add<Canvas>("Canvas", root.transform);
+      var screens = m.screens = add<ScreensBinding>("Screens", canvas.transform, true);
+      m.additionalButtonsPanel = go("additionalButtonsPanel", canvas.transform, true).GetComponent<RectTransform>();
+      m.canvasForeground = go("canvasForeground", canvas.transform, true).GetComponent<RectTransform>();
+      m.backgroundAudio = add<AudioSource>("backgroundAudio", root.transform);
+      m.backgroundAudio.clip = new AudioClip { name = "menu ambience" };
+      var p = holder("Prefabs", root.transform);
+
+      var about = add<AboutScreen>("About", p, true);
+      set(about, "dataCollection", toggle<DataCollectionToggle>("dataCollection", about.transform));
+      set(about, "gdprPrefab", new GDPRConsentBinding.GDPRConsentBindingPrefab { prefab = add<GDPRConsentBinding>("privacy", p, true) });
+      set(screens, "aboutScreenPrefab", about);
+      screens.settings = add<SettingsScreen>("settings", screens.transform, true);
+      toggle<MusicToggle>("music", screens.settings.transform);
+      toggle<SoundToggle>("sound", screens.settings.transform);
+      toggle<AccelerometerToggle>("tilt", screens.settings.transform).enablesAccelerometer = true;
+      toggle<AccelerometerToggle>("buttons", screens.settings.transform);
+      set(screens.carSelect = add<CarSelectScreenForwarder>("carSelect", screens.transform, true), "screenPrefab", carSelectScreen(p));
+      screens.play = add<PlayScreen>("play", screens.transform, true);
+      screens.play.gameObject.SetActive(false);
+      set(screens.play, "coinPrefab", add<Rigidbody2D>("coin", p));
+
+      var d = add<DataForGameTypeDrasator>("Data", p);
+      m.gameData = d;
+      d.gamePrefabs = add<GamePrefabs>("GamePrefabs", p, true);
+      d.drasatorAnimsPrefab = add<DrasatorAnimations>("Drasator", p);
+
+      var carPrefabs = cars.Select(c => {
+        var s = add<CarSprites>(c.title, p);
+        s.title = c.title; s.uniqueId = c.title.ToLowerInvariant().Replace(' ', '-'); s.price = c.price;
+        s.types = new[] { WorldCarType.Car };
+        return s;
+      }).ToArray();
+      var group = ScriptableObject.CreateInstance<CarsGroup>();
+      group.cars = carPrefabs.Skip(1).ToArray(); // the cars to buy; each world's first car (free) is its own
+      d.availableCars = group;
+
+      var physics = physicsCar(p);
+      var levelSelect = levelSelectScreen(p);
+      var finish = levelFinishedScreen(p);
+      var playUI = drasatorPlayUI(p);
+      d.worlds = Enumerable.Range(1, Worlds).Select(n => {
+        var w = add<WorldBindingDrasator>(World + n, p);
+        w.prefix = World + n;
+        w.numberOfLevels = Levels;
+        w.iapData = new PermanentIAP(new IAPListing { title = World + n }, new Price(99), $"world_{n}", Option<SweetPricingGroup>.None);
+        w.cars = carPrefabs;
+        w.carPhysics = physics;
+        w.levelSelectScreenPrefab = levelSelect;
+        w.finishScreenPrefab = finish;
+        w.playUIPrefab = playUI;
+        w.backgroundEither = new WorldBinding.Background { prefab = add<SpriteRenderer>(World + n + " backdrop", p).gameObject };
+        return (WorldBinding) w;
+      }).ToArray();
+
+      var cm = d.currencyModule = ScriptableObject.CreateInstance<CurrencyModule>();
+      set(cm, "_buyCoins", coinPacks.Select((c, i) => new VirtualCurrencyIAP(
+        new IAPListing { title = $"{c.amount} coins" }, new Price(c.cents), $"coins_{i + 1}", c.amount)).ToList());
+      cm.GameEnergyView = add<GameEnergyView>("fuel", p, true);
+      cm.gameCoinsView = add<GameCoinsView>("coins", p, true);
+      cm.dailyRewards = add<Assets.Code.Daily.DailyRewards>("Daily Rewards", p, true);
+      cm.shopScreen = shopScreen(p);
+      set(d, "_refillFuel", new ConsumableIAP(new IAPListing { title = "Refill fuel" }, new Price(99), "refill_fuel", Option<SweetPricingGroup>.None));
+
+      var missions = new PlayerMissions();
+      set(missions, "missionFunnel", new[] {
+        mission("Win", MissionType.CompleteHighestLevel, 0, 100, 1, 1, 1, 3),
+        mission("Win", MissionType.CompleteHighestLevel, 0, 100, 1, 1, 1, 3),
+      });
+      set(missions, "missions", new[] {
+        mission("Collect 10 coins", MissionType.CollectCoins, 10, 100, 1, 1, 6, 6),
+        mission("Win", MissionType.CompleteHighestLevel, 0, 150, 1, 1, 6, 6),
+        mission("Drive 100 m in endless", MissionType.GoXMetersInEndless, 100, 200, 1, 6, 6, 6),
+        mission("Win without a boost", MissionType.DontUsePowerup, 0, 150, 1, 1, 6, 6),
+      });
+      d.playerMissions = missions;
+      fillBlanks(root);
+      // Set at run time, not in the scene.
+      none(ref physics.customGameUIPrefab);
+      none(ref screens.play.playUI);
+      foreach (var c in carPrefabs) none(ref c.cargoPrefab);
+    }
+
+    static MissionDataEditor mission(string text, MissionType type, int goal, uint reward, uint w0, uint l0, uint w1, uint l1) =>
+      new MissionDataEditor { description = text, data = new MissionData(type, goal, reward, Option<WorldLevelId>.None,
+        new WorldLevelId(w0, l0), new WorldLevelId(w1, l1)) };
+
+    // The car that drives: a body and two wheels on wheel joints.
+    static Car physicsCar(Transform p) {
+      var car = add<Car>("Car", p);
+      car.gameObject.AddComponent<DrasatorPhysicsBinding>();
+      Rigidbody2D part(string name, float x, float y, int layer) {
+        var b = add<Rigidbody2D>(name, car.transform, false, x, y);
+        b.gameObject.layer = layer;
+        return b;
+      }
+      car.body = part("body", 0, 0.6f, 8);
+      car.body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2.4f, 0.6f);
+      car.leftWheel = part("leftWheel", -0.9f, 0, 9);
+      car.rightWheel = part("rightWheel", 0.9f, 0, 9);
+      foreach (var wheel in new[] { car.leftWheel, car.rightWheel }) {
+        wheel.gameObject.AddComponent<CircleCollider2D>().radius = 0.4f;
+        var j = car.body.gameObject.AddComponent<WheelJoint2D>();
+        j.connectedBody = wheel;
+        j.anchor = (Vector2) wheel.transform.localPosition - new Vector2(0, 0.6f);
+      }
+      set<BaseCar>(car, "centerOfMass", go("centerOfMass", car.body.transform, false, 0, -0.2f).transform);
+      return car;
+    }
+
+    static LevelSelectScreenDrasator levelSelectScreen(Transform p) {
+      var s = add<LevelSelectScreenDrasator>("Level Select", p, true);
+      var panel = add<LevelSelectPanelGrid>("levels", s.transform, true);
+      s.levelSelectPanel = panel;
+      set(panel, "grid", go("page", panel.transform, true));
+      var button = add<LevelButton>("level", panel.transform, true);
+      set(button, "label", text("label", button.transform, ""));
+      set(button, "lockGO", text("lock", button.transform, "locked").gameObject);
+      set(panel, "button", button);
+      set(panel, "carousel", add<Carousel>("carousel", panel.transform, true));
+      return s;
+    }
+
+    static BoostIconBinding icon(BoostType t, Transform parent) {
+      var b = add<BoostIconBinding>(boostName(t), parent, true);
+      b.boostType = t; b.boostName = boostName(t);
+      return b;
+    }
+
+    // The car select screen: a page per car, and a panel to level up the boosts (one per world from the second on).
+    static CarSelectScreen carSelectScreen(Transform p) {
+      var s = add<CarSelectScreen>("Car Select", p, true);
+      var templates = holder("templates", s.transform);
+      set(s, "boostList", boosts.Take(5).Select(t => icon(t, templates)).ToList());
+      set(s, "boostBindingPrefab", add<BoostBinding>("boost", templates, true));
+      set(s, "boostsGrid", go("boosts", s.transform, true).transform);
+      return s;
+    }
+
+    // Won: restart, home, next; lost: restart, home.
+    static LevelFinishedScreenDrasator levelFinishedScreen(Transform p) {
+      var s = add<LevelFinishedScreenDrasator>("Level Finished", p, true);
+      var won = text("won", s.transform, "Level complete!");
+      var lost = text("lost", s.transform, "Try again!");
+      set(s, "wonGO", won.gameObject); set(s, "lostGO", lost.gameObject);
+      UIClickForwarder button(string name, Text parent) => add<UIClickForwarder>(name, parent.transform, true);
+      set(s, "restartOnWin", button("restart", won)); set(s, "homeOnWin", button("home", won)); set(s, "next", button("next", won));
+      set(s, "restartOnLose", button("restart", lost)); set(s, "homeOnLose", button("home", lost));
+      return s;
+    }
+
+    // The race's controls: pause (and its panel), the boost picker, the boost icon templates.
+    static DrasatorPlayUI drasatorPlayUI(Transform p) {
+      var ui = add<DrasatorPlayUI>("Play UI", p, true);
+      var templates = holder("templates", ui.transform);
+      var popup = add<BoostPopup>("boostPopup", ui.transform, true);
+      popup.buttons = boosts.Select(t => icon(t, popup.transform)).ToArray();
+      set(ui, "boostPopup", popup);
+      set(ui, "boostIcons", boosts.Select(t => icon(t, templates)).ToList());
+      set(ui, "controlsTutorial", add<ControlsTutorial>("tutorial", templates, true));
+      set(ui, "settingsButton", add<UIClickForwarder>("pause", ui.transform, true));
+      var paused = go("paused", ui.transform, true);
+      set(ui, "pausePanel", paused);
+      ui.restartButton = add<UIClickForwarder>("restart", paused.transform, true);
+      ui.homeButton = add<UIClickForwarder>("home", paused.transform, true);
+      ui.resumeButton = add<UIClickForwarder>("resume", paused.transform, true);
+      return ui;
+    }
+
+    static ShopScreen shopScreen(Transform p) {
+      var s = add<ShopScreen>("Shop", p, true);
+      set(s, "tabButtons", new[] { add<TabButton>("coinsTab", s.transform, true), add<TabButton>("fuelTab", s.transform, true) });
+      var tab = add<BuyCoinsDialogBinding>("coinsPanel", s.transform, true);
+      tab.buyCoinsButtons = coinPacks.Select((c, i) => add<BuyCoinsButton>($"pack{i + 1}", tab.transform, true)).ToList();
+      set(s, "buyCoinsTab", tab);
+      return s;
+    }
+
+    // --- a level scene: the track is made of parts, end to start; levels 1-5 drive a fixed track, level 6 is endless
+    static void level() {
+      var root = go("Level", null);
+      var lv = root.AddComponent<Level>();
+      var endless = root.AddComponent<EndlessLevel>();
+      go("Start Position", root.transform, false, 2, 1);
+      var templates = holder("Templates", root.transform);
+      var finish = box("finish", templates, 0, 2, 1, 6, true, "finish");
+      EndlessPartBinding part(string name, Transform parent, float x, int coins) {
+        var b = add<EndlessPartBinding>(name, parent, false, x, 0);
+        b.startPos = go("startPos", b.transform, false, 0, 0).transform;
+        b.endPos = go("endPos", b.transform, false, 40, 0).transform;
+        b.playerStartPos = go("playerStartPos", b.transform, false, 2, 1).transform;
+        b.playerFinishPos = go("playerFinishPos", b.transform, false, 36, 0).transform;
+        box("ground", b.transform, 20, -1, 40, 2);
+        for (var i = 0; i < coins; i++) box("coin", b.transform, 10 + i * 6, 1, 0.6f, 0.6f, true, "coin");
+        return b;
+      }
+      var track = Enumerable.Range(0, 2).Select(i => part("part" + (i + 1), root.transform, i * 40, 3)).ToArray();
+      var endlessParts = Enumerable.Range(0, 2).Select(i => part("endless" + (i + 1), templates, 0, 2 + i)).ToArray();
+      set(endless, "level", lv);
+      set(endless, "parts", endlessParts);
+      set(endless, "partsWithEvents", new EndlessPartBinding[0]);
+      set(endless, "levels", Enumerable.Range(0, Levels - 1).Select(_ => new EndlessLevel.LevelFromParts { parts = track }).ToArray());
+      set(endless, "finishPrefab", finish);
+      set(endless, "backgroundTerrainsPrefab", add<EndlessLevelBackgroundTerrains>("background", templates));
+      fillBlanks(root);
+    }
+  }
+}
