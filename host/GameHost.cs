@@ -53,17 +53,31 @@ namespace Host {
     public bool click(string name) {
       var go = find(name);
       if (!go) { output($"nothing to click: {name}"); return false; }
+      return click(go);
+    }
+    // A tap on that object (tests: a button that has no steady name).
+    public bool click(GameObject go) {
       Engine.click(go);
       watch();
       settle();
       return true;
     }
     public void key(string name) { Input.pressKey(keyCode(name)); settle(); }
+    // A key, or else a button: pressed down, and up after the time.
     public void hold(string name, float seconds) {
-      var k = keyCode(name);
+      if (!Enum.TryParse<KeyCode>(name, true, out var k)) { holdButton(name, seconds); return; }
       Input.holdKey(k, true);
       wait(seconds);
       Input.holdKey(k, false);
+      settle();
+    }
+    void holdButton(string name, float seconds) {
+      var go = find(name);
+      if (!go) { output($"nothing to hold: {name}"); return; }
+      var ev = new PointerEventData(EventSystem.current) { pointerPress = go };
+      ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(go, ev, (h, e) => h.OnPointerDown((PointerEventData) e));
+      wait(seconds);
+      ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(go, ev, (h, e) => h.OnPointerUp((PointerEventData) e));
       settle();
     }
     public bool type(string name, string text) {
@@ -75,6 +89,16 @@ namespace Host {
       return true;
     }
     static KeyCode keyCode(string name) => Enum.Parse<KeyCode>(name, true);
+    // The debug console of debug builds: its entries as GROUP/LABEL, or what the entry of that name answers when run.
+    public string console(string entry = null) {
+      var all = DConsole.instance.show();
+      if (entry == null) return string.Join("\n", all.Select(e => $"console: {e._1}/{e._2}"));
+      var i = entry.IndexOf('/');
+      var r = i < 0 ? Option<string>.None : DConsole.instance.run(entry[..i], entry[(i + 1)..]);
+      watch();
+      settle();
+      return r.fold($"no console entry: {entry}", a => $"console: {entry} -> {a}");
+    }
 
     // In a popup first, then on the screen, then anywhere: a button of that name, or of that "parent/name", or that says so (see look); else any object of that name.
     // A dialog's overlay keeps touches off what is behind it.
@@ -82,7 +106,9 @@ namespace Host {
       var modal = objects<DialogBinding>().Any(d => d.overlay && d.overlay.gameObject.activeInHierarchy);
       var roots = popups.Reverse().Concat(screen && !modal ? new[] { screen.gameObject } : new GameObject[0]);
       var all = roots.SelectMany(under).Concat(modal ? new GameObject[0] : objects<Transform>().Select(t => t.gameObject)).ToList();
-      return all.FirstOrDefault(g => clickable(g) && (named(g, name) || twinName(g) == name)) ?? all.FirstOrDefault(g => named(g, name));
+      // Also as look shows it: NAME "LABEL".
+      return all.FirstOrDefault(g => clickable(g) && (named(g, name) || twinName(g) == name || $"{nameOf(g)} \"{twinName(g)}\"" == name))
+        ?? all.FirstOrDefault(g => named(g, name));
     }
     static bool named(GameObject g, string name) => g.name == name || g.name == name + "(Clone)";
     static string nameOf(GameObject g) => g.name.Replace("(Clone)", "");
@@ -109,8 +135,9 @@ namespace Host {
       return t ? $"[{n}: {(t.isOn ? "on" : "off")}]" : $"[{n}]";
     }
     static IEnumerable<GameObject> under(GameObject root) => root.GetComponentsInChildren<Transform>().Select(t => t.gameObject);
-    static string texts(IEnumerable<GameObject> gs) => string.Join(" | ",
-      gs.SelectMany(g => g.GetComponents<Text>()).Where(t => t.enabled && t.text != "").Select(t => t.text.Replace("\n", " ")));
+    // A text scaled to nothing (a star not grown yet) is not seen.
+    static string texts(IEnumerable<GameObject> gs) => string.Join(" | ", gs.SelectMany(g => g.GetComponents<Text>())
+      .Where(t => t.enabled && t.text != "" && t.transform.lossyScale.x != 0).Select(t => t.text.Replace("\n", " ")));
     static string controls(IEnumerable<GameObject> gs) {
       var cs = gs.Where(clickable).ToList();
       return string.Join(" ", cs.Select(g => control(g, cs.Count(c => nameOf(c) == nameOf(g)) > 1))
@@ -133,6 +160,8 @@ namespace Host {
         lines.Add($"screen: {s.analyticsScreenName}");
         lines.Add($"  buttons: {controls(gs)}");
         lines.Add($"  texts: {texts(gs)}");
+        // In a race the player sees the car: where it is and how fast it goes.
+        foreach (var car in PlayScreen.carInstance) if (s is PlayScreen && car) lines.Add($"  car: x {car.body.position.x:0.0} y {car.body.position.y:0.0}, speed {car.body.velocity.magnitude:0.0}");
       }
       var ps = popups.ToList();
       var others = objects<Transform>().Select(t => t.gameObject)

@@ -6,11 +6,13 @@ using UnityEngine;
 
 namespace Host {
   public static class Program {
-    const string Help = "commands: click NAME | key KEY | hold KEY SECONDS | type NAME TEXT | wait SECONDS | look | quit";
+    const string Help = "commands: click NAME | key KEY | hold KEY|BUTTON SECONDS | type NAME TEXT | wait SECONDS | look | console [GROUP/LABEL] | quit";
 
     public static int Main(string[] args) {
-      // args: [--logs] [PREFS_FILE]. Without a prefs file every start is a fresh install; logs go to a file unless --logs.
+      // args: [--logs] [--mode=MODE] [PREFS_FILE]. Without a prefs file every start is a fresh install; logs go to a file unless
+      // --logs. A mode (advanced, firefighter, rc, tank, boat) makes world 1 that mode's world.
       var logs = Array.IndexOf(args, "--logs") >= 0;
+      Scenes.mode = Array.Find(args, a => a.StartsWith("--mode="))?.Substring(7);
       var keep = args.Length > 0 && !args[^1].StartsWith("--");
       var prefs = keep ? Path.GetFullPath(args[^1]) : Path.Combine(Path.GetTempPath(), $"drasator-{Environment.ProcessId}.prefs");
       Debug.output = logs ? Console.Out : new StreamWriter(Path.Combine(Path.GetTempPath(), "drasator-host.log")) { AutoFlush = true };
@@ -33,6 +35,7 @@ namespace Host {
             case "type" when w.Length > 2: host.type(w[1], w[2]); break;
             case "wait" when w.Length > 1: host.wait(seconds(w[1])); break;
             case "look": Console.WriteLine(host.look()); break;
+            case "console": Console.WriteLine(host.console(w.Length > 1 ? line.Trim().Substring(8).Trim() : null)); break;
             case "quit": return 0;
             default: Console.WriteLine(Help); break;
           }

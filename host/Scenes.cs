@@ -16,6 +16,7 @@ using Assets.Code.Screens.Coins;
 using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.PlayUI;
 using Assets.Code.Screens.ScreenElements;
+using Assets.Code.Screens.Unlock;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -24,7 +25,7 @@ using BoostType = Assets.Code.Screens.PlayUI.DrasatorPlayUI.BoostType;
 using WorldLevelId = Assets.Code.Endless.PlayerMissions.WorldLevelId;
 
 namespace Host {
-  public static class Scenes {
+  public static partial class Scenes {
     public const string MainScene = "Main", World = "Drasator World ";
     public const int Worlds = 6, Levels = 6;
     // The loader's status text and slider, as the host watches them.
@@ -37,7 +38,7 @@ namespace Host {
       SceneManager.register("Empty", () => { });
       SceneManager.register(MainScene, main);
       for (var w = 1; w <= Worlds; w++)
-        for (var l = 1; l <= Levels; l++) SceneManager.register($"{World}{w} Level {l}", level);
+        for (var l = 1; l <= Levels; l++) SceneManager.register($"{World}{w} Level {l}", w == 1 && mode != null ? modeLevel : level);
     }
 
     // --- helpers
@@ -135,6 +136,14 @@ namespace Host {
       toggle<SoundToggle>("sound", screens.settings.transform);
       toggle<AccelerometerToggle>("tilt", screens.settings.transform).enablesAccelerometer = true;
       toggle<AccelerometerToggle>("buttons", screens.settings.transform);
+      screens.settings.redeemField = add<InputField>("redeemField", go("redeemCodeLine", screens.settings.transform, true).transform, true);
+      set(screens.settings, "redeemCodeLine", screens.settings.redeemField.transform.parent.gameObject);
+      // The offer to buy everything at once, on a screen the code keeps but never opens.
+      var unlock = add<NoAdsScreen>("No Ads", screens.transform, true);
+      unlock.gameObject.SetActive(false);
+      set(m, "_unlockScreens", new ItemUnlockScreen[] { unlock });
+      missionPopup(screens, canvas.transform);
+      missionMark(screens.worldSelect = add<WorldSelectScreen>("worldSelect", screens.transform, true));
       set(screens.carSelect = add<CarSelectScreenForwarder>("carSelect", screens.transform, true), "screenPrefab", carSelectScreen(p));
       screens.play = add<PlayScreen>("play", screens.transform, true);
       screens.play.gameObject.SetActive(false);
@@ -155,10 +164,10 @@ namespace Host {
       group.cars = carPrefabs.Skip(1).ToArray(); // the cars to buy; each world's first car (free) is its own
       d.availableCars = group;
 
-      var physics = physicsCar(p);
+      var physics = physicsCar<Car>(p);
       var levelSelect = levelSelectScreen(p);
       var finish = levelFinishedScreen(p);
-      var playUI = drasatorPlayUI(p);
+      var playUI = boostData(drasatorPlayUI(p), physics);
       d.worlds = Enumerable.Range(1, Worlds).Select(n => {
         var w = add<WorldBindingDrasator>(World + n, p);
         w.prefix = World + n;
@@ -180,6 +189,9 @@ namespace Host {
       cm.gameCoinsView = add<GameCoinsView>("coins", p, true);
       cm.dailyRewards = add<Assets.Code.Daily.DailyRewards>("Daily Rewards", p, true);
       cm.shopScreen = shopScreen(p);
+      fuelTab(cm.shopScreen);
+      lottery(p, cm);
+      if (mode != null) modeWorld(d.worlds[0], p);
       set(d, "_refillFuel", new ConsumableIAP(new IAPListing { title = "Refill fuel" }, new Price(99), "refill_fuel", Option<SweetPricingGroup>.None));
 
       var missions = new PlayerMissions();
@@ -188,10 +200,10 @@ namespace Host {
         mission("Win", MissionType.CompleteHighestLevel, 0, 100, 1, 1, 1, 3),
       });
       set(missions, "missions", new[] {
-        mission("Collect 10 coins", MissionType.CollectCoins, 10, 100, 1, 1, 6, 6),
+        mission("Collect 5 coins", MissionType.CollectCoins, 5, 100, 1, 1, 6, 6),
         mission("Win", MissionType.CompleteHighestLevel, 0, 150, 1, 1, 6, 6),
-        mission("Drive 100 m in endless", MissionType.GoXMetersInEndless, 100, 200, 1, 6, 6, 6),
-        mission("Win without a boost", MissionType.DontUsePowerup, 0, 150, 1, 1, 6, 6),
+        mission("Drive 40 m in", MissionType.GoXMetersInEndless, 40, 200, 1, 6, 6, 6, new WorldLevelId(1, 6)),
+        mission("Win without a boost:", MissionType.DontUsePowerup, 0, 150, 1, 2, 6, 6, new WorldLevelId(1, 2)),
       });
       d.playerMissions = missions;
       fillBlanks(root);
@@ -201,13 +213,14 @@ namespace Host {
       foreach (var c in carPrefabs) none(ref c.cargoPrefab);
     }
 
-    static MissionDataEditor mission(string text, MissionType type, int goal, uint reward, uint w0, uint l0, uint w1, uint l1) =>
-      new MissionDataEditor { description = text, data = new MissionData(type, goal, reward, Option<WorldLevelId>.None,
+    // A mission bound to a level counts only there (endless distance and no-boost missions need one).
+    static MissionDataEditor mission(string text, MissionType type, int goal, uint reward, uint w0, uint l0, uint w1, uint l1, WorldLevelId? level = null) =>
+      new MissionDataEditor { description = text, data = new MissionData(type, goal, reward, F.opt(level).map(l => l.Value),
         new WorldLevelId(w0, l0), new WorldLevelId(w1, l1)) };
 
-    // The car that drives: a body and two wheels on wheel joints.
-    static Car physicsCar(Transform p) {
-      var car = add<Car>("Car", p);
+    // The car that drives (a Car; a mode's world has its own kind): a body and two wheels on wheel joints.
+    static T physicsCar<T>(Transform p) where T : BaseCar {
+      var car = add<T>("Car", p);
       car.gameObject.AddComponent<DrasatorPhysicsBinding>();
       Rigidbody2D part(string name, float x, float y, int layer) {
         var b = add<Rigidbody2D>(name, car.transform, false, x, y);
@@ -219,10 +232,11 @@ namespace Host {
       car.leftWheel = part("leftWheel", -0.9f, 0, 9);
       car.rightWheel = part("rightWheel", 0.9f, 0, 9);
       foreach (var wheel in new[] { car.leftWheel, car.rightWheel }) {
+        wheel.transform.SetParent(car.body.transform, true); // on the body: moving the body (a revive) moves them
         wheel.gameObject.AddComponent<CircleCollider2D>().radius = 0.4f;
         var j = car.body.gameObject.AddComponent<WheelJoint2D>();
         j.connectedBody = wheel;
-        j.anchor = (Vector2) wheel.transform.localPosition - new Vector2(0, 0.6f);
+        j.anchor = wheel.transform.localPosition;
       }
       set<BaseCar>(car, "centerOfMass", go("centerOfMass", car.body.transform, false, 0, -0.2f).transform);
       return car;
@@ -236,6 +250,7 @@ namespace Host {
       var button = add<LevelButton>("level", panel.transform, true);
       set(button, "label", text("label", button.transform, ""));
       set(button, "lockGO", text("lock", button.transform, "locked").gameObject);
+      set(button, "missionLabel", text("mission", button.transform, "mission").gameObject);
       set(panel, "button", button);
       set(panel, "carousel", add<Carousel>("carousel", panel.transform, true));
       return s;
@@ -254,6 +269,13 @@ namespace Host {
       set(s, "boostList", boosts.Take(5).Select(t => icon(t, templates)).ToList());
       set(s, "boostBindingPrefab", add<BoostBinding>("boost", templates, true));
       set(s, "boostsGrid", go("boosts", s.transform, true).transform);
+      // The play button acts on the car of the carousel's page (next/prev pick it): it says Play, or Buy and the price.
+      var play = add<UIClickForwarder>("playButton", s.transform, true);
+      var buy = text("buy", play.transform, "Buy");
+      set(s, "playButton", play);
+      set(s, "playCarButtonView", text("play", play.transform, "Play").gameObject);
+      set(s, "buyCarButtonView", buy.gameObject);
+      set(s, "price", text("price", buy.transform, ""));
       return s;
     }
 
@@ -266,6 +288,7 @@ namespace Host {
       UIClickForwarder button(string name, Text parent) => add<UIClickForwarder>(name, parent.transform, true);
       set(s, "restartOnWin", button("restart", won)); set(s, "homeOnWin", button("home", won)); set(s, "next", button("next", won));
       set(s, "restartOnLose", button("restart", lost)); set(s, "homeOnLose", button("home", lost));
+      results(s);
       return s;
     }
 
@@ -289,7 +312,7 @@ namespace Host {
 
     static ShopScreen shopScreen(Transform p) {
       var s = add<ShopScreen>("Shop", p, true);
-      set(s, "tabButtons", new[] { add<TabButton>("coinsTab", s.transform, true), add<TabButton>("fuelTab", s.transform, true) });
+      set(s, "tabButtons", new[] { tabButton("coinsTab", s.transform, "Coins"), tabButton("fuelTab", s.transform, "Fuel") });
       var tab = add<BuyCoinsDialogBinding>("coinsPanel", s.transform, true);
       tab.buyCoinsButtons = coinPacks.Select((c, i) => add<BuyCoinsButton>($"pack{i + 1}", tab.transform, true)).ToList();
       set(s, "buyCoinsTab", tab);
@@ -318,8 +341,9 @@ namespace Host {
       var endlessParts = Enumerable.Range(0, 2).Select(i => part("endless" + (i + 1), templates, 0, 2 + i)).ToArray();
       set(endless, "level", lv);
       set(endless, "parts", endlessParts);
-      set(endless, "partsWithEvents", new EndlessPartBinding[0]);
-      set(endless, "levels", Enumerable.Range(0, Levels - 1).Select(_ => new EndlessLevel.LevelFromParts { parts = track }).ToArray());
+      set(endless, "partsWithEvents", new[] { pit(part, templates) });
+      var level3 = wallAndGap(part, root.transform);
+      set(endless, "levels", Enumerable.Range(0, Levels - 1).Select(i => new EndlessLevel.LevelFromParts { parts = i == 2 ? level3 : track }).ToArray());
       set(endless, "finishPrefab", finish);
       set(endless, "backgroundTerrainsPrefab", add<EndlessLevelBackgroundTerrains>("background", templates));
       fillBlanks(root);

@@ -13,7 +13,7 @@ namespace Assets.Code {
 
     TimeScaleMultiplier(float multiplier) { this.multiplier = multiplier; }
 
-    public static TimeScaleMultiplier a(float multiplier, bool active = true) =>
+    public static TimeScaleMultiplier a(float multiplier, bool active = false) =>
       new TimeScaleMultiplier(multiplier) { active = active };
 
     public bool active {

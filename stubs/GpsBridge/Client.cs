@@ -1,4 +1,4 @@
-// Stand-in for the Play Games bridge (u3d_gps_bridge Client): the player is never signed in; connecting fails sign-in and every API call throws the "Not signed in" error.
+// Stand-in for the Play Games bridge (u3d_gps_bridge Client): Play services connect but no player is ever signed in; sign-in fails and every API call throws the "Not signed in" error.
 using System;
 using UnityEngine;
 
@@ -13,7 +13,9 @@ public class Client {
   public bool connected { get; private set; }
 
   public void connect() {
-    Log.d.info("[Play Games] not signed in: sign-in failed");
+    connected = true;
+    callbacks.OnConnected?.Invoke();
+    Log.d.info("[Play Games] connected, not signed in: sign-in failed");
     callbacks.OnSignInFailed?.Invoke();
   }
   public void disconnect() => connected = false;

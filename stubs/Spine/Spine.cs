@@ -59,8 +59,9 @@ namespace Spine.Unity {
     public Skeleton skeleton => sk ??= new Skeleton();
     public Skeleton Skeleton => skeleton;
     public delegate void InstructionDelegate(SmartMesh.Instruction instruction);
-    // Nothing is drawn here, so no mesh instruction is ever produced for this hook.
+    // The skeleton's mesh instruction of each frame (nothing to draw here: an empty one) goes to this hook when set.
     public event InstructionDelegate GenerateMeshOverride;
+    public void LateUpdate() => GenerateMeshOverride?.Invoke(new SmartMesh.Instruction());
 
     public class SmartMesh {
       public class Instruction {

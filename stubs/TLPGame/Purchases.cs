@@ -154,14 +154,16 @@ public class TLPIAB : ITLPIAB, ITLPSupportedIAB {
     return state;
   }
 
+  // The store answers after its own dialog, a frame later: never within the call.
   public Future<Option<Purchase>> purchase(IAP iap) {
-    if (!testCompletePurchases) {
-      Log.d.info($"[{nameof(TLPIAB)}] purchase of {iap} refused: no payment");
-      return Future.successful(Option<Purchase>.None);
+    var bought = Option<Purchase>.None;
+    if (!testCompletePurchases) Log.d.info($"[{nameof(TLPIAB)}] purchase of {iap} refused: no payment");
+    else {
+      Log.d.info($"[{nameof(TLPIAB)}] purchase of {iap} completed by the test hook");
+      getState(iap).setPurchased(true);
+      bought = new Purchase(iap, this).some();
     }
-    Log.d.info($"[{nameof(TLPIAB)}] purchase of {iap} completed by the test hook");
-    getState(iap).setPurchased(true);
-    return Future.successful(new Purchase(iap, this).some());
+    return Future.a<Option<Purchase>>(p => ASync.NextFrame(() => p.complete(bought)));
   }
 
   public void restorePurchases() => Log.d.info($"[{nameof(TLPIAB)}] restore: no purchases to restore");

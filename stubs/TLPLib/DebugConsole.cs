@@ -32,10 +32,13 @@ public class DConsole {
   }
 
   // Hook for hosts and tests: runs the entry registered last under that group and label, and gives
-  // its result as text; None if there is no such entry (call show() first).
+  // its result as text; None if there is no such entry (call show() first). An entry that throws is
+  // logged, as a failing button is, and answers its exception's message.
   public Option<string> run(string group, string label) {
     var e = entries.FindLast(t => t.group == group && t.label == label);
-    return e == null ? Option<string>.None : e.run().some();
+    if (e == null) return Option<string>.None;
+    try { return e.run().some(); }
+    catch (Exception ex) { Debug.LogException(ex); return ex.Message.some(); }
   }
 
   public DConsoleRegistrar registrarFor(string group) => new DConsoleRegistrar(this, group);

@@ -11,6 +11,7 @@ namespace UnityEngine.EventSystems {
     protected virtual void OnDisable() { }
     protected virtual void OnDestroy() { }
     protected virtual void OnRectTransformDimensionsChange() { }
+    internal void dimensionsChanged() => OnRectTransformDimensionsChange();
     public virtual bool IsActive() => isActiveAndEnabled;
   }
 

@@ -113,7 +113,11 @@ namespace UnityEngine {
       get => (Vector2) localPosition - anchorRef;
       set { var r = anchorRef; localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
     }
-    public Vector2 sizeDelta { get => m_sizeDelta; set => m_sizeDelta = value; }
+    // A new size is told to the UI behaviours of the rect and under it.
+    public Vector2 sizeDelta {
+      get => m_sizeDelta;
+      set { if (m_sizeDelta == value) return; m_sizeDelta = value; foreach (var b in GetComponentsInChildren<EventSystems.UIBehaviour>()) b.dimensionsChanged(); }
+    }
     public Vector2 anchorMin { get => m_anchorMin; set => m_anchorMin = value; }
     public Vector2 anchorMax { get => m_anchorMax; set => m_anchorMax = value; }
     public Vector2 pivot { get => m_pivot; set => m_pivot = value; }

@@ -342,7 +342,7 @@ namespace Assets.Code.Init {
             // constant false.
             var isPlaying = RxValOps.flatMap(sc.active, s =>
                 F.opt(s as PlayScreen)
-                    .map(ps => (ps.playUI as DrasatorPlayUI).isPaused)
+                    .map(ps => ps.playUI is DrasatorPlayUI ui ? ui.isPaused : ps.isPaused)
                     .fold<IRxVal<bool>>(RxVal.cached(false), paused => RxValOps.map<bool, bool>(paused, p => !p))
             );
 

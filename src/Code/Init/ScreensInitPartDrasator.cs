@@ -301,7 +301,7 @@ namespace Assets.Code.Init {
 
         r.register(
           "unlock next world", () => {
-            foreach (var world in this.wModels.First(a => !a.isUnlocked.value).opt())
+            foreach (var world in this.wModels.FirstOrDefault(a => !a.isUnlocked.value).opt())
               world.unlockPermanently();
           }
         );
@@ -354,15 +354,14 @@ namespace Assets.Code.Init {
         achievements.showLeaderboard(selectedWorld.value.worldNr, false);
       }
 
-      selectedWorld.value.levelCompleted(selectedLevelNumber, data);
+      var advancedResult = selectedWorld.value.levelCompleted(selectedLevelNumber, data);
 
       // Mission data is captured before the mission is refreshed below, so the race-end event
       // describes the mission just played.
       var missionData =
         MissionData.fromMissionData(gameData.playerMissions.currentMission(highestWorldLevelUnlocked()), screens.play.missionCompleted);
-      selectedWorld.value.levelCompleted(selectedLevelNumber, data);
       screens.levelFinished.refresh(
-        selectedLevelNumber, data, F.none<AdvancedLevelResult>(), F.t(gameCoins, gameCoinsView).some(), nextWorldUnlocked,
+        selectedLevelNumber, data, advancedResult, F.t(gameCoins, gameCoinsView).some(), nextWorldUnlocked,
         (watchVideoIconShown, watchVideoIconClick) => {
           analytics.report(
             new AE_RaceEnd(

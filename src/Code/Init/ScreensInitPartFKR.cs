@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Immutable;
+using System.Linq;
 using Assets.Code.Adventure;
 using Assets.Code.Currency;
 using Assets.Code.Daily;
@@ -53,6 +54,10 @@ namespace Assets.Code.Init {
     protected readonly RectTransform achievmentsButton;
     private readonly RectTransform shoppingcartButton;
     private bool reviveEventEmitted;
+    readonly Lottery lottery = new Lottery();
+    readonly LotteryScreen lotteryScreen;
+    readonly BuyBoxScreen buyBoxScreen;
+    readonly BuyBoxButton lotteryButton;
 
     public ScreensInitPartFKR(
       DataForGameTypeFKR gameData,
@@ -71,7 +76,7 @@ namespace Assets.Code.Init {
       menuTerrain, buyWholeGameScreens,
       analytics, iab, dialogFactory, mainLogoTextureReplacement, lorvarelConfig, lawSet,
       F.t(gameCoins, gameCoinsView).some(),
-      new Screen[] { shopScreen, dailyRewards }
+      new Screen[] { shopScreen, dailyRewards, gameData.currencyModule.lotteryScreen.clone(), gameData.currencyModule.buyBoxScreen.clone() }
     ) {
       this.gameData = gameData;
       this.gameCoins = gameCoins;
@@ -103,6 +108,15 @@ namespace Assets.Code.Init {
             )
           );
         });
+
+      // The lottery button opens the surprise box offer; buying the box opens the lottery.
+      lotteryScreen = screens.allScreens.OfType<LotteryScreen>().First().init(gameCoins, gameCoinsView, lottery);
+      buyBoxScreen = screens.allScreens.OfType<BuyBoxScreen>().First().init(lottery.boxPrice);
+      lotteryButton = gameData.currencyModule.lotteryButton.clone(parent: additionalButtonsPanel);
+      lotteryButton.gameObject.uiClick().subscribe(lotteryButton.gameObject, _ => {
+        sc.changeScreen(buyBoxScreen);
+        buyBoxScreen.showAnimated(lotteryButton.transform);
+      });
     }
 
     public override void init(
@@ -179,6 +193,14 @@ namespace Assets.Code.Init {
     protected override bool handleScreenEvent(ScreenEvent evt) {
       // Events the base class handles stop here; returning false passes the event on unhandled.
       if (base.handleScreenEvent(evt)) return true;
+
+      if (evt is ScreenEventBuyBoxClicked) {
+        if (gameCoins.coins < lottery.boxPrice) return handleScreenEvent(ScreenEventNeedMoreCoins.instance);
+        sc.back();
+        sc.changeScreen(lotteryScreen);
+        lotteryScreen.play();
+        return true;
+      }
 
       if (evt is ScreenEventNeedMoreCoins) {
         // The dialog that can lead to the coin shop is used only when billing support is known and
@@ -297,6 +319,7 @@ namespace Assets.Code.Init {
       backButton.gameObject.SetActive(!hideBackButton(screen));
       // The cart is only on the start screen, and never on Fire TV builds.
       shoppingcartButton.gameObject.SetActive(screen is StartScreen && !Defines.FIRE_TV);
+      lotteryButton.gameObject.SetActive(screen is StartScreen);
       // The achievements button is only shown on the start screen of builds that have a Samsung
       // store.
       achievmentsButton.gameObject.SetActive(

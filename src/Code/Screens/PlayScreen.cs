@@ -499,6 +499,7 @@ namespace Assets.Code.Screens {
 
       car.init(true);
       foreach (var advancedCar in F.opt(car as AdvancedCar)) advancedCar.initAdvanced(_state);
+      foreach (var a in F.opt(playUI as AdvancedPlayUI)) foreach (var c in F.opt(car as AdvancedCar)) a.init(this, c, world.getAchievements(levelId));
 
       // ---------------------------------------
       // Start pos

@@ -49,7 +49,7 @@ namespace Assets.Code.Screens.Forwarded {
       base.init();
 
       // Polled every frame, so R restarts even while the buttons are hidden.
-      var keyIsDown_R = Observable.everyFrame.filter(_ => Input.GetKeyDown(KeyCode.R));
+      var keyIsDown_R = Observable.everyFrame.filter(_ => gameObject.activeInHierarchy && Input.GetKeyDown(KeyCode.R));
 
       restartOnWin.onClick
         .joinDiscard(restartOnLose.onClick)

@@ -1,5 +1,6 @@
 using System;
 using Assets.Code.Currency;
+using Assets.Code.Endless;
 using Assets.Code.Models;
 using Assets.Code.Screens.Events;
 
@@ -7,8 +8,9 @@ namespace Assets.Code.Screens.Forwarded {
   using Tap = AE_RaceEndTap.ButtonTap;
 
   /// <summary>
-  /// The race result of the Drasator worlds: time and coins count up, the buttons come in at
-  /// once, and every button tap is also reported as buttonTapped.
+  /// The race result of the Drasator worlds: time and the score (coins; the distance in endless)
+  /// count up, the buttons come in at once, and every button tap is also reported as buttonTapped.
+  /// It has no watch-video icon, so the race's onExit (its race-end report) runs at once.
   /// </summary>
   public class LevelFinishedScreenDrasator : LevelFinishedScreen {
     protected override ScreenEvent onHomeClicked => ScreenEventHomeClicked.instance;
@@ -25,8 +27,9 @@ namespace Assets.Code.Screens.Forwarded {
       Option<Tpl<GameCoinsModel, GameCoinsView>> gameCoinsTpl, Option<uint> nextWorldUnlocked, Action<bool, bool> onExit
     ) {
       base.refresh(levelId, data, advancedResult, gameCoinsTpl, nextWorldUnlocked, onExit);
-      refreshTimers(data, data.coins);
+      refreshTimers(data, data.gameMode == EndlessLevel.GameMode.Endless ? (int) data.distance : data.coins);
       showInterstitialAndButtons();
+      onExit(false, false);
     }
   }
 }

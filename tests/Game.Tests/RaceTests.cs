@@ -1,0 +1,187 @@
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Code;
+using Assets.Code.Models;
+using Assets.Code.Screens;
+using Assets.Code.Screens.PlayUI;
+using Host;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Game.Tests {
+  public class RaceTests : GameTest {
+    readonly GameHost host = new GameHost();
+    readonly List<string> seen = new List<string>(), errors = new List<string>();
+
+    public RaceTests() {
+      host.output = seen.Add;
+      Application.logMessageReceived += logged;
+    }
+    void logged(string msg, string trace, LogType type) { if (type == LogType.Error || type == LogType.Exception) errors.Add(msg); }
+    public override void Dispose() {
+      Application.logMessageReceived -= logged;
+      base.Dispose();
+    }
+
+    // Boots through the gates and starts level n of world 1 with the first car, as a player does.
+    void play(int level = 1) {
+      host.boot(prefsFile);
+      host.type("birthDate", "1990-01-01");
+      host.click("accept");
+      host.click("accept");
+      host.click("start");
+      if (host.screen.analyticsScreenName == "Daily Rewards") host.click("close");
+      // World 1's button (what it says beside the title follows the missions).
+      host.click(host.screen.GetComponentsInChildren<WorldButton>()
+        .First(b => b.GetComponentsInChildren<Text>().Any(t => t.text == "Drasator World 1")).GetComponentInChildren<UIClickForwarder>().gameObject);
+      host.click("Level " + level);
+      host.click("playButton");
+    }
+    static PlayScreen ps => UnityEngine.Object.FindObjectOfType<ScreensBinding>().play;
+    static Car car => UnityEngine.Object.FindObjectsOfType<Car>().First(c => c.gameObject.activeInHierarchy);
+
+    static int totalCoins => PlayerPrefs.GetInt("currency-total");
+
+    [Fact]
+    public void aLevelStartedFromCarSelectDrivesOnTheGoKeyCollectsCoinsAndFinishesWon() {
+      play();
+      Assert.Equal("screen: Play Drasator World 1 Level 1", seen.Last());
+      var results = new List<LevelCompletedData>();
+      ps.finished.subscribe(new DisposableTracker(), results.Add);
+      var start = car.body.position;
+      host.wait(1);
+      Assert.Equal(start.x, car.body.position.x, 2);
+      host.hold("Space", 1);
+      Assert.True(car.body.position.x > start.x + 10);
+      var left = UnityEngine.Object.FindObjectsOfType<BoxCollider2D>().Count(c => c.CompareTag("coin"));
+      Assert.InRange(left, 3, 5);
+      Assert.Equal(50 + 6 - left, totalCoins); // each coin taken is in the total at once
+      host.hold("Space", 4);
+      Assert.Equal("screen: Level Finished", seen.Last());
+      var data = results.Single();
+      Assert.True(data.won);
+      Assert.Equal(6, data.coins);
+      Assert.InRange(data.time, 4.5f, 5.5f); // from the level's start, the second before driving too
+      Assert.Empty(errors);
+    }
+
+    // Boosts unlock with world 2: the picker offers the boost and the race waits; the boost (key B) works, then waits its cooldown.
+    [Fact]
+    public void theBoostPickerHoldsTheRaceAndTheBoostWorksAgainAfterItsCooldown() {
+      PlayerPrefs.SetInt("permanent|Drasator World 2", 1);
+      PlayerPrefs.Save();
+      play();
+      var picker = UnityEngine.Object.FindObjectOfType<BoostPopup>();
+      Assert.Equal(new[] { "Boost" }, picker.buttons.Where(b => b.gameObject.activeSelf).Select(b => b.name));
+      var x = car.body.position.x;
+      host.hold("Space", 1);
+      Assert.Equal(x, car.body.position.x, 2);
+      host.click("Boost");
+      Assert.False(picker.gameObject.activeSelf);
+      var c = car;
+      host.key("B");
+      Assert.Equal(30, c.maxSpeed); // the turbo: half as fast again, for 2 s
+      host.wait(2);
+      Assert.Equal(20, c.maxSpeed);
+      host.key("B");
+      Assert.Equal(20, c.maxSpeed); // 15 s at level 0
+      host.wait(12.5f);
+      host.key("B");
+      Assert.Equal(30, c.maxSpeed);
+      Assert.Empty(errors);
+    }
+
+    // Level 3: a wall in the way, with a Drasator event (a punch) in reach before it; then a gap.
+    [Fact]
+    public void theEventButtonShowsInReachOfAnEventAndItsPunchTakesTheWallAway() {
+      PlayerPrefs.SetInt("completed|Drasator World 1", 2);
+      PlayerPrefs.Save();
+      play(3);
+      Assert.DoesNotContain("[eventButton]", host.look());
+      host.hold("Space", 1);
+      Assert.Contains("[eventButton]", host.look());
+      Assert.Equal(0, Time.timeScale); // the race waits for the press
+      var wall = GameObject.Find("wall");
+      host.click("eventButton");
+      Assert.Equal(1, Time.timeScale);
+      Assert.True(wall.activeSelf); // the Drasator punches for a second
+      host.wait(1);
+      Assert.False(wall.activeSelf);
+      host.hold("Space", 1);
+      Assert.True(car.body.position.x > 30);
+      Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void pauseFreezesTheRaceAndItsPanelResumesRestartsAndGoesHome() {
+      play();
+      host.hold("Space", 0.5f);
+      host.click("pause");
+      var x = car.body.position.x;
+      Assert.Equal(0, Time.timeScale);
+      Assert.Contains("[pause] [restart] [home] [resume]", host.look());
+      host.hold("Space", 1);
+      Assert.Equal(x, car.body.position.x);
+      host.click("resume");
+      Assert.Equal(1, Time.timeScale);
+      Assert.True(car.body.position.x > x);
+      host.key("Escape");
+      host.click("restart");
+      Assert.Equal(new[] { "screen: Level Select", "screen: Play Drasator World 1 Level 1" }, seen.TakeLast(2));
+      Assert.Equal(2, car.body.position.x, 1);
+      Assert.Equal(1, Time.timeScale);
+      host.key("Escape");
+      host.click("home");
+      Assert.Equal("screen: Start", seen.Last());
+      Assert.Equal(1, Time.timeScale);
+      Assert.Empty(errors);
+    }
+
+    // Level 3 from its start into the gap (past the wall, punched away).
+    void fallIntoTheGap(int coins) {
+      PlayerPrefs.SetInt("completed|Drasator World 1", 2);
+      PlayerPrefs.SetInt("currency-total", coins);
+      PlayerPrefs.Save();
+      play(3);
+      host.hold("Space", 1);
+      host.click("eventButton");
+      host.wait(1);
+      host.hold("Space", 3);
+    }
+
+    [Fact]
+    public void fallingBelowTheDeathLineOpensTheReviveAndCoinsPutTheCarBackOnTheFarSide() {
+      fallIntoTheGap(50);
+      Assert.Equal("screen: Revive", seen.Last());
+      Assert.Equal(PlayScreen.PlayState.LOST, ps.state.value);
+      Assert.Contains("texts: 48", host.look());
+      host.click("reviveButton");
+      host.wait(0.2f);
+      Assert.Equal("screen: Play Drasator World 1 Level 3", seen.Last());
+      Assert.Equal(50 + 3 - 48, totalCoins);
+      Assert.InRange(car.body.position.x, 82, 90); // the far part's start
+      Assert.Equal(1, car.body.position.y, 1);
+      host.hold("Space", 3);
+      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void withTooFewCoinsTheReviveOffersMoreCoinsWithNoAdThereIsNoWatchAdAndCancelEndsTheRaceLost() {
+      fallIntoTheGap(10);
+      var results = new List<LevelCompletedData>();
+      ps.finished.subscribe(new DisposableTracker(), results.Add);
+      Assert.DoesNotContain("watchAdButton", host.look());
+      host.click("reviveButton");
+      host.wait(0.2f);
+      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", seen.Last());
+      host.click("No");
+      Assert.Equal(13, totalCoins);
+      host.click("cancelButton");
+      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.False(results.Single().won);
+      Assert.Empty(errors);
+    }
+  }
+}
