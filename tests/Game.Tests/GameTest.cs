@@ -1,23 +1,24 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using Assets.Code;
+using System.Linq;
+using Host;
 using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Game.Tests {
-  /// <summary>Each test runs on a fresh engine with its own player prefs file.</summary>
+  // Each test runs on a fresh engine with its own player prefs file, empty: no session counted yet.
   public abstract class GameTest : IDisposable {
     protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), $"game-test-{Guid.NewGuid():N}.prefs");
 
     protected GameTest() {
       Engine.reset();
       PlayerPrefs.useFile(prefsFile);
-      DrasatorPrefs.init();
     }
 
-    /// <summary>Quits and starts again on the same prefs file.</summary>
+    // Quits and starts again on the same prefs file.
     protected void restart() {
       Engine.reset();
       PlayerPrefs.useFile(prefsFile);
@@ -31,5 +32,41 @@ namespace Game.Tests {
       Engine.reset();
       File.Delete(prefsFile);
     }
+  }
+
+  // A test that plays the game through the host: what the host printed (seen), what the game logged (logs, errors).
+  public abstract class HostTest : GameTest {
+    protected readonly GameHost host = new GameHost();
+    protected readonly List<string> seen = new List<string>(), logs = new List<string>(), errors = new List<string>();
+
+    protected HostTest() {
+      host.output = seen.Add;
+      Application.logMessageReceived += logged;
+    }
+    void logged(string msg, string trace, LogType type) {
+      logs.Add(msg);
+      if (type == LogType.Error || type == LogType.Exception) errors.Add(msg);
+    }
+    public override void Dispose() {
+      Application.logMessageReceived -= logged;
+      Scenes.mode = null;
+      TLPIAB.testCompletePurchases = LORVARELAds.testAvailable = false;
+      base.Dispose();
+    }
+
+    // Boots (again) to the start screen on prefs set beforehand (pref key, value), through the age and GDPR gates
+    // when they show (the first boot). The first boot is the first session; from the second, start shows the daily reward first.
+    protected void boot(params (string key, int value)[] prefs) {
+      foreach (var (k, v) in prefs) PlayerPrefs.SetInt(k, v);
+      PlayerPrefs.Save();
+      host.boot(prefsFile);
+      if (!host.find("birthDate")) return;
+      host.type("birthDate", "1990-01-01");
+      host.click("accept");
+      host.click("accept");
+    }
+    protected string screen => host.screen.analyticsScreenName;
+    protected string last => seen.Last();
+    protected static int coins => PlayerPrefs.GetInt("currency-total");
   }
 }

@@ -1,42 +1,12 @@
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.Screens;
-using Host;
 using UnityEngine;
 using Xunit;
 using BoostType = Assets.Code.Screens.PlayUI.DrasatorPlayUI.BoostType;
 
 namespace Game.Tests {
   // The menus as a player moves through them: screens and Back, worlds, levels, cars, boosts.
-  public class MenuTests : GameTest {
-    readonly GameHost host = new GameHost();
-    readonly List<string> seen = new List<string>(), errors = new List<string>();
-
-    public MenuTests() {
-      host.output = seen.Add;
-      Application.logMessageReceived += logged;
-    }
-    void logged(string msg, string trace, LogType type) { if (type == LogType.Error || type == LogType.Exception) errors.Add(msg); }
-    public override void Dispose() {
-      Application.logMessageReceived -= logged;
-      base.Dispose();
-    }
-
-    // Boots through the gates to the start screen, on prefs set beforehand (pref key, value). A first session, as
-    // GameTest's DrasatorPrefs.init counted one: no daily reward in the way.
-    void boot(params (string key, int value)[] prefs) {
-      PlayerPrefs.DeleteKey("drasator|sessions");
-      foreach (var (k, v) in prefs) PlayerPrefs.SetInt(k, v);
-      PlayerPrefs.Save();
-      host.boot(prefsFile);
-      host.type("birthDate", "1990-01-01");
-      host.click("accept");
-      host.click("accept");
-    }
-    string screen => host.screen.analyticsScreenName;
-    string last => seen.Last();
-    static int coins => PlayerPrefs.GetInt("currency-total");
-
+  public class MenuTests : HostTest {
     [Fact]
     public void backPopsTheHistoryAndOnTheStartScreenAsksToQuit() {
       boot();
@@ -116,9 +86,9 @@ namespace Game.Tests {
       Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       Assert.Equal(100, coins);
 
-      restart();
       boot();
       host.click("start");
+      host.click("close"); // the second session: the daily reward first
       host.click("Drasator World 1");
       host.click("Level 1");
       host.click("playButton"); // the bought car is kept: it starts the level

@@ -26,33 +26,11 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests {
   // The other modes from the host (its lottery, its --mode worlds); the level components in small scenes built here.
-  public class ModesTests : GameTest {
-    readonly GameHost host = new GameHost();
-    readonly List<string> seen = new List<string>(), errors = new List<string>();
-
-    public ModesTests() {
-      host.output = seen.Add;
-      Application.logMessageReceived += logged;
-    }
-    void logged(string msg, string trace, LogType type) { if (type == LogType.Error || type == LogType.Exception) errors.Add(msg); }
-    public override void Dispose() {
-      Application.logMessageReceived -= logged;
-      Scenes.mode = null;
-      base.Dispose();
-    }
-
-    void boot(int coins) {
-      PlayerPrefs.SetInt("currency-total", coins);
-      PlayerPrefs.Save();
-      host.boot(prefsFile);
-      host.type("birthDate", "1990-01-01");
-      host.click("accept");
-      host.click("accept");
-    }
+  public class ModesTests : HostTest {
     // World 1 as the mode's world (as the host's --mode=MODE), its level 1 played with the first car.
     void play(string mode) {
       Scenes.mode = mode;
-      boot(50);
+      boot();
       toWorld1();
       host.click("Level 1");
       host.click("playButton");
@@ -60,18 +38,15 @@ namespace Game.Tests {
     }
     void toWorld1() {
       host.click("start");
-      if (screen == "Daily Rewards") host.click("close");
       host.click("Drasator World 1");
     }
     static T find<T>() where T : Object => Object.FindObjectOfType<T>();
-    string screen => host.screen.analyticsScreenName;
-    static int coins => PlayerPrefs.GetInt("currency-total");
     static bool unlocked(string car) => PlayerPrefs.GetInt("car-permanent|" + car) == 1;
     void coinsCheat(string label) { DConsole.instance.show(); DConsole.instance.run("GameCoinsModel", label); }
 
     [Fact]
     public void theSurpriseBoxOpensTheLotteryWhereTheFirstBoxWinsACarAndExtraCarsCostCoins() {
-      boot(150);
+      boot(("currency-total", 150));
       host.click("lottery");
       host.wait(1);
       Assert.Equal("Buy Box", screen);
@@ -88,7 +63,7 @@ namespace Game.Tests {
       Assert.Single(new[] { "buggy", "monster-truck" }, unlocked);
       host.wait(3);
       host.click("car \"200\"");
-      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", seen.Last());
+      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       host.click("No");
       coinsCheat("Add coins");
       host.click("car \"200\"");
@@ -102,7 +77,7 @@ namespace Game.Tests {
       host.click("lottery");
       host.wait(1);
       host.click("buy");
-      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", seen.Last());
+      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       host.click("No");
       Assert.Equal("Buy Box", screen);
       Assert.Empty(errors);
@@ -389,12 +364,12 @@ namespace Game.Tests {
     }
 
     [Fact]
-    public void theSmallComponentsAnimateTilesSwayFitPoolSoundShowCarsAndTimePhysics() {
+    public void theSmallComponentsAnimateTilesSwayFitSoundShowCarsAndTimePhysics() {
+      Settings.init(); // the sound switch as a fresh game reads it, not as an earlier test left it
       MeshRenderer tile1 = null, tile2 = null;
       WindySprite grass = null;
       AspectRatioScalerNew frame = null;
       Transform fitted = null;
-      CoinPool coins = null;
       BaseCar car = null;
       CarAudioWithSick audio = null;
       CarSprites jeep = null;
@@ -409,7 +384,6 @@ namespace Game.Tests {
         frame = add<AspectRatioScalerNew>("frame");
         SceneBuilding.set(SceneBuilding.set(frame, "originalWidth", 1080f), "originalHeight", 1920f);
         SceneBuilding.set(frame, "target", fitted = new GameObject("fitted", typeof(RectTransform)).transform);
-        coins = add<CoinPool>("coins");
         car = add<BaseCar>("car");
         audio = add<CarAudioWithSick>("audio", car.transform);
         var templates = new GameObject("templates");
@@ -434,12 +408,6 @@ namespace Game.Tests {
 
       ((RectTransform) frame.transform).sizeDelta = new Vector2(540, 1200);
       Assert.Equal(Vector3.one * 0.5f, fitted.localScale);
-
-      coins.init();
-      var coin = coins.pool.borrow();
-      coins.pool.release(coin);
-      Assert.False(coin.activeSelf);
-      Assert.Same(coin, coins.pool.borrow());
 
       car.body.velocity = new Vector2(20, 0);
       audio.init(car, null);

@@ -4,34 +4,16 @@ using Assets.Code;
 using Assets.Code.Models;
 using Assets.Code.Screens;
 using Assets.Code.Screens.PlayUI;
-using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests {
-  public class RaceTests : GameTest {
-    readonly GameHost host = new GameHost();
-    readonly List<string> seen = new List<string>(), errors = new List<string>();
-
-    public RaceTests() {
-      host.output = seen.Add;
-      Application.logMessageReceived += logged;
-    }
-    void logged(string msg, string trace, LogType type) { if (type == LogType.Error || type == LogType.Exception) errors.Add(msg); }
-    public override void Dispose() {
-      Application.logMessageReceived -= logged;
-      base.Dispose();
-    }
-
-    // Boots through the gates and starts level n of world 1 with the first car, as a player does.
-    void play(int level = 1) {
-      host.boot(prefsFile);
-      host.type("birthDate", "1990-01-01");
-      host.click("accept");
-      host.click("accept");
+  public class RaceTests : HostTest {
+    // Boots (prefs set beforehand: key, value) and starts level n of world 1 with the first car, as a player does.
+    void play(int level, params (string key, int value)[] prefs) {
+      boot(prefs);
       host.click("start");
-      if (host.screen.analyticsScreenName == "Daily Rewards") host.click("close");
       // World 1's button (what it says beside the title follows the missions).
       host.click(host.screen.GetComponentsInChildren<WorldButton>()
         .First(b => b.GetComponentsInChildren<Text>().Any(t => t.text == "Drasator World 1")).GetComponentInChildren<UIClickForwarder>().gameObject);
@@ -41,12 +23,10 @@ namespace Game.Tests {
     static PlayScreen ps => UnityEngine.Object.FindObjectOfType<ScreensBinding>().play;
     static Car car => UnityEngine.Object.FindObjectsOfType<Car>().First(c => c.gameObject.activeInHierarchy);
 
-    static int totalCoins => PlayerPrefs.GetInt("currency-total");
-
     [Fact]
     public void aLevelStartedFromCarSelectDrivesOnTheGoKeyCollectsCoinsAndFinishesWon() {
-      play();
-      Assert.Equal("screen: Play Drasator World 1 Level 1", seen.Last());
+      play(1);
+      Assert.Equal("screen: Play Drasator World 1 Level 1", last);
       var results = new List<LevelCompletedData>();
       ps.finished.subscribe(new DisposableTracker(), results.Add);
       var start = car.body.position;
@@ -56,9 +36,9 @@ namespace Game.Tests {
       Assert.True(car.body.position.x > start.x + 10);
       var left = UnityEngine.Object.FindObjectsOfType<BoxCollider2D>().Count(c => c.CompareTag("coin"));
       Assert.InRange(left, 3, 5);
-      Assert.Equal(50 + 6 - left, totalCoins); // each coin taken is in the total at once
+      Assert.Equal(50 + 6 - left, coins); // each coin taken is in the total at once
       host.hold("Space", 4);
-      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Equal("screen: Level Finished", last);
       var data = results.Single();
       Assert.True(data.won);
       Assert.Equal(6, data.coins);
@@ -69,9 +49,7 @@ namespace Game.Tests {
     // Boosts unlock with world 2: the picker offers the boost and the race waits; the boost (key B) works, then waits its cooldown.
     [Fact]
     public void theBoostPickerHoldsTheRaceAndTheBoostWorksAgainAfterItsCooldown() {
-      PlayerPrefs.SetInt("permanent|Drasator World 2", 1);
-      PlayerPrefs.Save();
-      play();
+      play(1, ("permanent|Drasator World 2", 1));
       var picker = UnityEngine.Object.FindObjectOfType<BoostPopup>();
       Assert.Equal(new[] { "Boost" }, picker.buttons.Where(b => b.gameObject.activeSelf).Select(b => b.name));
       var x = car.body.position.x;
@@ -95,9 +73,7 @@ namespace Game.Tests {
     // Level 3: a wall in the way, with a Drasator event (a punch) in reach before it; then a gap.
     [Fact]
     public void theEventButtonShowsInReachOfAnEventAndItsPunchTakesTheWallAway() {
-      PlayerPrefs.SetInt("completed|Drasator World 1", 2);
-      PlayerPrefs.Save();
-      play(3);
+      play(3, ("completed|Drasator World 1", 2));
       Assert.DoesNotContain("[eventButton]", host.look());
       host.hold("Space", 1);
       Assert.Contains("[eventButton]", host.look());
@@ -115,7 +91,7 @@ namespace Game.Tests {
 
     [Fact]
     public void pauseFreezesTheRaceAndItsPanelResumesRestartsAndGoesHome() {
-      play();
+      play(1);
       host.hold("Space", 0.5f);
       host.click("pause");
       var x = car.body.position.x;
@@ -133,17 +109,14 @@ namespace Game.Tests {
       Assert.Equal(1, Time.timeScale);
       host.key("Escape");
       host.click("home");
-      Assert.Equal("screen: Start", seen.Last());
+      Assert.Equal("screen: Start", last);
       Assert.Equal(1, Time.timeScale);
       Assert.Empty(errors);
     }
 
     // Level 3 from its start into the gap (past the wall, punched away).
     void fallIntoTheGap(int coins) {
-      PlayerPrefs.SetInt("completed|Drasator World 1", 2);
-      PlayerPrefs.SetInt("currency-total", coins);
-      PlayerPrefs.Save();
-      play(3);
+      play(3, ("completed|Drasator World 1", 2), ("currency-total", coins));
       host.hold("Space", 1);
       host.click("eventButton");
       host.wait(1);
@@ -153,17 +126,17 @@ namespace Game.Tests {
     [Fact]
     public void fallingBelowTheDeathLineOpensTheReviveAndCoinsPutTheCarBackOnTheFarSide() {
       fallIntoTheGap(50);
-      Assert.Equal("screen: Revive", seen.Last());
+      Assert.Equal("screen: Revive", last);
       Assert.Equal(PlayScreen.PlayState.LOST, ps.state.value);
       Assert.Contains("texts: 48", host.look());
       host.click("reviveButton");
       host.wait(0.2f);
-      Assert.Equal("screen: Play Drasator World 1 Level 3", seen.Last());
-      Assert.Equal(50 + 3 - 48, totalCoins);
+      Assert.Equal("screen: Play Drasator World 1 Level 3", last);
+      Assert.Equal(50 + 3 - 48, coins);
       Assert.InRange(car.body.position.x, 82, 90); // the far part's start
       Assert.Equal(1, car.body.position.y, 1);
       host.hold("Space", 3);
-      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Equal("screen: Level Finished", last);
       Assert.Empty(errors);
     }
 
@@ -175,11 +148,11 @@ namespace Game.Tests {
       Assert.DoesNotContain("watchAdButton", host.look());
       host.click("reviveButton");
       host.wait(0.2f);
-      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", seen.Last());
+      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       host.click("No");
-      Assert.Equal(13, totalCoins);
+      Assert.Equal(13, coins);
       host.click("cancelButton");
-      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Equal("screen: Level Finished", last);
       Assert.False(results.Single().won);
       Assert.Empty(errors);
     }

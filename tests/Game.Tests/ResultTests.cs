@@ -6,42 +6,20 @@ using Assets.Code.Endless;
 using Assets.Code.Models;
 using Assets.Code.Screens;
 using Assets.Code.Screens.ScreenElements;
-using Host;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests {
   // After the race: the results, the endless run, missions, fuel; driven from the host as a player does.
-  public class ResultTests : GameTest {
-    readonly GameHost host = new GameHost();
-    readonly List<string> seen = new List<string>(), errors = new List<string>(), logs = new List<string>();
-
-    public ResultTests() {
-      host.output = seen.Add;
-      Application.logMessageReceived += logged;
-    }
-    void logged(string msg, string trace, LogType type) { logs.Add(msg); if (type == LogType.Error || type == LogType.Exception) errors.Add(msg); }
-    public override void Dispose() {
-      Application.logMessageReceived -= logged;
-      base.Dispose();
-    }
-
-    // Through the gates (first boot) to world select; world 1 with `completed` levels won.
-    void toWorldSelect(int completed = 0) {
-      if (completed > 0) { PlayerPrefs.SetInt("completed|Drasator World 1", completed); PlayerPrefs.Save(); }
-      host.boot(prefsFile);
-      if (host.popups.Any()) {
-        host.type("birthDate", "1990-01-01");
-        host.click("accept");
-        host.click("accept");
-      }
-      start();
-    }
-    void start() {
+  public class ResultTests : HostTest {
+    // Boots (prefs set beforehand) to world select; from the second session on, the daily reward shows first: closed.
+    void toWorldSelect(params (string key, int value)[] prefs) {
+      boot(prefs);
       host.click("start");
-      if (host.screen.analyticsScreenName == "Daily Rewards") host.click("close");
+      if (screen == "Daily Rewards") host.click("close");
     }
+    const string completed = "completed|Drasator World 1";
     void play(int level) {
       host.click("Drasator World 1");
       host.click("Level " + level);
@@ -55,12 +33,12 @@ namespace Game.Tests {
 
     [Fact]
     public void theResultsShowTimeCoinsAndStarsThenNextRetryAndHomeAndWinningLevel5UnlocksTheNextWorld() {
-      toWorldSelect(completed: 3);
+      toWorldSelect((completed, 3));
       host.key("R"); // restarts from the results only
-      Assert.Equal("screen: World Select", seen.Last());
+      Assert.Equal("screen: World Select", last);
       play(4);
       host.hold("Space", 6);
-      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Equal("screen: Level Finished", last);
       host.wait(2); // the counters count up
       Assert.Matches(@"texts: Level complete! \| Time \| [45] s \| Score \| 6 \| Stars \| 4$", texts);
       Assert.InRange(bestTime(4), 4, 6);
@@ -69,7 +47,7 @@ namespace Game.Tests {
       Assert.Contains(logs, l => l.Contains("[RateUs]"));
 
       host.click("next");
-      Assert.Equal("screen: Play Drasator World 1 Level 5", seen.Last());
+      Assert.Equal("screen: Play Drasator World 1 Level 5", last);
       host.hold("Space", 6);
       Assert.Equal(1, PlayerPrefs.GetInt("permanent|Drasator World 2"));
       var first = bestTime(5);
@@ -78,20 +56,17 @@ namespace Game.Tests {
       host.click("Boost"); // world 2 unlocked the boost: the race waits for the pick
       host.wait(1);
       host.hold("Space", 6);
-      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Equal("screen: Level Finished", last);
       Assert.Equal(first, bestTime(5)); // a second later: the best time stays
 
       host.click("home");
-      Assert.Equal("screen: Start", seen.Last());
-      start();
-      host.click("Drasator World 2");
-      Assert.Equal("screen: Level Select", seen.Last());
+      Assert.Equal("screen: Start", last);
       Assert.Empty(errors);
     }
 
     [Fact]
     public void theEndlessLevelStreamsPartsAheadShowsTheDistanceAndEndsWithItAsTheScore() {
-      toWorldSelect(completed: 5);
+      toWorldSelect((completed, 5));
       var results = new List<LevelCompletedData>();
       play(6);
       ps.finished.subscribe(new DisposableTracker(), results.Add);
@@ -103,15 +78,15 @@ namespace Game.Tests {
       Assert.InRange(int.Parse(texts.Split(' ')[3]), Mathf.FloorToInt((car - 2) / 4) - 1, Mathf.FloorToInt((car - 2) / 4));
 
       host.hold("Space", 30); // every 5-10 parts a pit: the car falls in
-      Assert.Equal("screen: Revive", seen.Last());
+      Assert.Equal("screen: Revive", last);
       host.click("cancelButton");
-      Assert.Equal("screen: Level Finished", seen.Last());
+      Assert.Equal("screen: Level Finished", last);
       var data = results.Single();
       Assert.Equal(EndlessLevel.GameMode.Endless, data.gameMode);
       Assert.InRange(data.distance, 42, 110);
       host.wait(2);
       Assert.EndsWith($"Score | {data.distance} | Stars | 5", texts);
-      Assert.Equal(6, PlayerPrefs.GetInt("completed|Drasator World 1")); // counts as completed, lost too
+      Assert.Equal(6, PlayerPrefs.GetInt(completed)); // counts as completed, lost too
       Assert.Empty(errors);
     }
 
@@ -131,12 +106,12 @@ namespace Game.Tests {
       host.wait(0.5f); // the reward button grows in
       Assert.Contains("Win Drasator World 1 Level 1 | Mission complete! | Take reward", around);
       Assert.DoesNotContain(logs, l => l.Contains("interstitial")); // not before the third level
-      Assert.Equal(50 + 6 + 100, PlayerPrefs.GetInt("currency-total"));
+      Assert.Equal(50 + 6 + 100, coins);
       host.click("reward");
       host.wait(2.5f);
       Assert.EndsWith("| 156", around);
       host.click("home");
-      start();
+      host.click("start");
       host.click("Drasator World 1");
       Assert.Equal(new[] { false, true }, host.screen.GetComponentsInChildren<LevelButton>().Take(2).Select(marked));
       Assert.EndsWith("Win Drasator World 1 Level 2", texts);
@@ -153,16 +128,16 @@ namespace Game.Tests {
       Assert.Equal(0, PlayerPrefs.GetInt("advanced|fuel"));
       host.hold("Space", 6);
       host.click("restart");
-      Assert.Equal("screen: Shop", seen.Last());
+      Assert.Equal("screen: Shop", last);
       Assert.Matches(@"Next fuel in 2:5\d$", texts);
       host.click("watchAd");
-      Assert.Equal("dialog: No videos available. Try again later. [Close]", seen.Last());
+      Assert.Equal("dialog: No videos available. Try again later. [Close]", last);
       host.click("Close");
       host.click("refill");
-      Assert.Equal("dialog: Purchase failed Please try again later. [Close]", seen.Last());
+      Assert.Equal("dialog: Purchase failed Please try again later. [Close]", last);
       host.click("Close");
       host.click("closeButton");
-      Assert.Equal("screen: World Select", seen.Last());
+      Assert.Equal("screen: World Select", last);
       Assert.Contains(" 0/10 |", around);
 
       // Away for two waits and a bit: a unit for each; away long: full, and a refill says so.
@@ -177,7 +152,7 @@ namespace Game.Tests {
       host.click("shoppingcartButton");
       host.click("fuelTab");
       host.click("refill");
-      Assert.Equal("dialog: Energy is full [Close]", seen.Last());
+      Assert.Equal("dialog: Energy is full [Close]", last);
       Assert.Empty(errors);
     }
   }

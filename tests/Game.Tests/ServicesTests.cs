@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Code;
 using Assets.Code.Init;
@@ -9,41 +8,7 @@ using Xunit;
 namespace Game.Tests {
   // The shop and purchases, and the services around the menus: daily reward, settings, about, Play Games, ads,
   // analytics, debug console.
-  public class ServicesTests : GameTest {
-    readonly GameHost host = new GameHost();
-    readonly List<string> seen = new List<string>(), logs = new List<string>(), errors = new List<string>();
-
-    public ServicesTests() {
-      host.output = seen.Add;
-      Application.logMessageReceived += logged;
-    }
-    void logged(string msg, string trace, LogType type) {
-      logs.Add(msg);
-      if (type == LogType.Error || type == LogType.Exception) errors.Add(msg);
-    }
-    public override void Dispose() {
-      Application.logMessageReceived -= logged;
-      TLPIAB.testCompletePurchases = LORVARELAds.testAvailable = false;
-      base.Dispose();
-    }
-
-    // Boots to the start screen, through the gates the first time; the first boot is the first session.
-    void boot(int sessionsBefore = 0) {
-      if (!seen.Any()) {
-        PlayerPrefs.SetInt("drasator|sessions", sessionsBefore);
-        PlayerPrefs.Save();
-      }
-      host.boot(prefsFile);
-      if (host.find("birthDate")) {
-        host.type("birthDate", "1990-01-01");
-        host.click("accept");
-        host.click("accept");
-      }
-    }
-    void reboot() { restart(); boot(); }
-    string screen => host.screen.analyticsScreenName;
-    string last => seen.Last();
-    static int coins => PlayerPrefs.GetInt("currency-total", 50);
+  public class ServicesTests : HostTest {
     static Main main => Object.FindObjectOfType<Main>();
     void clicks(params string[] names) { foreach (var n in names) host.click(n); }
 
@@ -84,7 +49,7 @@ namespace Game.Tests {
       host.click("Drasator World 6");
       Assert.Equal("Level Select", screen);
 
-      reboot();
+      boot();
       clicks("start", "close", "Drasator World 5", "Level 1", "nextButton", "nextButton", "playButton");
       Assert.Equal("Play Drasator World 5 Level 1", screen);
       Assert.Equal(50, coins);
@@ -96,7 +61,7 @@ namespace Game.Tests {
       boot();
       host.click("start");
       Assert.Equal("World Select", screen);
-      reboot();
+      boot();
       host.click("start");
       Assert.Equal("Daily Rewards", screen);
       host.click("claim");
@@ -105,7 +70,7 @@ namespace Game.Tests {
       Assert.Equal("World Select", screen);
 
       host.console("DailyRewards/Set last play day yesterday");
-      reboot();
+      boot();
       clicks("start", "claim");
       Assert.Equal(170, coins);
       Assert.Empty(errors);
@@ -122,7 +87,7 @@ namespace Game.Tests {
       host.click("close");
       Assert.Equal("Settings", screen);
 
-      reboot();
+      boot();
       Assert.False(main.backgroundAudio.isPlaying);
       Assert.True(Settings.accelerometerControls.value);
       clicks("start", "close", "Drasator World 1", "Level 1", "playButton");
@@ -164,13 +129,13 @@ namespace Game.Tests {
       // GpsAchievements retries once after reconnecting and lets the second failure through.
       Assert.Contains("Not signed in when calling API", errors.Single());
       logs.Clear();
-      reboot();
+      boot();
       Assert.DoesNotContain(logs, l => l.Contains("[Play Games]"));
     }
 
     [Fact]
     public void fromTheThirdSessionAnInterstitialFollowsAFinishedLevelWhenThereIsOne() {
-      boot(sessionsBefore: 2);
+      boot(("drasator|sessions", 2)); // two sessions before this one
       clicks("start", "close", "Drasator World 1", "Level 1", "playButton");
       host.hold("Space", 8);
       Assert.Equal("Level Finished", screen);

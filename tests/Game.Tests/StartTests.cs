@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Code.GameType;
 using Assets.Code.Init;
@@ -11,20 +10,7 @@ using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Game.Tests {
-  public class StartTests : GameTest {
-    readonly GameHost host = new GameHost();
-    readonly List<string> seen = new List<string>(), errors = new List<string>();
-
-    public StartTests() {
-      host.output = seen.Add;
-      Application.logMessageReceived += logged;
-    }
-    void logged(string msg, string trace, LogType type) { if (type == LogType.Error || type == LogType.Exception) errors.Add(msg); }
-    public override void Dispose() {
-      Application.logMessageReceived -= logged;
-      base.Dispose();
-    }
-
+  public class StartTests : HostTest {
     static Main main => UnityEngine.Object.FindObjectOfType<Main>();
     static bool menuMusicPlays => UnityEngine.Object.FindObjectsOfType<ContinuousSoundPlayer>()
       .Single(p => p.sound == main.gameData.menuMusic).GetComponent<AudioSource>() is AudioSource s && s && s.isPlaying;
