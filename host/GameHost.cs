@@ -12,7 +12,7 @@ using Screen = Assets.Code.Screens.Screen;
 
 namespace Host {
   public class GameHost {
-    public const float Frame = 1f / 60;
+    const float Frame = 1f / 60;
     // Where the host prints what the player sees (screen changes, dialogs, loader texts).
     public Action<string> output = Console.WriteLine;
     public Screen screen => ScreensInitPart.currentScreenOpt.fold((Screen) null, s => s ? s : null);
@@ -50,19 +50,14 @@ namespace Host {
     static bool any<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectOfType<T>();
     static IEnumerable<T> objects<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsOfType<T>();
 
-    public bool click(string name) {
+    public void click(string name) {
       var go = find(name);
-      if (!go) { output($"nothing to click: {name}"); return false; }
-      return click(go);
-    }
-    // A tap on that object (tests: a button that has no steady name).
-    public bool click(GameObject go) {
+      if (!go) { output($"nothing to click: {name}"); return; }
       Engine.click(go);
       watch();
       settle();
-      return true;
     }
-    public void key(string name) { Input.pressKey(keyCode(name)); settle(); }
+    public void key(string name) { Input.pressKey(Enum.Parse<KeyCode>(name, true)); settle(); }
     // A key, or else a button: pressed down, and up after the time.
     public void hold(string name, float seconds) {
       if (!Enum.TryParse<KeyCode>(name, true, out var k)) { holdButton(name, seconds); return; }
@@ -80,15 +75,13 @@ namespace Host {
       ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(go, ev, (h, e) => h.OnPointerUp((PointerEventData) e));
       settle();
     }
-    public bool type(string name, string text) {
+    public void type(string name, string text) {
       var field = find(name)?.GetComponent<InputField>();
-      if (!field) { output($"no input field: {name}"); return false; }
+      if (!field) { output($"no input field: {name}"); return; }
       field.text = text;
       watch();
       settle();
-      return true;
     }
-    static KeyCode keyCode(string name) => Enum.Parse<KeyCode>(name, true);
     // The debug console of debug builds: its entries as GROUP/LABEL, or what the entry of that name answers when run.
     public string console(string entry = null) {
       var all = DConsole.instance.show();
@@ -144,7 +137,7 @@ namespace Host {
         .Concat(gs.Where(g => g.GetComponent<InputField>()).Select(g => $"[{nameOf(g)}: type text]")));
     }
 
-    public string describe(GameObject popup) {
+    string describe(GameObject popup) {
       var d = popup.GetComponent<DialogBinding>();
       var gs = under(popup).ToList();
       if (d) return $"dialog: {d.text.text.Replace("\n", " ")} {controls(gs)}";

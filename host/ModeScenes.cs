@@ -78,8 +78,6 @@ namespace Host {
         }
     }
 
-    static GameObject label(string name, Transform parent, string value) => text(name, parent, value).gameObject;
-
     // Each level's goals: a backflip, and the finish within 5 s (a star waits on the way). The play UI shows the flips,
     // wheelies, the perfect run and the stars of the goals met (★, else ☆); the finish screen the stars and goals won now
     // or before; the level select the world's stars and fog over the levels not reached.
@@ -106,11 +104,11 @@ namespace Host {
       ui.headCrashAnim = effect("headCrash", "Ouch!");
       ui.starFoundAnim = effect("starFound", "Star found!");
       ui.perfectRun = label("perfectRun", ui.transform, "Perfect run");
-      ui.pauseButton = add<UIClickForwarder>("pause", ui.transform, true).gameObject;
+      ui.pauseButton = button("pause", ui.transform).gameObject;
       ui.pausePanel = go("paused", ui.transform, true);
-      ui.pausePanelResume = add<UIClickForwarder>("resume", ui.pausePanel.transform, true).gameObject;
-      ui.pausePanelRestart = add<UIClickForwarder>("restart", ui.pausePanel.transform, true).gameObject;
-      ui.pausePanelHome = add<UIClickForwarder>("home", ui.pausePanel.transform, true).gameObject;
+      ui.pausePanelResume = button("resume", ui.pausePanel.transform).gameObject;
+      ui.pausePanelRestart = button("restart", ui.pausePanel.transform).gameObject;
+      ui.pausePanelHome = button("home", ui.pausePanel.transform).gameObject;
       ui.timer = text("timer", ui.transform, "");
       ui.stars = Enumerable.Range(1, 4).Select(i => {
         var star = add<SmallStarBinding>("star" + i, ui.transform, true);
@@ -135,22 +133,13 @@ namespace Host {
       fog.blockDatas = new[] { (0, "fog over levels 2-6", 600), (1, "fog over levels 3-6", 800) }.Select(b => new AdvancedMapFog.FogBlockData {
         go = label("fog", fog.transform, b.Item2), minLevel = b.Item1, maxLevel = b.Item1, scrollWidth = b.Item3 }).ToArray();
 
-      var f = add<LevelFinishedScreenAdvanced>("Level Finished", p, true);
+      var f = finishScreen<LevelFinishedScreenAdvanced>(p, out var won, out var lost);
       w.finishScreenPrefab = f;
-      var won = label("won", f.transform, "Level complete!").transform;
-      var lost = label("lost", f.transform, "Try again!").transform;
-      set(f, "wonGO", won.gameObject); set(f, "lostGO", lost.gameObject);
-      UIClickForwarder button(string name, Transform parent) => add<UIClickForwarder>(name, parent, true);
-      set(f, "restartOnWin", button("restart", won)); set(f, "homeOnWin", button("home", won)); set(f, "next", button("next", won));
-      set(f, "restartOnLose", button("restart", lost)); set(f, "homeOnLose", button("home", lost));
       // A star is seen once its tween has grown it.
       foreach (var name in new[] { "star1", "star2", "star3", "specialStar" }) {
         var star = add<StarWithParticlesBinding>(name, won, true);
         text("says", star.transform, "★");
-        star.transform.localScale = Vector3.zero;
-        star.animation = star.gameObject.AddComponent<DOTweenAnimation>();
-        star.animation.animationType = DOTweenAnimation.AnimationType.Scale;
-        star.animation.endValueV3 = Vector3.one;
+        star.animation = grows(star, 1);
         set(f, name, star);
       }
       for (var i = 1; i <= 3; i++) {
@@ -170,11 +159,8 @@ namespace Host {
     // car's place among the rivals.
     static RCPlayUI rcUI(Car car, Transform p) {
       var ui = add<RCPlayUI>("RC UI", p, true);
-      set(ui, "turbo", add<UIClickForwarder>("turbo", ui.transform, true));
-      var turbo = new RCPlayUI.CarSpeedParameters(car);
-      set(turbo, "maxSpeed", car.maxSpeed * 1.5f);
-      set(turbo, "forceRight", car.forceRight * 3);
-      set(ui, "turboParameters", turbo);
+      set(ui, "turbo", button("turbo", ui.transform));
+      set(ui, "turboParameters", turbo(car, 3));
       set(ui, "turboDuration", 2f);
       set(ui, "turboCooldown", 4f);
       set(ui, "finishCounter", ui.gameObject.AddComponent<FinishPlaceCounter>());
@@ -187,7 +173,7 @@ namespace Host {
     // gun cools down 2 s.
     static TankPlayUI tankUI(BaseCar car, Transform p) {
       var ui = add<TankPlayUI>("Tank UI", p, true);
-      set(ui, "fireClick", add<UIClickForwarder>("fire", ui.transform, true));
+      set(ui, "fireClick", button("fire", ui.transform));
       var gun = car.gameObject.AddComponent<CarProjectileBinding>();
       gun.projectileCount = 2;
       gun.shotPosition = go("muzzle", car.body.transform, false, 1.4f, 0.3f).transform;
@@ -204,8 +190,8 @@ namespace Host {
     // The water button sprays while held; the monkey button sends a monkey (it says "monkey") at the fire.
     static FirefighterPlayUI firefighterUI(Transform p) {
       var ui = add<FirefighterPlayUI>("Firefighter UI", p, true);
-      ui.water = add<UIClickForwarder>("water", ui.transform, true);
-      ui.monkey = add<UIClickForwarder>("monkey", ui.transform, true);
+      ui.water = button("water", ui.transform);
+      ui.monkey = button("monkey", ui.transform);
       ui.mokeySpawnOffset = new Vector3(0, 1);
       var m = add<FirefighterMonkey>("helper", holder("templates", ui.transform));
       m.body = m.gameObject.AddComponent<Rigidbody2D>();
@@ -218,11 +204,8 @@ namespace Host {
 
     // A fire whose flames say "fire!" until it is put out.
     static void fire(Transform root, float x) {
-      var f = add<FirefighterFire>("fire", root, false, x, 2);
-      var c = f.gameObject.AddComponent<BoxCollider2D>();
-      c.size = new Vector2(16, 6);
-      c.isTrigger = true;
-      var flames = text("flames", f.transform, "fire!").gameObject;
+      var f = box("fire", root, x, 2, 16, 6, true).AddComponent<FirefighterFire>();
+      var flames = label("flames", f.transform, "fire!");
       flames.AddComponent<ParticleSystem>();
       f.fireExtinguished = new UnityEvent();
       f.fireExtinguished.AddListener(() => flames.SetActive(false));
@@ -236,8 +219,8 @@ namespace Host {
       b.boxGameObject = go("box", b.transform, true);
       b.delayStuff = go("details", b.transform, true);
       b.boxPriceText = text("price", b.delayStuff.transform, "");
-      b.buyBoxButton = add<UIClickForwarder>("buy", b.delayStuff.transform, true);
-      b.closeButton = add<UIClickForwarder>("close", b.transform, true);
+      b.buyBoxButton = button("buy", b.delayStuff.transform);
+      b.closeButton = button("close", b.transform);
       var l = cm.lotteryScreen = add<LotteryScreen>("Lottery", p, true);
       var box = l.prefab = add<LotteryBoxBinding>("box", holder("templates", l.transform), true);
       box.box = go("closed", box.transform, true);
@@ -248,7 +231,7 @@ namespace Host {
       car.priceTextGO = car.priceText.gameObject;
       set<CarButton>(car, "_uiDownScale", car.gameObject.AddComponent<UIDownScale>());
       l.targets = new[] { "left", "middle", "right" }.Select(n => go(n, l.transform, true).transform).ToArray();
-      l.greatButton = add<UIClickForwarder>("great", l.transform, true);
+      l.greatButton = button("great", l.transform);
     }
   }
 }

@@ -17,6 +17,7 @@ using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.PlayUI;
 using Assets.Code.Screens.ScreenElements;
 using Assets.Code.Screens.Unlock;
+using DG.Tweening;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -26,8 +27,8 @@ using WorldLevelId = Assets.Code.Endless.PlayerMissions.WorldLevelId;
 
 namespace Host {
   public static partial class Scenes {
-    public const string MainScene = "Main", World = "Drasator World ";
-    public const int Worlds = 6, Levels = 6;
+    const string MainScene = "Main", World = "Drasator World ";
+    const int Worlds = 6, Levels = 6;
     // The loader's status text and slider, as the host watches them.
     public static Text loaderStatus;
     public static Slider loaderSlider;
@@ -67,11 +68,13 @@ namespace Host {
     // A reference the scene leaves empty: its blank placeholder goes.
     static void none<T>(ref T field) where T : Component { UnityEngine.Object.DestroyImmediate(field.gameObject); field = null; }
     static Text text(string name, Transform parent, string value) { var t = add<Text>(name, parent, true); t.text = value; return t; }
+    static GameObject label(string name, Transform parent, string value) => text(name, parent, value).gameObject;
+    static UIClickForwarder button(string name, Transform parent) => add<UIClickForwarder>(name, parent, true);
     // A settings switch: it says "on" or "off".
     static T toggle<T>(string name, Transform parent) where T : ToggleBinding {
       var t = add<T>(name, parent, true);
-      t.whenEnabled = text("on", t.transform, "on").gameObject;
-      t.whenDisabled = text("off", t.transform, "off").gameObject;
+      t.whenEnabled = label("on", t.transform, "on");
+      t.whenDisabled = label("off", t.transform, "off");
       return t;
     }
     static GameObject box(string name, Transform parent, float x, float y, float w, float h, bool trigger = false, string tag = null) {
@@ -81,6 +84,18 @@ namespace Host {
       if (tag != null) c.gameObject.tag = tag;
       return c.gameObject;
     }
+    // It grows in from nothing (scale) when played.
+    static DOTweenAnimation grows(Component c, float duration) {
+      var a = c.gameObject.AddComponent<DOTweenAnimation>();
+      a.animationType = DOTweenAnimation.AnimationType.Scale;
+      a.endValueV3 = Vector3.one;
+      a.duration = duration;
+      c.transform.localScale = Vector3.zero;
+      return a;
+    }
+    // A component of the game's that only the game sees (internal), as a scene holds it.
+    static Component internalType(GameObject g, string name) =>
+      g.AddComponent(typeof(LevelButton).Assembly.GetType("Assets.Code.Screens.ScreenElements." + name));
 
     // --- the loader scene; its status text for each init stage, in InitStageName order
     public static readonly string[] stageTexts = {
@@ -108,7 +123,7 @@ namespace Host {
 
     // --- the main scene
     static readonly (string title, int price)[] cars = { ("Jeep", 0), ("Buggy", 500), ("Monster Truck", 1500) };
-    static readonly (int amount, int cents)[] coinPacks = { (1000, 99), (5000, 399), (12000, 799) };
+    static readonly (int amount, int cents)[] coinPacks = { (1000, 99), (5000, 399) };
     static string boostName(BoostType t) => t switch {
       BoostType.BOOST => "Boost", BoostType.BREAK => "Brake", BoostType.ROCKET => "Rocket", BoostType.JUMP => "Jump",
       BoostType.SANDS_OF_TIME => "Time Shift", _ => "None"
@@ -121,8 +136,6 @@ namespace Host {
       var m = root.AddComponent<Main>();
       var canvas = m.canvas = add<Canvas>("Canvas", root.transform);
       var screens = m.screens = add<ScreensBinding>("Screens", canvas.transform, true);
-      m.additionalButtonsPanel = go("additionalButtonsPanel", canvas.transform, true).GetComponent<RectTransform>();
-      m.canvasForeground = go("canvasForeground", canvas.transform, true).GetComponent<RectTransform>();
       m.backgroundAudio = add<AudioSource>("backgroundAudio", root.transform);
       m.backgroundAudio.clip = new AudioClip { name = "menu ambience" };
       var p = holder("Prefabs", root.transform);
@@ -143,7 +156,7 @@ namespace Host {
       unlock.gameObject.SetActive(false);
       set(m, "_unlockScreens", new ItemUnlockScreen[] { unlock });
       missionPopup(screens, canvas.transform);
-      missionMark(screens.worldSelect = add<WorldSelectScreen>("worldSelect", screens.transform, true));
+      worldButton(screens.worldSelect = add<WorldSelectScreen>("worldSelect", screens.transform, true));
       set(screens.carSelect = add<CarSelectScreenForwarder>("carSelect", screens.transform, true), "screenPrefab", carSelectScreen(p));
       screens.play = add<PlayScreen>("play", screens.transform, true);
       screens.play.gameObject.SetActive(false);
@@ -152,7 +165,6 @@ namespace Host {
       var d = add<DataForGameTypeDrasator>("Data", p);
       m.gameData = d;
       d.gamePrefabs = add<GamePrefabs>("GamePrefabs", p, true);
-      d.drasatorAnimsPrefab = add<DrasatorAnimations>("Drasator", p);
 
       var carPrefabs = cars.Select(c => {
         var s = add<CarSprites>(c.title, p);
@@ -167,7 +179,7 @@ namespace Host {
       var physics = physicsCar<Car>(p);
       var levelSelect = levelSelectScreen(p);
       var finish = levelFinishedScreen(p);
-      var playUI = boostData(drasatorPlayUI(p), physics);
+      var playUI = drasatorPlayUI(p, physics);
       d.worlds = Enumerable.Range(1, Worlds).Select(n => {
         var w = add<WorldBindingDrasator>(World + n, p);
         w.prefix = World + n;
@@ -189,7 +201,6 @@ namespace Host {
       cm.gameCoinsView = add<GameCoinsView>("coins", p, true);
       cm.dailyRewards = add<Assets.Code.Daily.DailyRewards>("Daily Rewards", p, true);
       cm.shopScreen = shopScreen(p);
-      fuelTab(cm.shopScreen);
       lottery(p, cm);
       if (mode != null) modeWorld(d.worlds[0], p);
       set(d, "_refillFuel", new ConsumableIAP(new IAPListing { title = "Refill fuel" }, new Price(99), "refill_fuel", Option<SweetPricingGroup>.None));
@@ -222,15 +233,15 @@ namespace Host {
     static T physicsCar<T>(Transform p) where T : BaseCar {
       var car = add<T>("Car", p);
       car.gameObject.AddComponent<DrasatorPhysicsBinding>();
-      Rigidbody2D part(string name, float x, float y, int layer) {
+      Rigidbody2D piece(string name, float x, float y, int layer) {
         var b = add<Rigidbody2D>(name, car.transform, false, x, y);
         b.gameObject.layer = layer;
         return b;
       }
-      car.body = part("body", 0, 0.6f, 8);
+      car.body = piece("body", 0, 0.6f, 8);
       car.body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2.4f, 0.6f);
-      car.leftWheel = part("leftWheel", -0.9f, 0, 9);
-      car.rightWheel = part("rightWheel", 0.9f, 0, 9);
+      car.leftWheel = piece("leftWheel", -0.9f, 0, 9);
+      car.rightWheel = piece("rightWheel", 0.9f, 0, 9);
       foreach (var wheel in new[] { car.leftWheel, car.rightWheel }) {
         wheel.transform.SetParent(car.body.transform, true); // on the body: moving the body (a revive) moves them
         wheel.gameObject.AddComponent<CircleCollider2D>().radius = 0.4f;
@@ -249,8 +260,8 @@ namespace Host {
       set(panel, "grid", go("page", panel.transform, true));
       var button = add<LevelButton>("level", panel.transform, true);
       set(button, "label", text("label", button.transform, ""));
-      set(button, "lockGO", text("lock", button.transform, "locked").gameObject);
-      set(button, "missionLabel", text("mission", button.transform, "mission").gameObject);
+      set(button, "lockGO", label("lock", button.transform, "locked"));
+      set(button, "missionLabel", label("mission", button.transform, "mission"));
       set(panel, "button", button);
       set(panel, "carousel", add<Carousel>("carousel", panel.transform, true));
       return s;
@@ -270,30 +281,38 @@ namespace Host {
       set(s, "boostBindingPrefab", add<BoostBinding>("boost", templates, true));
       set(s, "boostsGrid", go("boosts", s.transform, true).transform);
       // The play button acts on the car of the carousel's page (next/prev pick it): it says Play, or Buy and the price.
-      var play = add<UIClickForwarder>("playButton", s.transform, true);
+      var play = button("playButton", s.transform);
       var buy = text("buy", play.transform, "Buy");
       set(s, "playButton", play);
-      set(s, "playCarButtonView", text("play", play.transform, "Play").gameObject);
+      set(s, "playCarButtonView", label("play", play.transform, "Play"));
       set(s, "buyCarButtonView", buy.gameObject);
       set(s, "price", text("price", buy.transform, ""));
       return s;
     }
 
     // Won: restart, home, next; lost: restart, home.
-    static LevelFinishedScreenDrasator levelFinishedScreen(Transform p) {
-      var s = add<LevelFinishedScreenDrasator>("Level Finished", p, true);
-      var won = text("won", s.transform, "Level complete!");
-      var lost = text("lost", s.transform, "Try again!");
+    static T finishScreen<T>(Transform p, out Transform won, out Transform lost) where T : LevelFinishedScreenBase {
+      var s = add<T>("Level Finished", p, true);
+      won = text("won", s.transform, "Level complete!").transform;
+      lost = text("lost", s.transform, "Try again!").transform;
       set(s, "wonGO", won.gameObject); set(s, "lostGO", lost.gameObject);
-      UIClickForwarder button(string name, Text parent) => add<UIClickForwarder>(name, parent.transform, true);
       set(s, "restartOnWin", button("restart", won)); set(s, "homeOnWin", button("home", won)); set(s, "next", button("next", won));
       set(s, "restartOnLose", button("restart", lost)); set(s, "homeOnLose", button("home", lost));
-      results(s);
+      return s;
+    }
+    // The counters, each after its label, and the world's stars (a star for each level won).
+    static LevelFinishedScreenDrasator levelFinishedScreen(Transform p) {
+      var s = finishScreen<LevelFinishedScreenDrasator>(p, out _, out _);
+      Text labelled(string label) => text(label.ToLowerInvariant(), text(label + " label", s.transform, label).transform, "");
+      set(s, "timeText", labelled("Time"));
+      set(s, "coinsText", labelled("Score"));
+      set(internalType(go("stars", s.transform, true), "WorldTotalStars"), "text", labelled("Stars"));
       return s;
     }
 
-    // The race's controls: pause (and its panel), the boost picker, the boost icon templates.
-    static DrasatorPlayUI drasatorPlayUI(Transform p) {
+    // The race's controls: pause (and its panel), the boost picker, the boost icon templates; the boosts' values: the
+    // turbo's speed (the car's, faster), and each boost's times.
+    static DrasatorPlayUI drasatorPlayUI(Transform p, Car car) {
       var ui = add<DrasatorPlayUI>("Play UI", p, true);
       var templates = holder("templates", ui.transform);
       var popup = add<BoostPopup>("boostPopup", ui.transform, true);
@@ -301,13 +320,23 @@ namespace Host {
       set(ui, "boostPopup", popup);
       set(ui, "boostIcons", boosts.Select(t => icon(t, templates)).ToList());
       set(ui, "controlsTutorial", add<ControlsTutorial>("tutorial", templates, true));
-      set(ui, "settingsButton", add<UIClickForwarder>("pause", ui.transform, true));
+      set(ui, "settingsButton", button("pause", ui.transform));
       var paused = go("paused", ui.transform, true);
       set(ui, "pausePanel", paused);
-      ui.restartButton = add<UIClickForwarder>("restart", paused.transform, true);
-      ui.homeButton = add<UIClickForwarder>("home", paused.transform, true);
-      ui.resumeButton = add<UIClickForwarder>("resume", paused.transform, true);
+      ui.restartButton = button("restart", paused.transform);
+      ui.homeButton = button("home", paused.transform);
+      ui.resumeButton = button("resume", paused.transform);
+      set(ui, "turboParameters", turbo(car, 2));
+      foreach (var (f, v) in new[] { ("turboDuration", 2f), ("breakDuration", 1f), ("jumpSpeedReduction", 2f), ("timeShiftRecordDuration", 1.5f),
+        ("timeShiftReverseDuration", 1f), ("rocketDuration", 1.5f), ("rocketSpeed", 25f) }) set(ui, f, v);
       return ui;
+    }
+    // The turbo: the car's top speed half as much again, its push force times over.
+    static RCPlayUI.CarSpeedParameters turbo(Car car, float force) {
+      var t = new RCPlayUI.CarSpeedParameters(car);
+      set(t, "maxSpeed", car.maxSpeed * 1.5f);
+      set(t, "forceRight", car.forceRight * force);
+      return t;
     }
 
     static ShopScreen shopScreen(Transform p) {
@@ -316,10 +345,65 @@ namespace Host {
       var tab = add<BuyCoinsDialogBinding>("coinsPanel", s.transform, true);
       tab.buyCoinsButtons = coinPacks.Select((c, i) => add<BuyCoinsButton>($"pack{i + 1}", tab.transform, true)).ToList();
       set(s, "buyCoinsTab", tab);
+      // The fuel tab: refill by purchase, refill by watching an ad, and the time to the next unit.
+      var fuel = s.buyEnergyTab = add<BuyEnergyDialogBinding>("fuelPanel", s.transform, true);
+      fuel.buyRefill = tabButton("refill", fuel.transform, "Refill $0.99");
+      fuel.watchVideo = tabButton("watchAd", fuel.transform, "Watch ad: +2 fuel");
+      var timer = internalType(go("timer", fuel.transform, true), "RefillTimer");
+      set(timer, "prefix", "Next fuel in ");
+      set(timer, "timer", text("time", timer.transform, ""));
+      set(s, "timeTillNext", timer);
       return s;
+    }
+    // A shop's tab or option: a button that says what it is.
+    static TabButton tabButton(string name, Transform parent, string label) {
+      var t = add<TabButton>(name, parent, true);
+      t.clickForwarder = t.gameObject.AddComponent<UIClickForwarder>();
+      text("label", t.transform, label);
+      return t;
+    }
+
+    // The mission popup: it grows in and shrinks away; in it the mission's text (in a race, on the results), its
+    // title once judged, and the reward button (which shrinks away once taken).
+    static void missionPopup(ScreensBinding screens, Transform canvas) {
+      var m = screens.missionPopup = add<MissionPopup>("mission", canvas, true);
+      GameObject hidden(GameObject g) { g.SetActive(false); return g; }
+      var popup = go("popup", m.transform, true).transform;
+      set(m, "popupAnimation", grows(popup, 0.3f));
+      set(m, "descriptionText", text("description", popup, ""));
+      set(m, "descriptionTextIngame", text("mission", popup, ""));
+      set(m, "completedGO", hidden(label("completed", popup, "Mission complete!")));
+      set(m, "failedGO", hidden(label("failed", popup, "Mission failed")));
+      var reward = button("reward", popup);
+      text("label", reward.transform, "Take reward");
+      set(m, "rewardButton", reward);
+      var grow = grows(reward, 0.3f);
+      grow.autoPlay = true; // the popup restarts it before it wakes up
+      set(m, "rewardButtonAnim", grow);
+      hidden(reward.gameObject);
+    }
+
+    // The world button: its label on the button, and beside it the mark of the current mission.
+    static void worldButton(WorldSelectScreen s) {
+      var b = add<WorldButton>("world", s.transform, true);
+      var click = button("worldClick", b.transform);
+      set(b, "worldClick", click);
+      set(b, "label", text("label", click.transform, ""));
+      set(b, "missionLabel", text("mission", b.transform, "mission"));
+      set(s, "button", b);
     }
 
     // --- a level scene: the track is made of parts, end to start; levels 1-5 drive a fixed track, level 6 is endless
+    static EndlessPartBinding part(string name, Transform parent, float x, int coins, float ground = 40) {
+      var b = add<EndlessPartBinding>(name, parent, false, x, 0);
+      b.startPos = go("startPos", b.transform).transform;
+      b.endPos = go("endPos", b.transform, false, 40, 0).transform;
+      b.playerStartPos = go("playerStartPos", b.transform, false, 2, 1).transform;
+      b.playerFinishPos = go("playerFinishPos", b.transform, false, 36, 0).transform;
+      box("ground", b.transform, ground / 2, -1, ground, 2);
+      for (var i = 0; i < coins; i++) box("coin", b.transform, 10 + i * 6, 1, 0.6f, 0.6f, true, "coin");
+      return b;
+    }
     static void level() {
       var root = go("Level", null);
       var lv = root.AddComponent<Level>();
@@ -327,22 +411,22 @@ namespace Host {
       go("Start Position", root.transform, false, 2, 1);
       var templates = holder("Templates", root.transform);
       var finish = box("finish", templates, 0, 2, 1, 6, true, "finish");
-      EndlessPartBinding part(string name, Transform parent, float x, int coins) {
-        var b = add<EndlessPartBinding>(name, parent, false, x, 0);
-        b.startPos = go("startPos", b.transform, false, 0, 0).transform;
-        b.endPos = go("endPos", b.transform, false, 40, 0).transform;
-        b.playerStartPos = go("playerStartPos", b.transform, false, 2, 1).transform;
-        b.playerFinishPos = go("playerFinishPos", b.transform, false, 36, 0).transform;
-        box("ground", b.transform, 20, -1, 40, 2);
-        for (var i = 0; i < coins; i++) box("coin", b.transform, 10 + i * 6, 1, 0.6f, 0.6f, true, "coin");
-        return b;
-      }
       var track = Enumerable.Range(0, 2).Select(i => part("part" + (i + 1), root.transform, i * 40, 3)).ToArray();
       var endlessParts = Enumerable.Range(0, 2).Select(i => part("endless" + (i + 1), templates, 0, 2 + i)).ToArray();
       set(endless, "level", lv);
       set(endless, "parts", endlessParts);
-      set(endless, "partsWithEvents", new[] { pit(part, templates) });
-      var level3 = wallAndGap(part, root.transform);
+      // The endless level's part every 5-10 parts: its ground ends early, the car drives off into a pit, below the death
+      // line, and the run ends after 42 m or more.
+      set(endless, "partsWithEvents", new[] { part("endless pit", templates, 0, 1, 12) });
+      // Level 3: a wall that only the Drasator's punch (a Drasator event, in reach just before it) takes away, then a
+      // 40-unit gap: a car falls in, below the death line, and a revive puts it on the far part.
+      var level3 = new[] { part("part3a", root.transform, 0, 3), part("part3b", root.transform, 80, 3) };
+      var wall = box("wall", level3[0].transform, 25, 2, 1, 4);
+      var e = box("punch spot", level3[0].transform, 19, 1, 10, 4, true).AddComponent<DrasatorEvent>();
+      e.kind = DrasatorEvent.Kind.PUNCH;
+      e.drasatorTarget = wall.transform;
+      e.removeOnDone = new[] { wall };
+      e.forcer = add<DrasatorEventForcer>("forcer", e.transform); // the race waits for the press
       set(endless, "levels", Enumerable.Range(0, Levels - 1).Select(i => new EndlessLevel.LevelFromParts { parts = i == 2 ? level3 : track }).ToArray());
       set(endless, "finishPrefab", finish);
       set(endless, "backgroundTerrainsPrefab", add<EndlessLevelBackgroundTerrains>("background", templates));

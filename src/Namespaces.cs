@@ -6,7 +6,6 @@ namespace Assets.Code.Common {}
 namespace Assets.Code.Components {}
 namespace Assets.Code.Configuration.CoinsSettings {}
 namespace Assets.Code.Configuration.Hidden {}
-namespace Assets.Code.Data {}
 namespace Assets.Code.Data.Things {}
 namespace Assets.Code.Extensions {}
 namespace Assets.Code.GameModes {}
@@ -30,6 +29,5 @@ namespace Assets.Code.State {}
 namespace Assets.Generated {}
 namespace Code.GameContext {}
 namespace _soundsScripts {}
-namespace boost_packs {}
 namespace boost_packs.visuals {}
 namespace LORVAREL.UnityUI {}

@@ -7,7 +7,6 @@ namespace Assets.Code {
       FirstElevatorCleared, FirstBehindTheWallsCleared, Cleared, Failed
     }
 
-    public readonly Action action;
-    public AE_FirstRace(Action action) : base("first_race", ("action", action)) { this.action = action; }
+    public AE_FirstRace(Action action) : base("first_race", ("action", action)) { }
   }
 }

@@ -3,16 +3,13 @@ using UnityEngine;
 
 namespace DG.Tweening {
   public class DOTweenAnimation : MonoBehaviour {
-    public enum AnimationType { None, LocalMove, Scale }
+    public enum AnimationType { None, Scale }
     // None (a blank scene's default) makes a tween that only keeps time.
     public AnimationType animationType;
     public Vector3 endValueV3;
-    public float duration = 1, delay;
-    public Ease easeType = Ease.OutQuad;
-    public int loops = 1;
-    public LoopType loopType;
+    public float duration = 1;
     // src's callers replay, rewind and play these backwards after they end, so they start paused and stay alive.
-    public bool autoPlay, autoKill;
+    public bool autoPlay;
     public Tween tween;
 
     public void Awake() => CreateTween();
@@ -21,12 +18,10 @@ namespace DG.Tweening {
 
     public void CreateTween() {
       if (tween != null && tween.owner == this) tween.kill();
-      var t = transform;
-      var tw = animationType == AnimationType.LocalMove ? t.DOLocalMove(endValueV3, duration)
-        : animationType == AnimationType.Scale ? t.DOScale(endValueV3, duration)
+      var tw = animationType == AnimationType.Scale ? transform.DOScale(endValueV3, duration)
         : new TweenerCore<float>(this, () => 0, _ => { }, 0, duration, (a, b, e) => a);
-      tw.owner = this; tw.loops = loops; tw.loopType = loopType;
-      tween = tw.SetDelay(delay).SetEase(easeType).SetAutoKill(autoKill);
+      tw.owner = this;
+      tween = tw.SetAutoKill(false);
       if (!autoPlay) tween.Pause();
     }
 

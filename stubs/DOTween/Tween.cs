@@ -1,4 +1,4 @@
-// Stand-in for DOTween's Tween, Tweener and Sequence (DG.Tweening): timed interpolation with delay, loops, ease and callbacks.
+// Stand-in for DOTween's Tween, Tweener and Sequence (DG.Tweening): timed interpolation with delay, ease and callbacks.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -6,20 +6,16 @@ using UnityEngine;
 namespace DG.Tweening {
   public delegate void TweenCallback();
   public enum Ease { Linear, InSine, InQuad, OutQuad, OutCubic, InQuint, InOutElastic }
-  public enum LoopType { Restart, Yoyo }
 
   public abstract class Tween {
-    // pos: time played, loops included, delay excluded; started: positioned since the last rewind.
+    // pos: time played, delay excluded; started: positioned since the last rewind.
     internal float delay, delayLeft, duration, pos;
-    internal int loops = 1;
-    internal LoopType loopType;
     internal Ease ease = Ease.OutQuad;
     internal bool unscaled, autoKill = true, playing = true, backwards, killed, started;
     internal Sequence parent;
     internal object owner;
     internal TweenCallback onComplete;
 
-    internal float full => loops < 0 ? float.PositiveInfinity : duration * loops;
     internal abstract bool apply(float t, float prev);
 
     internal void update(float dt) {
@@ -27,23 +23,18 @@ namespace DG.Tweening {
       if (!backwards && delayLeft > 0) { delayLeft -= dt; if (delayLeft > 0) return; dt = -delayLeft; delayLeft = 0; }
       if (!goTo(backwards ? pos - dt : pos + dt)) { kill(); return; }
       if (backwards) { if (pos <= 0) playing = false; return; }
-      if (pos < full) return;
+      if (pos < duration) return;
       playing = false;
       onComplete?.Invoke();
-      if (autoKill && !playing && pos >= full) kill();
+      if (autoKill && !playing && pos >= duration) kill();
     }
 
     // Moves to time p; false when a target died (the tween is then dropped, as DOTween's safe mode does).
     internal bool goTo(float p) {
-      p = Math.Clamp(p, 0, full);
+      p = Math.Clamp(p, 0, duration);
       var prev = started ? pos : -1;
       started = true; pos = p;
-      if (duration <= 0) return apply(0, prev);
-      var loop = (int) (p / duration);
-      var t = p - loop * duration;
-      if (loops > 0 && loop >= loops) { loop = loops - 1; t = duration; }
-      if (loopType == LoopType.Yoyo && loop % 2 == 1) t = duration - t;
-      return apply(t, prev);
+      return apply(p, prev);
     }
 
     internal virtual void rewind() {
@@ -53,7 +44,7 @@ namespace DG.Tweening {
 
     internal void kill() { killed = true; playing = false; }
     internal bool free => parent == null && !killed;
-    internal void play(bool back) { if (free && (back ? pos > 0 : !started || pos < full)) { backwards = back; playing = true; } }
+    internal void play(bool back) { if (free && (back ? pos > 0 : !started || pos < duration)) { backwards = back; playing = true; } }
     internal void restart(bool includeDelay) { if (!free) return; rewind(); if (!includeDelay) delayLeft = 0; playing = true; }
     internal void goTo(float p, bool andPlay) { if (!free) return; delayLeft = 0; backwards = false; goTo(p); playing = andPlay; }
   }
@@ -114,23 +105,23 @@ namespace DG.Tweening {
       t.parent = this;
       items.Add((atPosition + t.delay, t));
       items.Sort((a, b) => a.at.CompareTo(b.at));
-      duration = Math.Max(duration, atPosition + t.delay + t.full);
+      duration = Math.Max(duration, atPosition + t.delay + t.duration);
       return this;
     }
 
     internal override bool apply(float t, float prev) {
       if (t >= prev) {
         foreach (var (at, c) in items.ToArray()) {
-          if (at > t || at + c.full < prev) continue;
+          if (at > t || at + c.duration < prev) continue;
           var was = c.pos;
           if (!c.goTo(t - at)) return false;
-          if (c.pos >= c.full && (was < c.full || prev < at)) c.onComplete?.Invoke();
+          if (c.pos >= c.duration && (was < c.duration || prev < at)) c.onComplete?.Invoke();
         }
         foreach (var (at, cb) in callbacks.ToArray()) if (prev < at && at <= t) cb();
       } else {
         for (var i = items.Count - 1; i >= 0; i--) {
           var (at, c) = items[i];
-          if (at <= prev && at + c.full >= t && c.started && !c.goTo(Math.Max(t - at, 0))) return false;
+          if (at <= prev && at + c.duration >= t && c.started && !c.goTo(Math.Max(t - at, 0))) return false;
         }
       }
       return true;

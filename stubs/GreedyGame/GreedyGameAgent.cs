@@ -3,9 +3,7 @@ using UnityEngine;
 
 namespace GreedyGame.Runtime {
   public interface IAgentListener {
-    void onAvailable(string campaignId);
     void onUnavailable();
-    void onError(string error);
   }
 
   public class GreedyGameAgent {

@@ -1,9 +1,8 @@
 // Stand-in for TypeSafe's value types (namespace TypeSafe) that its generated classes (SRLayers, SRScenes, SRSortingLayers) are made of.
 namespace TypeSafe {
   public sealed class Layer {
-    public readonly string name;
     public readonly int index;
-    public Layer(string name, int index) { this.name = name; this.index = index; }
+    public Layer(string name, int index) { this.index = index; }
     public int mask => 1 << index;
     public static explicit operator int(Layer l) => l.index;
   }

@@ -23,7 +23,6 @@ namespace Spine {
   public delegate void TrackEntryDelegate(TrackEntry trackEntry);
 
   public class TrackEntry {
-    internal string animation;
     internal bool loop;
     internal float time;
     public event TrackEntryDelegate Complete;
@@ -37,7 +36,7 @@ namespace Spine {
 
     public TrackEntry SetAnimation(int trackIndex, string animationName, bool loop) {
       while (tracks.Count <= trackIndex) tracks.Add(null);
-      return tracks[trackIndex] = new TrackEntry { animation = animationName, loop = loop };
+      return tracks[trackIndex] = new TrackEntry { loop = loop };
     }
 
     internal void update(float delta) {

@@ -7,14 +7,7 @@ public enum OperationMode { throttled, never }
 public static class AdMode { public const OperationMode no_ads = OperationMode.never; }
 
 public class AdTargetingData {
-  public readonly Option<Gender> gender;
-  public readonly Option<Age> age;
-  public readonly bool dataCollectionAllowed;
-  public AdTargetingData(Option<Gender> gender, Option<Age> age, bool dataCollectionAllowed) {
-    this.gender = gender;
-    this.age = age;
-    this.dataCollectionAllowed = dataCollectionAllowed;
-  }
+  public AdTargetingData(Option<Gender> gender, Option<Age> age, bool dataCollectionAllowed) {}
 }
 
 public class FallbackAdsCfg { public static readonly FallbackAdsCfg empty = new FallbackAdsCfg(); }
@@ -77,7 +70,6 @@ public class BeltarixApi : IBeltarixApi {
       this.errorInBetween = errorInBetween;
       this.adNetwork = adNetwork;
     }
-    public override string ToString() => $"AdCloseResult({reason}, {errorInBetween}, {adNetwork})";
   }
 
   public class OfferwallCoins { public int amount; }

@@ -7,10 +7,7 @@ public interface IFirebaseEvent {
   string eventName { get; }
   IDictionary<string, OneOf<string, long, double>> firebaseParams();
 }
-public interface IFlurryEvent {
-  string eventName { get; }
-  IDictionary<string, string> flurryParams();
-}
+public interface IFlurryEvent {}
 public interface IConvertableToGAEvent { GAEvent toGA(); }
 public interface IConvertableToGATimings { IEnumerable<GATiming> toGA(); }
 
@@ -42,22 +39,15 @@ public static class FirebaseParamExts {
 public class GAReferrer {}
 
 public class GAEvent {
-  public readonly string category, action, label;
   public GAEvent(
     string category, string action = null, string label = null, int? value = null,
     IDictionary<int, string> dimensions = null, IDictionary<int, float> metrics = null,
     Option<GAReferrer> referrer = default
-  ) {
-    this.category = category; this.action = action; this.label = label;
-  }
+  ) {}
 }
 
 public class GATiming {
-  public readonly string category, variable, label;
-  public readonly int millis;
-  public GATiming(string category, string variable, int millis, string label) {
-    this.category = category; this.variable = variable; this.millis = millis; this.label = label;
-  }
+  public GATiming(string category, string variable, int millis, string label) {}
 }
 
 // The analytics stack: writes each event, its name and params, to the log.
@@ -96,22 +86,16 @@ public static class LORVARELGameAnalytics {
   ) => new LORVARELAnalytics(Log.d);
 }
 
+// No data-monetization partner here.
 public static class LORVARELGameDataMonetization {
   public static void init(
     bool analyticsConsent, DateTime dateOfBirth, Option<Gender> gender, LORVARELAnalytics analytics,
     Option<string> androidAdvertisingIdClientInfo
-  ) {
-    if (Log.d.isDebug()) Log.d.debug($"[DataMonetization] no partner here; consent={analyticsConsent}");
-  }
+  ) {}
 }
 
 public class CurrentScreenInfo {
-  public readonly string screenName;
-  public readonly Option<string> context;
-  public CurrentScreenInfo(string screenName, Option<string> context) {
-    this.screenName = screenName;
-    this.context = context;
-  }
+  public CurrentScreenInfo(string screenName, Option<string> context) {}
 }
 
 public static class LORVARELSettings {

@@ -4,7 +4,7 @@ using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 
-public enum Gender { Female, Male }
+public enum Gender {}
 
 public readonly struct Age {
   public readonly int years;
@@ -63,18 +63,10 @@ public class GDPRConsent {
     this.needsGDPRConsent = needsGDPRConsent;
   }
 
-  static IRxRef<Option<bool>> _answer;
-  // The stored answer: None until the player answered.
-  internal static IRxRef<Option<bool>> answer => _answer ?? reload();
-  internal static IRxRef<Option<bool>> reload() {
-    var pref = PrefVal.player.integer("gdpr-consent", -1);
-    return _answer = RxRef.a(pref.value < 0 ? Option<bool>.None : (pref.value == 1).some());
-  }
-  static void store(bool yes) {
-    var pref = PrefVal.player.integer("gdpr-consent", -1);
-    pref.value = yes ? 1 : 0;
-    answer.value = yes.some();
-  }
+  static PrefVal<int> _answer;
+  // The stored answer: -1 until the player answered, then 1 (yes) or 0 (no). One value per boot, as GlobalConsent's.
+  internal static PrefVal<int> answer => _answer ?? (_answer = PrefVal.player.integer("gdpr-consent", -1));
+  internal static void reload() => _answer = null;
 
   // Shows the GDPR question on the binding; completes with the answer, stores it and hides the binding.
   public static Future<bool> startGDPRGate(GDPRConsentBinding binding, Option<LORVARELAnalytics> analytics) {
@@ -86,7 +78,7 @@ public class GDPRConsent {
       void answered(bool yes) {
         if (done) return;
         done = true;
-        store(yes);
+        answer.value = yes ? 1 : 0;
         foreach (var a in analytics)
           a.report(new FirebaseEvent("gdpr_consent", FirebaseEvent.createEmptyParams().addAnd("agreed", yes.ToString().firebaseParam())));
         binding.gameObject.SetActive(false);
@@ -116,7 +108,8 @@ namespace com.beltelor.LORVARELGame.user_consent {
       this.country = country;
       this.age = age;
       GlobalConsent.reload();
-      GDPRConsent.reload().subscribe(NeverDisposeDisposableTracker.instance, _ => refresh());
+      GDPRConsent.reload();
+      GDPRConsent.answer.subscribe(NeverDisposeDisposableTracker.instance, _ => refresh());
       GlobalConsent.dataCollectionAllowedGlobal.subscribe(NeverDisposeDisposableTracker.instance, _ => refresh());
     }
 
@@ -124,7 +117,7 @@ namespace com.beltelor.LORVARELGame.user_consent {
     bool olderThan(int years) => age.fold(true, a => a.years >= years);
 
     public Option<GDPRConsent> asGDPR => gdprApplies
-      ? new GDPRConsent(olderThan(16), olderThan(16) && GDPRConsent.answer.value.isNone).some()
+      ? new GDPRConsent(olderThan(16), olderThan(16) && GDPRConsent.answer.value < 0).some()
       : Option<GDPRConsent>.None;
     public Option<GlobalConsent> asGlobal => new GlobalConsent(olderThan(13)).some();
 
@@ -139,9 +132,6 @@ namespace com.beltelor.LORVARELGame.user_consent {
 
     void refresh() => allowed.value =
       GlobalConsent.dataCollectionAllowedGlobal.value && olderThan(13)
-      && (!gdprApplies || olderThan(16) && GDPRConsent.answer.value.exists(yes => yes));
-
-    public override string ToString() =>
-      $"DataCollectionConsent(country: {country}, age: {age}, gdpr: {gdprApplies}, allowed: {allowed.value})";
+      && (!gdprApplies || olderThan(16) && GDPRConsent.answer.value == 1);
   }
 }

@@ -6,9 +6,7 @@ using com.beltelor.LORVARELGame.Init;
 
 namespace com.beltelor.LORVARELGame.Configuration {
   // The remote game config; this is its default, used when nothing was fetched.
-  public class LORVARELConfig {
-    public override string ToString() => "LORVARELConfig(default)";
-  }
+  public class LORVARELConfig {}
 }
 
 namespace com.beltelor.LORVARELGame.Init {

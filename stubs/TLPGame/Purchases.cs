@@ -74,12 +74,8 @@ public class SweetPricingInitialized {}
 }
 
 public class UnvalidatedIAP {
-  public readonly string key;
   public readonly IAP iap;
-  public UnvalidatedIAP(string key, IAP iap) {
-    this.key = key;
-    this.iap = iap;
-  }
+  public UnvalidatedIAP(string key, IAP iap) { this.iap = iap; }
 }
 
 public class IAPState {
@@ -105,14 +101,8 @@ public interface ITLPIAB : IAPStateProvider {
 
 public class TLPIAB : ITLPIAB, ITLPSupportedIAB {
   public class IOSInitData { public static readonly IOSInitData instance = new IOSInitData(); }
-  public class AndroidInitData {
-    public readonly string publicKey;
-    public AndroidInitData(string publicKey) { this.publicKey = publicKey; }
-  }
-  public class InitData {
-    public readonly Either<IOSInitData, AndroidInitData> platform;
-    public InitData(Either<IOSInitData, AndroidInitData> platform) { this.platform = platform; }
-  }
+  public class AndroidInitData { public AndroidInitData(string publicKey) {} }
+  public class InitData { public InitData(Either<IOSInitData, AndroidInitData> platform) {} }
 
   public class Purchase {
     public readonly IAP iap;
@@ -130,12 +120,10 @@ public class TLPIAB : ITLPIAB, ITLPSupportedIAB {
   public static bool testCompletePurchases;
 
   readonly Dictionary<IAP, IAPState> states = new Dictionary<IAP, IAPState>();
-  readonly LORVARELAnalytics analytics;
   public IAP.Store store { get; }
   public Future<Option<ITLPSupportedIAB>> billingSupported { get; }
 
-  TLPIAB(LORVARELAnalytics analytics, IAP.Store store) {
-    this.analytics = analytics;
+  TLPIAB(IAP.Store store) {
     this.store = store;
     billingSupported = Future.successful(((ITLPSupportedIAB) this).some());
   }
@@ -144,7 +132,7 @@ public class TLPIAB : ITLPIAB, ITLPSupportedIAB {
     LORVARELAnalytics analytics, Option<InitData> initData, ImmutableArray<IAP> iapsInSalesOrder,
     Option<SweetPricingInitialized> sweetPricing, IAP.Store store
   ) {
-    var iab = new TLPIAB(analytics, store);
+    var iab = new TLPIAB(store);
     foreach (var iap in iapsInSalesOrder) if (iap != null) iab.getState(iap);
     return iab;
   }

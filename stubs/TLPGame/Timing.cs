@@ -1,4 +1,4 @@
-// Stand-in for the maker's timing, stage reporting and local notifications: scopes are timed with a stopwatch, stages call back, notifications are recorded (there is no OS to post them).
+// Stand-in for the maker's timing, stage reporting and local notifications: scopes are timed with a stopwatch, stages call back, notifications are logged (there is no OS to post them).
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -67,14 +67,10 @@ namespace com.beltelor.LORVARELGame.LocalNotifications {
   }
 }
 
-// Records the scheduled notifications; instance is the one made by the latest boot.
+// Logs each notification scheduled.
 public class LocalNotifications : ILocalNotifications {
-  public static LocalNotifications instance { get; private set; }
-  public readonly List<Tpl<Duration, NotificationBasicParams>> scheduled = new List<Tpl<Duration, NotificationBasicParams>>();
-  public static ILocalNotifications createInstance() => instance = new LocalNotifications();
-  public void schedule(Duration fireIn, NotificationBasicParams notification) {
-    scheduled.Add(F.t(fireIn, notification));
+  public static ILocalNotifications createInstance() => new LocalNotifications();
+  public void schedule(Duration fireIn, NotificationBasicParams notification) =>
     Log.d.info($"[{nameof(LocalNotifications)}] scheduled in {fireIn}: {notification}");
-  }
-  public void cancelAll() => scheduled.Clear();
+  public void cancelAll() {}
 }

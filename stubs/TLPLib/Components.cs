@@ -173,15 +173,13 @@ public class UIRotation : MonoBehaviour, IMB_Update {
 public class GradientSimple : MonoBehaviour { }
 
 public readonly struct ScreenPosition {
-  public readonly Vector2 value;
-  public ScreenPosition(Vector2 value) { this.value = value; }
+  public ScreenPosition(Vector2 value) {}
 }
 
 public readonly struct SceneName {
   public readonly string name;
   public SceneName(string name) { this.name = name; }
   public static implicit operator string(SceneName s) => s.name;
-  public override string ToString() => name;
 }
 
 // A scene chosen in the editor, by name.

@@ -53,8 +53,6 @@ public class Future<A> : Promise<A> {
     });
 
   public IRxVal<Option<A>> toRxVal() => new RxVal<Option<A>>(value, set => onComplete(a => set(a.some())));
-
-  public override string ToString() => $"Future({value})";
 }
 
 public static class Future {

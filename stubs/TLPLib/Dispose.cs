@@ -43,9 +43,8 @@ public class NeverDisposeDisposableTracker : IDisposableTracker {
 }
 
 namespace com.tinylabproductions.TLPLib.dispose {
-  public class NoOpDisposableTracker : IDisposableTracker {
-    public static readonly NoOpDisposableTracker instance = new NoOpDisposableTracker();
-    public void track(IDisposable a, string name = null) { }
+  public class NoOpDisposableTracker : NeverDisposeDisposableTracker {
+    public static new readonly NoOpDisposableTracker instance = new NoOpDisposableTracker();
   }
 }
 public class NoOpDisposableTracker : com.tinylabproductions.TLPLib.dispose.NoOpDisposableTracker {}

@@ -23,12 +23,8 @@ public static class TplExts {
   public static void ua<A, B>(this Tpl<A, B> t, Act<A, B> f) => f(t._1, t._2);
 }
 
-public readonly struct Unit : IEquatable<Unit> {
+public readonly struct Unit {
   public static readonly Unit instance = new Unit();
-  public bool Equals(Unit other) => true;
-  public override bool Equals(object o) => o is Unit;
-  public override int GetHashCode() => 0;
-  public override string ToString() => "()";
 }
 
 public readonly struct Option<A> : IEquatable<Option<A>>, IEnumerable<A> {
@@ -99,7 +95,6 @@ public readonly struct These<A, B> {
   public These(A a, B b) { thisValue = new Option<A>(a); thatValue = new Option<B>(b); }
   These(Option<A> a, Option<B> b) { thisValue = a; thatValue = b; }
   public static These<A, B> thiz(A a) => new These<A, B>(new Option<A>(a), Option<B>.None);
-  public override string ToString() => $"These({thisValue}, {thatValue})";
 }
 
 public readonly struct TheseBuilder<A> {
@@ -128,7 +123,6 @@ public readonly struct Try<A> {
   public Try(Exception e) { _value = default; _exception = e; }
   public Option<A> value => _exception == null ? new Option<A>(_value) : Option<A>.None;
   public Option<Exception> exception => _exception == null ? Option<Exception>.None : new Option<Exception>(_exception);
-  public override string ToString() => _exception == null ? $"Success({_value})" : $"Error({_exception.Message})";
 }
 
 public class LazyVal<A> {
@@ -141,7 +135,7 @@ public class LazyVal<A> {
 namespace com.tinylabproductions.TLPLib.Functional {
   public class F {
     public static readonly Unit unit = Unit.instance;
-    public static readonly IDisposable emptyDisposable = new Subscription(() => { });
+    public static readonly IDisposable emptyDisposable = Subscription.empty;
     public static Option<A> some<A>(A a) => new Option<A>(a);
     public static Option<A> none<A>() => Option<A>.None;
     // A destroyed engine object counts as absent, like the engine's `== null`.

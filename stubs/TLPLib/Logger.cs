@@ -17,14 +17,12 @@ public static class Log {
   public static ILog @default => d;
 
   class UnityLog : ILog {
-    // 0 debug, 1 info, 2 warn, 3 error.
-    const int level = 1;
-    public bool isDebug() => level <= 0;
-    public bool isInfo() => level <= 1;
-    public bool isWarn() => level <= 2;
-    public void debug(object msg, Object context = null) { if (isDebug()) Debug.Log($"[DEBUG] {msg}", context); }
-    public void info(object msg, Object context = null) { if (isInfo()) Debug.Log($"[INFO] {msg}", context); }
-    public void warn(object msg, Object context = null) { if (isWarn()) Debug.LogWarning($"[WARN] {msg}", context); }
+    public bool isDebug() => false;
+    public bool isInfo() => true;
+    public bool isWarn() => true;
+    public void debug(object msg, Object context = null) { }
+    public void info(object msg, Object context = null) => Debug.Log($"[INFO] {msg}", context);
+    public void warn(object msg, Object context = null) => Debug.LogWarning($"[WARN] {msg}", context);
     public void error(object msg, Object context = null) => Debug.LogError($"[ERROR] {msg}", context);
     public void error(object msg, System.Exception e) => Debug.LogError($"[ERROR] {msg}: {e}");
   }

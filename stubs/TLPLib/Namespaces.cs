@@ -1,5 +1,4 @@
 // Stand-in for the maker's general library: its namespaces that hold no type here (every type is global), so the first commit's using lines compile.
-namespace TLPLib {}
 namespace TLPLib.Extensions {}
 namespace com.beltelor.CalroRa.Components.Interfaces {}
 namespace com.beltelor.CalroRa.Data {}
@@ -7,16 +6,13 @@ namespace com.beltelor.CalroRa.Extensions {}
 namespace com.beltelor.CalroRa.Logger {}
 namespace com.beltelor.CalroRa.Reactive {}
 namespace com.beltelor.CalroRa.dispose {}
-namespace com.beltelor.LORVARELLib.Android {}
 namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics {}
-namespace com.beltelor.LORVARELLib.Components {}
 namespace com.beltelor.LORVARELLib.Components.DebugConsole {}
 namespace com.beltelor.LORVARELLib.Components.Interfaces {}
 namespace com.beltelor.LORVARELLib.Components.dispose {}
 namespace com.beltelor.LORVARELLib.Components.ui {}
 namespace com.beltelor.LORVARELLib.Concurrent {}
 namespace com.beltelor.LORVARELLib.Configuration {}
-namespace com.beltelor.LORVARELLib.Data {}
 namespace com.beltelor.LORVARELLib.Data.animations {}
 namespace com.beltelor.LORVARELLib.Data.scenes {}
 namespace com.beltelor.LORVARELLib.Data.typeclasses {}
@@ -24,11 +20,9 @@ namespace com.beltelor.LORVARELLib.Functional {}
 namespace com.beltelor.LORVARELLib.Logger {}
 namespace com.beltelor.LORVARELLib.Reactive {}
 namespace com.beltelor.LORVARELLib.Types {}
-namespace com.beltelor.LORVARELLib.Unity {}
 namespace com.beltelor.LORVARELLib.Unity.Dialogs {}
 namespace com.beltelor.LORVARELLib.Utilities {}
 namespace com.beltelor.LORVARELLib.dispose {}
-namespace com.beltelor.TLPLib.Components {}
 namespace com.beltelor.TLPLib.Components.DebugConsole {}
 namespace com.beltelor.TLPLib.Components.Forwarders {}
 namespace com.beltelor.TLPLib.Components.Interfaces {}

@@ -85,8 +85,6 @@ public class RxVal<A> : Observable<A>, IRxVal<A> {
     if (sub.isSubscribed) onEvent(current);
     return sub;
   }
-
-  public override string ToString() => $"RxVal({current})";
 }
 
 public static class RxVal {
@@ -96,7 +94,6 @@ public static class RxVal {
 public class RxRef<A> : RxVal<A>, IRxRef<A> {
   public RxRef(A initial = default) : base(initial) { }
   public new virtual A value { get => current; set => set(value); }
-  public override string ToString() => $"RxRef({current})";
 }
 
 public static class RxRef {

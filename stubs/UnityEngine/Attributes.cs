@@ -1,38 +1,32 @@
-// Stand-in for UnityEngine's attributes (serialization, inspector, components) and small namespaces: Serialization, Scripting, Assertions, Networking, SocialPlatforms.
+// Stand-in for UnityEngine's attributes (serialization, inspector, components) and the Serialization and Networking namespaces.
 using System;
 using System.IO;
 
 namespace UnityEngine {
   [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-  public sealed class HeaderAttribute : Attribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
-  public sealed class TooltipAttribute : Attribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+  public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+  public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
   [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
   [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
   [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } }
   [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
   public sealed class RequireComponent : Attribute {
-    public Type m_Type0, m_Type1, m_Type2;
+    public Type m_Type0;
     public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-    public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-    public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
   }
 }
 
 namespace UnityEngine.Serialization {
   [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
   public sealed class FormerlySerializedAsAttribute : Attribute {
-    public string oldName { get; }
-    public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+    public FormerlySerializedAsAttribute(string oldName) { }
   }
 }
 
 namespace UnityEngine.Networking {
   public class NetworkWriter {
-    readonly MemoryStream ms = new MemoryStream();
-    readonly BinaryWriter w;
-    public NetworkWriter() { w = new BinaryWriter(ms); }
+    readonly BinaryWriter w = new BinaryWriter(new MemoryStream());
     public void Write(uint value) => w.Write(value);
-    public byte[] ToArray() { w.Flush(); return ms.ToArray(); }
   }
   public class NetworkReader {
     readonly BinaryReader r;

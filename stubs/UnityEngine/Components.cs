@@ -10,7 +10,6 @@ namespace UnityEngine {
   }
   public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
   public sealed class Texture2D : Texture {
-    Texture2D() { }
     public Texture2D(int width, int height) { this.width = width; this.height = height; }
     static Texture2D white;
     public static Texture2D whiteTexture => white ? white : white = new Texture2D(4, 4) { name = "UnityWhite" };
@@ -38,21 +37,17 @@ namespace UnityEngine {
     public Vector2 mainTextureScale { get => props.TryGetValue("_MainTex_ST_s", out var v) ? (Vector2) v : Vector2.one; set => props["_MainTex_ST_s"] = value; }
     public void SetInt(string name, int value) => props[name] = value;
   }
+  // property blocks are drawing only
   public sealed class MaterialPropertyBlock {
-    internal readonly Dictionary<string, object> props = new Dictionary<string, object>();
-    public void SetTexture(string name, Texture value) => props[name] = value;
-    public void Clear() => props.Clear();
+    public void SetTexture(string name, Texture value) { }
+    public void Clear() { }
   }
   public sealed class Mesh : Object {
     public Vector3[] vertices { get; set; } = new Vector3[0];
     public Vector2[] uv { get; set; } = new Vector2[0];
     public Color32[] colors32 { get; set; } = new Color32[0];
     public int[] triangles { get; set; } = new int[0];
-    public Bounds bounds { get; set; }
-    public void RecalculateBounds() {
-      if (vertices.Length == 0) { bounds = default; return; }
-      var b = new Bounds(vertices[0], Vector3.zero); foreach (var v in vertices) b.Encapsulate(v); bounds = b;
-    }
+    public void RecalculateBounds() { }
   }
 
   public class Renderer : Component {
@@ -60,35 +55,24 @@ namespace UnityEngine {
     public bool enabled { get => m_rendererEnabled; set => m_rendererEnabled = value; }
     public Material[] sharedMaterials { get; set; } = new Material[1];
     public Material sharedMaterial { get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null; set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; } }
-    public Material material { get => sharedMaterial; set => sharedMaterial = value; }
     public string sortingLayerName { get; set; } = "Default";
     public int sortingOrder { get; set; }
-    public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-    [NonSerialized] MaterialPropertyBlock block;
-    public void SetPropertyBlock(MaterialPropertyBlock properties) => block = properties;
+    public void SetPropertyBlock(MaterialPropertyBlock properties) { }
   }
   public sealed class SpriteRenderer : Renderer {
     public Sprite sprite { get; set; }
     public Color color { get; set; } = Color.white;
-    public override Bounds bounds {
-      get {
-        if (!sprite) return new Bounds(transform.position, Vector3.zero);
-        var s = sprite.bounds.size; var l = transform.lossyScale;
-        return new Bounds(transform.position, new Vector3(Mathf.Abs(s.x * l.x), Mathf.Abs(s.y * l.y), 0));
-      }
-    }
   }
   public sealed class MeshRenderer : Renderer { }
   public sealed class MeshFilter : Component {
     public Mesh sharedMesh { get; set; }
-    public Mesh mesh { get => sharedMesh ? sharedMesh : sharedMesh = new Mesh(); set => sharedMesh = value; }
+    public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
   }
   public sealed class TrailRenderer : Renderer {
     public float startWidth { get; set; } = 1f;
     public float endWidth { get; set; } = 1f;
   }
   public sealed class TextMesh : Component {
-    public string text { get; set; } = "";
     public Color color { get; set; } = Color.white;
   }
 
@@ -105,11 +89,10 @@ namespace UnityEngine {
   }
 
   public sealed class ParticleSystem : Component {
-    bool m_playing, m_emitting = true;
+    bool m_emitting = true;
     float m_rate = 10f;
-    public bool isPlaying => m_playing;
-    public void Play() { foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) p.m_playing = true; }
-    public void Stop() { foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) p.m_playing = false; }
+    // particles are drawing only
+    public void Play() { }
     public void Clear() { }
     public EmissionModule emission => new EmissionModule(this);
     public struct EmissionModule {
@@ -125,9 +108,8 @@ namespace UnityEngine {
   }
 
   public sealed class Animator : Behaviour {
-    [NonSerialized] readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-    public void SetFloat(string name, float value) => floats[name] = value;
-    public float GetFloat(string name) => floats.TryGetValue(name, out var v) ? v : 0f;
+    // animation is drawing only
+    public void SetFloat(string name, float value) { }
   }
 
   public sealed class AudioClip : Object {
@@ -151,16 +133,15 @@ namespace UnityEngine {
 
   [Serializable]
   public struct Keyframe {
-    public float time, value, inTangent, outTangent;
-    public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = outTangent = 0; }
-    public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+    public float time, value;
+    public Keyframe(float time, float value) { this.time = time; this.value = value; }
   }
   [Serializable]
   public class AnimationCurve {
     public Keyframe[] keys = new Keyframe[0];
     public AnimationCurve() { }
     public AnimationCurve(params Keyframe[] keys) { this.keys = (Keyframe[]) keys.Clone(); Array.Sort(this.keys, (a, b) => a.time.CompareTo(b.time)); }
-    // Hermite between the keys around time, with their tangents; clamped outside them
+    // Hermite between the keys around time, with flat tangents (as Keyframe(time, value) has); clamped outside them
     public float Evaluate(float time) {
       if (keys.Length == 0) return 0f;
       if (time <= keys[0].time) return keys[0].value;
@@ -170,16 +151,14 @@ namespace UnityEngine {
       Keyframe k0 = keys[i - 1], k1 = keys[i];
       var dt = k1.time - k0.time;
       if (dt <= 0f) return k1.value;
-      if (float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
       float s = (time - k0.time) / dt, s2 = s * s, s3 = s2 * s;
-      return (2 * s3 - 3 * s2 + 1) * k0.value + (s3 - 2 * s2 + s) * dt * k0.outTangent + (-2 * s3 + 3 * s2) * k1.value + (s3 - s2) * dt * k1.inTangent;
+      return (2 * s3 - 3 * s2 + 1) * k0.value + (-2 * s3 + 3 * s2) * k1.value;
     }
   }
 
   [Serializable]
   public struct LayerMask {
     int m_Mask;
-    public int value { get => m_Mask; set => m_Mask = value; }
     public static implicit operator int(LayerMask mask) => mask.m_Mask;
     public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
   }

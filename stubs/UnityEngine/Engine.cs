@@ -8,7 +8,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
-  public static partial class Engine {
+  public static class Engine {
     internal static readonly List<GameObject> objects = new List<GameObject>();
     internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
     static readonly List<MonoBehaviour> pendingStarts = new List<MonoBehaviour>();
@@ -16,8 +16,6 @@ namespace UnityEngine {
     static readonly List<Coroutine> routines = new List<Coroutine>();
     // > 0 while a scene is being built: Awake/OnEnable wait until the builder is done, as a scene's objects are deserialised first.
     internal static int building;
-    // Seam for the 2D physics simulation (Physics2DSim.cs): called once per fixed step, after FixedUpdate.
-    internal static Action physicsStep;
 
     internal sealed class Msgs {
       public MethodInfo Awake, OnEnable, Start, Update, FixedUpdate, LateUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationFocus;
@@ -56,13 +54,11 @@ namespace UnityEngine {
 
     // --- components and activation
     internal static Component addComponent(GameObject go, Type type) {
-      if (go.m_destroyed) throw new MissingReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.");
       if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract) { Debug.LogError("AddComponent asking for invalid type " + type); return null; }
       if (type == typeof(Transform)) return go.m_tr;
       if (type == typeof(RectTransform)) return makeRect(go);
       foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-        foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-          if (rt != null && go.GetComponent(rt) == null) addComponent(go, rt);
+        if (go.GetComponent(rc.m_Type0) == null) addComponent(go, rc.m_Type0);
       var c = (Component) createRaw(type);
       c.m_go = go;
       go.m_comps.Add(c);
@@ -118,16 +114,13 @@ namespace UnityEngine {
       if (building > 0) return;
       foreach (var go in objects.ToArray()) if (!go.m_destroyed && go.m_tr.m_parent == null && go.activeInHierarchy) activate(go);
     }
-    internal static void sendMessage(GameObject go, string name, object value, SendMessageOptions opts) {
-      var found = false;
+    // SendMessage without a receiver required: the message with the value, or else without it.
+    internal static void sendMessage(GameObject go, string name, object value) {
       foreach (var c in go.m_comps.ToArray())
         if (c is MonoBehaviour b && !b.m_destroyed) {
           var m = findMethod(b.GetType(), name, 1, typeof(MonoBehaviour));
-          if (m != null) { found = true; call(b, m, value); continue; }
-          m = findMethod(b.GetType(), name, 0, typeof(MonoBehaviour));
-          if (m != null) { found = true; call(b, m); }
+          if (m != null) call(b, m, value); else call(b, findMethod(b.GetType(), name, 0, typeof(MonoBehaviour)));
         }
-      if (!found && opts == SendMessageOptions.RequireReceiver) Debug.LogError($"SendMessage {name} has no receiver!");
     }
 
     // --- destroy
@@ -182,7 +175,7 @@ namespace UnityEngine {
         try {
           runStarts();
           foreach (var b in behaviours.ToArray()) if (b.m_started && b.m_enableCalled && !b.m_destroyed && b.m_msgs.FixedUpdate != null) call(b, b.m_msgs.FixedUpdate);
-          if (physicsStep != null) try { physicsStep(); } catch (Exception e) { Debug.LogException(e); }
+          Physics2DSim.step();
           resume(Wait.Fixed);
         } finally { Time.inFixed = false; }
       }
@@ -190,7 +183,6 @@ namespace UnityEngine {
       foreach (var b in behaviours.ToArray()) if (b.m_started && b.m_enableCalled && !b.m_destroyed && b.m_msgs.Update != null) call(b, b.m_msgs.Update);
       resume(Wait.Frame);
       foreach (var b in behaviours.ToArray()) if (b.m_started && b.m_enableCalled && !b.m_destroyed && b.m_msgs.LateUpdate != null) call(b, b.m_msgs.LateUpdate);
-      resume(Wait.EndOfFrame);
       processDestroys(false);
     }
     static void runStarts() {
@@ -216,12 +208,11 @@ namespace UnityEngine {
       Application.openedUrls.Clear();
       EventSystem.m_current = null;
       Physics2D.gravity = new Vector2(0f, -9.81f);
-      Physics2D.ignored.Clear(); Physics2D.ignoredLayers.Clear();
     }
 
     public static void click(GameObject go) {
       if (!go || !go.activeInHierarchy) return;
-      var ev = new PointerEventData(EventSystem.current) { pointerPress = go, clickCount = 1 };
+      var ev = new PointerEventData(EventSystem.current) { pointerPress = go };
       ExecuteEvents.ExecuteHierarchy<IPointerDownHandler>(go, ev, (h, e) => h.OnPointerDown((PointerEventData) e));
       ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(go, ev, (h, e) => h.OnPointerUp((PointerEventData) e));
       ExecuteEvents.ExecuteHierarchy<IPointerClickHandler>(go, ev, (h, e) => h.OnPointerClick((PointerEventData) e));
@@ -236,23 +227,20 @@ namespace UnityEngine {
     }
 
     // --- coroutines
-    internal enum Wait { None, Frame, Time, Fixed, EndOfFrame, Routine, Async }
+    internal enum Wait { None, Frame, Time, Fixed, Routine, Async }
     internal static Coroutine startCoroutine(MonoBehaviour owner, IEnumerator e) {
       if (e == null) throw new NullReferenceException("routine is null");
       if (owner.m_destroyed || !owner.m_go.activeInHierarchy) {
         Debug.LogError($"Coroutine couldn't be started because the the game object '{owner.name}' is inactive!");
         return null;
       }
-      var c = new Coroutine { owner = owner, root = e };
+      var c = new Coroutine { owner = owner };
       c.stack.Push(e);
       routines.Add(c);
       advance(c);
       return c;
     }
     internal static void stopCoroutine(MonoBehaviour owner, Coroutine c) { if (c != null && c.owner == owner) finish(c); }
-    internal static void stopCoroutine(MonoBehaviour owner, IEnumerator e) {
-      foreach (var c in routines.ToArray()) if (c.owner == owner && c.root == e) finish(c);
-    }
     internal static void stopAllCoroutines(MonoBehaviour owner) {
       foreach (var c in routines.ToArray()) if (c.owner == owner) finish(c);
     }
@@ -268,7 +256,6 @@ namespace UnityEngine {
         switch (top.Current) {
           case WaitForSeconds w: c.wait = Wait.Time; c.until = Time.m_time + w.m_Seconds; return;
           case WaitForFixedUpdate _: c.wait = Wait.Fixed; return;
-          case WaitForEndOfFrame _: c.wait = Wait.EndOfFrame; return;
           case Coroutine o: c.wait = o.done ? Wait.Frame : Wait.Routine; c.waitOn = o; c.frame = Time.frameCount; return;
           case AsyncOperation op: c.wait = op.isDone ? Wait.Frame : Wait.Async; c.waitOn = op; c.frame = Time.frameCount; return;
           case IEnumerator e: c.stack.Push(e); continue;
@@ -290,9 +277,10 @@ namespace UnityEngine {
     }
 
     // --- finding
-    internal static IEnumerable<Object> findObjects(Type type, bool includeInactive) {
+    // active ones only
+    internal static IEnumerable<Object> findObjects(Type type) {
       foreach (var go in objects.ToArray())
-        if (!go.m_destroyed && (includeInactive || go.activeInHierarchy)) {
+        if (!go.m_destroyed && go.activeInHierarchy) {
           if (type.IsInstanceOfType(go)) yield return go;
           foreach (var c in go.m_comps.ToArray()) if (!c.m_destroyed && type.IsInstanceOfType(c)) yield return c;
         }
@@ -417,15 +405,11 @@ namespace UnityEngine {
     }
   }
 
-  public class MissingReferenceException : Exception { public MissingReferenceException(string message) : base(message) { } }
-
   public class YieldInstruction { }
   public sealed class WaitForSeconds : YieldInstruction { internal float m_Seconds; public WaitForSeconds(float seconds) { m_Seconds = seconds; } }
   public sealed class WaitForFixedUpdate : YieldInstruction { }
-  public sealed class WaitForEndOfFrame : YieldInstruction { }
   public sealed class Coroutine : YieldInstruction {
     internal MonoBehaviour owner;
-    internal IEnumerator root;
     internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
     internal bool done;
     internal Engine.Wait wait;
@@ -434,22 +418,9 @@ namespace UnityEngine {
     internal object waitOn;
     internal Coroutine() { }
   }
-  public abstract class CustomYieldInstruction : IEnumerator {
-    public abstract bool keepWaiting { get; }
-    public object Current => null;
-    public bool MoveNext() => keepWaiting;
-    public virtual void Reset() { }
-  }
-  public class WaitForSecondsRealtime : CustomYieldInstruction {
-    readonly float until;
-    public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-    public override bool keepWaiting => Time.realtimeSinceStartup < until;
-  }
   public class AsyncOperation : YieldInstruction {
     public bool isDone { get; internal set; }
     public float progress { get; internal set; }
-    public int priority { get; set; }
-    public bool allowSceneActivation { get; set; } = true;
     public event Action<AsyncOperation> completed;
     internal Action onDone;
     internal bool immediate;

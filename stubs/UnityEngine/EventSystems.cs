@@ -5,14 +5,10 @@ using System.Collections.Generic;
 namespace UnityEngine.EventSystems {
   [RequireComponent(typeof(RectTransform))]
   public abstract class UIBehaviour : MonoBehaviour {
-    protected virtual void Awake() { }
     protected virtual void OnEnable() { }
-    protected virtual void Start() { }
     protected virtual void OnDisable() { }
-    protected virtual void OnDestroy() { }
     protected virtual void OnRectTransformDimensionsChange() { }
     internal void dimensionsChanged() => OnRectTransformDimensionsChange();
-    public virtual bool IsActive() => isActiveAndEnabled;
   }
 
   public interface IEventSystemHandler { }
@@ -20,16 +16,10 @@ namespace UnityEngine.EventSystems {
   public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
   public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 
-  public class BaseEventData {
-    public BaseEventData(EventSystem eventSystem) { }
-  }
+  public class BaseEventData { }
   public class PointerEventData : BaseEventData {
-    public enum InputButton { Left, Right, Middle }
-    public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+    public PointerEventData(EventSystem eventSystem) { }
     public GameObject pointerPress { get; set; }
-    public Vector2 position { get; set; }
-    public int clickCount { get; set; }
-    public InputButton button { get; set; }
   }
 
   public class EventSystem : UIBehaviour {

@@ -8,14 +8,12 @@ namespace UnityEngine {
     public static int Abs(int i) => Math.Abs(i);
     public static float Sin(float f) => (float) Math.Sin(f);
     public static float Cos(float f) => (float) Math.Cos(f);
-    public static float Atan(float f) => (float) Math.Atan(f);
     public static float Atan2(float y, float x) => (float) Math.Atan2(y, x);
     public static float Asin(float f) => (float) Math.Asin(f);
     public static float Acos(float f) => (float) Math.Acos(f);
     public static float Sqrt(float f) => (float) Math.Sqrt(f);
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Floor(float f) => (float) Math.Floor(f);
-    public static float Round(float f) => (float) Math.Round(f);
     public static int FloorToInt(float f) => (int) Math.Floor(f);
     public static int CeilToInt(float f) => (int) Math.Ceiling(f);
     public static int RoundToInt(float f) => (int) Math.Round(f);
@@ -52,13 +50,10 @@ namespace UnityEngine {
     public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
     public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) { t = Mathf.Clamp01(t); return new Vector2(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t); }
-    public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
     public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
     public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
-    public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
     public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
     public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
     public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
@@ -84,8 +79,6 @@ namespace UnityEngine {
     public float magnitude => Mathf.Sqrt(x * x + y * y + z * z);
     public float sqrMagnitude => x * x + y * y + z * z;
     public Vector3 normalized { get { var m = magnitude; return m > 1E-05f ? this / m : zero; } }
-    public void Normalize() => this = normalized;
-    public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
     public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
@@ -186,18 +179,11 @@ namespace UnityEngine {
   public struct Color : IEquatable<Color> {
     public float r, g, b, a;
     public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    public Color(float r, float g, float b) : this(r, g, b, 1f) { }
     public static Color white => new Color(1, 1, 1, 1);
     public static Color black => new Color(0, 0, 0, 1);
     public static Color red => new Color(1, 0, 0, 1);
     public static Color green => new Color(0, 1, 0, 1);
-    public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-    public static Color clear => new Color(0, 0, 0, 0);
     public static Color Lerp(Color a, Color b, float t) { t = Mathf.Clamp01(t); return new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t); }
-    public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-    public static Color operator *(Color a, float f) => new Color(a.r * f, a.g * f, a.b * f, a.a * f);
-    public static bool operator ==(Color a, Color b) => a.Equals(b);
-    public static bool operator !=(Color a, Color b) => !a.Equals(b);
     public bool Equals(Color o) => r == o.r && g == o.g && b == o.b && a == o.a;
     public override bool Equals(object o) => o is Color c && Equals(c);
     public override int GetHashCode() => HashCode.Combine(r, g, b, a);
@@ -205,68 +191,34 @@ namespace UnityEngine {
   }
 
   [Serializable]
-  public struct Color32 : IEquatable<Color32> {
+  public struct Color32 {
     public byte r, g, b, a;
     public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-    static byte by(float f) => (byte) Mathf.Round(Mathf.Clamp01(f) * 255f);
-    public static implicit operator Color32(Color c) => new Color32(by(c.r), by(c.g), by(c.b), by(c.a));
-    public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-    public bool Equals(Color32 o) => r == o.r && g == o.g && b == o.b && a == o.a;
-    public override bool Equals(object o) => o is Color32 c && Equals(c);
-    public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-    public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
   }
 
   [Serializable]
-  public struct Rect : IEquatable<Rect> {
+  public struct Rect {
     public float x, y, width, height;
     public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
     public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-    public Vector2 position { get => new Vector2(x, y); set { x = value.x; y = value.y; } }
-    public Vector2 size { get => new Vector2(width, height); set { width = value.x; height = value.y; } }
-    public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-    public Vector2 min => new Vector2(xMin, yMin);
-    public Vector2 max => new Vector2(xMax, yMax);
-    public float xMin => Mathf.Min(x, x + width);
-    public float xMax => Mathf.Max(x, x + width);
-    public float yMin => Mathf.Min(y, y + height);
-    public float yMax => Mathf.Max(y, y + height);
-    public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-    public bool Contains(Vector3 p) => Contains((Vector2) p);
-    public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-    public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
-    public bool Equals(Rect o) => x == o.x && y == o.y && width == o.width && height == o.height;
-    public override bool Equals(object o) => o is Rect r && Equals(r);
-    public override int GetHashCode() => HashCode.Combine(x, y, width, height);
-    public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
+    public Vector2 size => new Vector2(width, height);
   }
 
   [Serializable]
-  public struct Bounds : IEquatable<Bounds> {
+  public struct Bounds {
     Vector3 m_Center, m_Extents;
     public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
     public Vector3 center { get => m_Center; set => m_Center = value; }
-    public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-    public Vector3 extents { get => m_Extents; set => m_Extents = value; }
-    public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
-    public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
+    public Vector3 extents => m_Extents;
+    public Vector3 min => m_Center - m_Extents;
+    public Vector3 max => m_Center + m_Extents;
     public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
     public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
     public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
-    public bool Contains(Vector3 p) { var a = min; var b = max; return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z; }
-    public bool Intersects(Bounds o) { Vector3 a = min, b = max, c = o.min, d = o.max; return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z; }
-    public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-    public static bool operator ==(Bounds a, Bounds b) => a.Equals(b);
-    public static bool operator !=(Bounds a, Bounds b) => !a.Equals(b);
-    public bool Equals(Bounds o) => m_Center.Equals(o.m_Center) && m_Extents.Equals(o.m_Extents);
-    public override bool Equals(object o) => o is Bounds b && Equals(b);
-    public override int GetHashCode() => HashCode.Combine(m_Center, m_Extents);
-    public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
   }
 
   public static class Random {
-    static System.Random rng = new System.Random();
-    public static void InitState(int seed) => rng = new System.Random(seed);
+    static readonly System.Random rng = new System.Random();
     public static float value => (float) rng.NextDouble();
     public static float Range(float min, float max) => min + (float) rng.NextDouble() * (max - min);
     public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);

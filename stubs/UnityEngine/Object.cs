@@ -6,7 +6,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
   [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, NotEditable = 8 }
-  public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
   public class Object {
     static int nextId;
@@ -46,16 +45,14 @@ namespace UnityEngine {
     public static Object Instantiate(Object original, Transform parent) => Engine.instantiate(original, parent, false, null, null);
     public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Engine.instantiate(original, parent, instantiateInWorldSpace, null, null);
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Engine.instantiate(original, null, true, position, rotation);
-    public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Engine.instantiate(original, parent, true, position, rotation);
     public static T Instantiate<T>(T original) where T : Object => (T) Instantiate((Object) original);
     public static T Instantiate<T>(T original, Transform parent) where T : Object => (T) Instantiate((Object) original, parent);
     public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T) Instantiate((Object) original, parent, worldPositionStays);
     public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T) Instantiate((Object) original, position, rotation);
-    public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T) Instantiate((Object) original, position, rotation, parent);
 
     public static T FindObjectOfType<T>() where T : Object => (T) FindObjectOfType(typeof(T));
-    public static Object FindObjectOfType(Type type) { foreach (var o in Engine.findObjects(type, false)) return o; return null; }
-    public static T[] FindObjectsOfType<T>() where T : Object { var l = new List<T>(); foreach (var o in Engine.findObjects(typeof(T), false)) l.Add((T) o); return l.ToArray(); }
+    public static Object FindObjectOfType(Type type) { foreach (var o in Engine.findObjects(type)) return o; return null; }
+    public static T[] FindObjectsOfType<T>() where T : Object { var l = new List<T>(); foreach (var o in Engine.findObjects(typeof(T))) l.Add((T) o); return l.ToArray(); }
   }
 
   public sealed class GameObject : Object {
@@ -66,7 +63,6 @@ namespace UnityEngine {
     [NonSerialized] string m_tag = "Untagged";
     [NonSerialized] int m_layer;
 
-    public GameObject() : this("New Game Object") { }
     public GameObject(string name) : this(name, false) { }
     public GameObject(string name, params Type[] components) : this(name, false) { foreach (var t in components) AddComponent(t); }
     internal GameObject(string name, bool rect) {
@@ -80,7 +76,6 @@ namespace UnityEngine {
 
     public GameObject gameObject => this;
     public Transform transform => m_tr;
-    public Scene scene => m_scene;
     public bool activeSelf => m_active;
     public bool activeInHierarchy { get { for (var t = m_tr; t != null; t = t.m_parent) if (!t.m_go.m_active) return false; return !m_destroyed; } }
     public string tag { get => m_tag; set => m_tag = value; }
@@ -100,7 +95,6 @@ namespace UnityEngine {
     public T GetComponent<T>() => (T) (object) GetComponent(typeof(T));
     public Component GetComponent(Type type) { foreach (var c in m_comps) if (!c.m_destroyed && type.IsInstanceOfType(c)) return c; return null; }
     public T[] GetComponents<T>() { var l = new List<T>(); collect(this, l, false, false); return l.ToArray(); }
-    public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
     public T GetComponentInChildren<T>(bool includeInactive) { var l = new List<T>(); collect(this, l, true, includeInactive, true); return l.Count > 0 ? l[0] : default; }
     public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
     public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); collect(this, l, true, includeInactive); return l.ToArray(); }
@@ -126,15 +120,12 @@ namespace UnityEngine {
     public string tag { get => m_go.tag; set => m_go.tag = value; }
     public bool CompareTag(string t) => m_go.CompareTag(t);
     public T GetComponent<T>() => m_go.GetComponent<T>();
-    public Component GetComponent(Type type) => m_go.GetComponent(type);
     public T[] GetComponents<T>() => m_go.GetComponents<T>();
     public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>(false);
-    public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
     public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>(false);
     public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
     public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => m_go.GetComponentsInChildren(includeInactive, result);
     public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
-    public T GetComponentInParent<T>(bool includeInactive) => m_go.GetComponentInParent<T>(includeInactive);
   }
 
   public class Behaviour : Component {
@@ -151,8 +142,6 @@ namespace UnityEngine {
     [NonSerialized] internal bool m_awoken, m_enableCalled, m_started;
     public Coroutine StartCoroutine(IEnumerator routine) => Engine.startCoroutine(this, routine);
     public void StopCoroutine(Coroutine routine) => Engine.stopCoroutine(this, routine);
-    public void StopCoroutine(IEnumerator routine) => Engine.stopCoroutine(this, routine);
-    public void StopAllCoroutines() => Engine.stopAllCoroutines(this);
   }
 
   public class ScriptableObject : Object {

@@ -1,11 +1,7 @@
-// Stand-in for the engine's 2D physics simulation: plain axis-aligned bounds, run once per fixed step through Engine.physicsStep.
+// Stand-in for the engine's 2D physics simulation: plain axis-aligned bounds, run by Engine.step once per fixed step.
 using System.Collections.Generic;
 
 namespace UnityEngine {
-  public static partial class Engine {
-    static readonly bool physicsHooked = Physics2DSim.hook();
-  }
-
   // Per fixed step: forces, torques and gravity change velocities; joint motors push their grounded
   // wheels; bodies joined by joints move as one group (same velocity, anchors held); bodies move;
   // static or kinematic solid colliders stop them (penetration resolved on the shallower axis, the
@@ -15,44 +11,31 @@ namespace UnityEngine {
     const float SKIN = 0.02f;
     static readonly HashSet<(Collider2D, Collider2D)> contacts = new HashSet<(Collider2D, Collider2D)>(),
       triggers = new HashSet<(Collider2D, Collider2D)>();
-    static readonly HashSet<Joint2D> configured = new HashSet<Joint2D>();
     // Velocities before this step's contacts stopped them: collisions report these.
     static readonly Dictionary<Rigidbody2D, Vector2> impact = new Dictionary<Rigidbody2D, Vector2>();
 
-    internal static bool hook() {
-      Engine.physicsStep = step;
-      Physics2D.raycast = raycast;
-      Physics2D.touching = touching;
-      return true;
-    }
-
     static bool live(Behaviour b) => b && b.enabled && b.gameObject.activeInHierarchy;
-    static bool dynamic(Rigidbody2D b) => b && b.simulated && b.bodyType == RigidbodyType2D.Dynamic;
-    static Rigidbody2D body(Collider2D c) { var b = c.attachedRigidbody; return b && b.simulated ? b : null; }
-    static bool ignored(Collider2D a, Collider2D b) =>
-      Physics2D.ignored.Contains((a, b)) || Physics2D.ignoredLayers.Contains((a.gameObject.layer, b.gameObject.layer));
+    static bool dynamic(Rigidbody2D b) => b && b.bodyType == RigidbodyType2D.Dynamic;
 
-    static void step() {
+    internal static void step() {
       var dt = Time.fixedDeltaTime;
       var colliders = new List<Collider2D>();
       foreach (var c in Object.FindObjectsOfType<Collider2D>()) if (live(c)) colliders.Add(c);
-      var bodies = new List<Rigidbody2D>();
-      foreach (var b in Object.FindObjectsOfType<Rigidbody2D>()) if (b.simulated) bodies.Add(b);
+      var bodies = Object.FindObjectsOfType<Rigidbody2D>();
       var joints = new List<AnchoredJoint2D>();
       foreach (var j in Object.FindObjectsOfType<AnchoredJoint2D>()) if (live(j) && dynamic(j.attachedRigidbody) && dynamic(j.connectedBody)) joints.Add(j);
-      configured.RemoveWhere(j => !j);
 
       foreach (var b in bodies) {
         if (b.bodyType != RigidbodyType2D.Dynamic) continue;
-        b.m_velocity += (Physics2D.gravity * b.gravityScale + b.m_force / b.m_mass) * dt;
-        b.m_velocity /= 1 + b.drag * dt;
-        b.m_angularVelocity = b.freezeRotation ? 0 : (b.m_angularVelocity + b.m_torque / b.inertia * Mathf.Rad2Deg * dt) / (1 + b.angularDrag * dt);
+        b.m_velocity += (Physics2D.gravity * b.gravityScale + b.m_force) * dt;
+        // Unity's default angular drag, 0.05
+        b.m_angularVelocity = b.freezeRotation ? 0 : (b.m_angularVelocity + b.m_torque * Mathf.Rad2Deg * dt) / (1 + 0.05f * dt);
         b.m_force = Vector2.zero;
         b.m_torque = 0;
       }
       foreach (var j in joints) motor(j, dt);
 
-      // Joined bodies share their mass-weighted velocity.
+      // Joined bodies share their mean velocity.
       var groups = new Dictionary<Rigidbody2D, List<Rigidbody2D>>();
       foreach (var b in bodies) if (dynamic(b)) groups[b] = new List<Rigidbody2D> { b };
       foreach (var j in joints) {
@@ -63,18 +46,15 @@ namespace UnityEngine {
       }
       foreach (var g in new HashSet<List<Rigidbody2D>>(groups.Values)) {
         if (g.Count < 2) continue;
-        Vector2 p = Vector2.zero; float m = 0;
-        foreach (var b in g) { p += b.m_velocity * b.m_mass; m += b.m_mass; }
-        foreach (var b in g) b.m_velocity = p / m;
+        var p = Vector2.zero;
+        foreach (var b in g) p += b.m_velocity;
+        foreach (var b in g) b.m_velocity = p / g.Count;
       }
 
       // New poses are set parents first, so a body under another ends where its own motion takes it.
       var moves = new List<(int depth, Rigidbody2D b, Vector2 pos, float rot)>();
       foreach (var b in bodies) {
         if (b.bodyType == RigidbodyType2D.Static) continue;
-        var c = b.constraints;
-        if ((c & RigidbodyConstraints2D.FreezePositionX) != 0) b.m_velocity.x = 0;
-        if ((c & RigidbodyConstraints2D.FreezePositionY) != 0) b.m_velocity.y = 0;
         var depth = 0;
         for (var t = b.transform.parent; t != null; t = t.parent) depth++;
         moves.Add((depth, b, b.position + b.m_velocity * dt, b.rotation + b.m_angularVelocity * dt));
@@ -95,8 +75,8 @@ namespace UnityEngine {
       for (var i = 0; i < colliders.Count; i++)
         for (var k = i + 1; k < colliders.Count; k++) {
           Collider2D a = colliders[i], c = colliders[k];
-          Rigidbody2D ba = body(a), bc = body(c);
-          if (!ba && !bc || ba == bc || ignored(a, c)) continue;
+          Rigidbody2D ba = a.attachedRigidbody, bc = c.attachedRigidbody;
+          if (!ba && !bc || ba == bc) continue;
           if (a.isTrigger || c.isTrigger) {
             if (overlap(a, c, 0)) nowTriggers.Add((a, c));
             continue;
@@ -126,41 +106,30 @@ namespace UnityEngine {
       else if (j is HingeJoint2D hj && hj.useMotor) m = hj.motor;
       else return;
       var target = a.m_angularVelocity + m.motorSpeed;
-      w.m_angularVelocity = Mathf.MoveTowards(w.m_angularVelocity, target, m.maxMotorTorque / w.inertia * Mathf.Rad2Deg * dt);
-      if (!(j is WheelJoint2D) || m.motorSpeed == 0 || !touching(w, null, -1)) return;
+      w.m_angularVelocity = Mathf.MoveTowards(w.m_angularVelocity, target, m.maxMotorTorque * Mathf.Rad2Deg * dt);
+      if (!(j is WheelJoint2D) || m.motorSpeed == 0 || !touching(w, -1)) return;
       var circle = w.GetComponentInChildren<CircleCollider2D>();
       var r = circle ? circle.radius * Mathf.Abs(circle.transform.lossyScale.x) : 0.5f;
       Vector2 dir = a.transform.right * -Mathf.Sign(m.motorSpeed);
       if (Vector2.Dot(w.m_velocity, dir) < Mathf.Abs(m.motorSpeed) * Mathf.Deg2Rad * r)
-        w.m_velocity += dir * (m.maxMotorTorque / r / w.m_mass * dt);
+        w.m_velocity += dir * (m.maxMotorTorque / r * dt);
     }
 
-    // Keeps the connected anchor on the body's anchor (mass-weighted) and updates the readouts.
+    // Keeps the connected anchor (set where it was at the first step) on the body's anchor, each
+    // side moving half the gap, and updates the joint speeds.
     static void hold(AnchoredJoint2D j) {
       Rigidbody2D a = j.attachedRigidbody, b = j.connectedBody;
-      if (configured.Add(j) && j.autoConfigureConnectedAnchor) j.connectedAnchor = b.transform.InverseTransformPoint(a.transform.TransformPoint(j.anchor));
-      Vector2 d = a.transform.TransformPoint(j.anchor) - b.transform.TransformPoint(j.connectedAnchor);
-      var share = b.m_mass / (a.m_mass + b.m_mass);
-      a.position -= d * share;
-      b.position += b.transform.IsChildOf(a.transform) ? d : d * (1 - share);
+      j.m_connectedAnchor ??= b.transform.InverseTransformPoint(a.transform.TransformPoint(j.anchor));
+      Vector2 d = a.transform.TransformPoint(j.anchor) - b.transform.TransformPoint(j.m_connectedAnchor.Value);
+      a.position -= d * 0.5f;
+      b.position += b.transform.IsChildOf(a.transform) ? d : d * 0.5f;
       var speed = b.m_angularVelocity - a.m_angularVelocity;
-      switch (j) {
-        case WheelJoint2D w: w.m_jointSpeed = speed; break;
-        case HingeJoint2D h: h.m_jointSpeed = speed; h.m_jointAngle = Mathf.DeltaAngle(a.rotation, b.rotation); break;
-        case SliderJoint2D s: s.m_jointSpeed = Vector2.Dot(b.m_velocity - a.m_velocity, a.transform.right); break;
-      }
-    }
-
-    // A circle's bounds do not turn with it.
-    static Bounds box(Collider2D c) {
-      if (!(c is CircleCollider2D circle)) return c.bounds;
-      var s = c.transform.lossyScale;
-      var r = circle.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y));
-      return new Bounds(c.transform.TransformPoint(c.offset), new Vector3(2 * r, 2 * r));
+      if (j is WheelJoint2D w) w.m_jointSpeed = speed;
+      else if (j is HingeJoint2D h) h.m_jointSpeed = speed;
     }
 
     static bool overlap(Collider2D a, Collider2D b, float skin) {
-      Bounds x = box(a), y = box(b);
+      Bounds x = a.bounds, y = b.bounds;
       return x.min.x <= y.max.x + skin && x.max.x >= y.min.x - skin && x.min.y <= y.max.y + skin && x.max.y >= y.min.y - skin;
     }
 
@@ -168,7 +137,7 @@ namespace UnityEngine {
     // and stops their motion into s.
     static void pushOut(Collider2D s, Collider2D c, List<Rigidbody2D> group) {
       if (!overlap(s, c, -1e-4f)) return;
-      Bounds sb = box(s), cb = box(c);
+      Bounds sb = s.bounds, cb = c.bounds;
       float dx = cb.center.x < sb.center.x ? sb.min.x - cb.max.x : sb.max.x - cb.min.x;
       float dy = cb.center.y < sb.center.y ? sb.min.y - cb.max.y : sb.max.y - cb.min.y;
       var push = Mathf.Abs(dx) < Mathf.Abs(dy) ? new Vector2(dx, 0) : new Vector2(0, dy);
@@ -183,16 +152,8 @@ namespace UnityEngine {
 
     static Vector2 velocity(Rigidbody2D b) => !b ? Vector2.zero : impact.TryGetValue(b, out var v) ? v : b.m_velocity;
 
-    static Collision2D collision(Collider2D self, Collider2D other) {
-      Rigidbody2D a = body(self), b = body(other);
-      var rv = velocity(b) - velocity(a);
-      Bounds sb = box(self), ob = box(other);
-      var point = (Vector2) sb.ClosestPoint(ob.center);
-      return new Collision2D {
-        collider = other, otherCollider = self, relativeVelocity = rv,
-        contacts = new[] { new ContactPoint2D { point = point, normal = ((Vector2) sb.center - point).normalized, relativeVelocity = rv, collider = other, otherCollider = self } }
-      };
-    }
+    static Collision2D collision(Collider2D self, Collider2D other) =>
+      new Collision2D { collider = other, relativeVelocity = velocity(other.attachedRigidbody) - velocity(self.attachedRigidbody) };
 
     // Enter for new pairs, Stay for kept ones, Exit for ended ones (also when one side was disabled,
     // not when one was destroyed), sent to both sides: to each collider's object and its body's.
@@ -212,27 +173,27 @@ namespace UnityEngine {
 
     static void sendTo(Collider2D c, string msg, object value) {
       if (!c.gameObject.activeInHierarchy) return;
-      Engine.sendMessage(c.gameObject, msg, value, SendMessageOptions.DontRequireReceiver);
+      Engine.sendMessage(c.gameObject, msg, value);
       var b = c.attachedRigidbody;
-      if (b && b.gameObject != c.gameObject) Engine.sendMessage(b.gameObject, msg, value, SendMessageOptions.DontRequireReceiver);
+      if (b && b.gameObject != c.gameObject) Engine.sendMessage(b.gameObject, msg, value);
     }
 
-    // Touching = in solid contact at the last step; o is a body (any of its colliders) or a collider.
-    static bool touching(Object o, Collider2D other, int layerMask) {
-      bool mine(Collider2D c) => c && (c == o || c.attachedRigidbody == o);
-      bool theirs(Collider2D c) => c && (other ? c == other : (layerMask & (1 << c.gameObject.layer)) != 0);
+    // Touching = one of the body's colliders in solid contact at the last step.
+    internal static bool touching(Rigidbody2D o, int layerMask) {
+      bool mine(Collider2D c) => c && c.attachedRigidbody == o;
+      bool theirs(Collider2D c) => c && (layerMask & (1 << c.gameObject.layer)) != 0;
       foreach (var (a, b) in contacts) if (mine(a) && theirs(b) || mine(b) && theirs(a)) return true;
       return false;
     }
 
     // Nearest collider whose bounds the ray meets within distance.
-    static RaycastHit2D raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) {
+    internal static RaycastHit2D raycast(Vector2 origin, Vector2 direction, float distance, int layerMask) {
       var hit = default(RaycastHit2D);
       var dir = direction.normalized;
       var best = distance;
       foreach (var c in Object.FindObjectsOfType<Collider2D>()) {
-        if (!live(c) || (layerMask & (1 << c.gameObject.layer)) == 0 || c.isTrigger && !Physics2D.queriesHitTriggers) continue;
-        var b = box(c);
+        if (!live(c) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
+        var b = c.bounds;
         float tmin = 0, tmax = best;
         var normal = Vector2.zero;
         var missed = false;
@@ -247,7 +208,7 @@ namespace UnityEngine {
         }
         if (missed || hit.collider != null && tmin >= best) continue;
         best = tmin;
-        hit = new RaycastHit2D { collider = c, point = origin + dir * tmin, normal = normal, distance = tmin, fraction = float.IsInfinity(distance) ? 0 : tmin / distance };
+        hit = new RaycastHit2D { collider = c, point = origin + dir * tmin, normal = normal, distance = tmin };
       }
       return hit;
     }

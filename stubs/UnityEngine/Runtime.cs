@@ -13,7 +13,6 @@ namespace UnityEngine {
     public static float deltaTime => inFixed ? fixedDeltaTime : m_dt;
     public static float unscaledTime => (float) m_unscaled;
     public static float unscaledDeltaTime => m_udt;
-    public static float fixedTime => (float) m_fixedTime;
     public static float fixedDeltaTime { get; set; } = 0.02f;
     public static float timeScale { get; set; } = 1f;
     public static int frameCount { get; private set; }
@@ -34,11 +33,9 @@ namespace UnityEngine {
   }
 
   public static class Input {
-    static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>(),
-      want = new HashSet<KeyCode>(), pulses = new HashSet<KeyCode>();
+    static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), want = new HashSet<KeyCode>(), pulses = new HashSet<KeyCode>();
     public static bool GetKey(KeyCode key) => held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => up.Contains(key);
     public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
     public static Vector3 acceleration => Vector3.zero;
     // host: the key is down for the next frame only.
@@ -47,12 +44,11 @@ namespace UnityEngine {
     public static void holdKey(KeyCode k, bool isHeld) { if (isHeld) want.Add(k); else want.Remove(k); }
     internal static void beginFrame() {
       var now = new HashSet<KeyCode>(want); now.UnionWith(pulses); pulses.Clear();
-      down.Clear(); up.Clear();
+      down.Clear();
       foreach (var k in now) if (!held.Contains(k)) down.Add(k);
-      foreach (var k in held) if (!now.Contains(k)) up.Add(k);
       held.Clear(); held.UnionWith(now);
     }
-    internal static void reset() { held.Clear(); down.Clear(); up.Clear(); want.Clear(); pulses.Clear(); }
+    internal static void reset() { held.Clear(); down.Clear(); want.Clear(); pulses.Clear(); }
   }
 
   public enum RuntimePlatform { WindowsPlayer = 2, IPhonePlayer = 8, Android = 11 }
@@ -89,9 +85,6 @@ namespace UnityEngine {
     public static void LogError(object message) => write(LogType.Error, message?.ToString() ?? "Null");
     public static void LogError(object message, Object context) => LogError(message);
     public static void LogException(Exception exception) => write(LogType.Exception, exception.ToString(), exception.StackTrace ?? "");
-    public static void LogException(Exception exception, Object context) => LogException(exception);
-    public static void Assert(bool condition) { if (!condition) write(LogType.Assert, "Assertion failed"); }
-    public static void Assert(bool condition, object message) { if (!condition) write(LogType.Assert, message?.ToString()); }
     public static void DrawLine(Vector3 start, Vector3 end) { }
     public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
   }
@@ -137,7 +130,6 @@ namespace UnityEngine {
       File.WriteAllText(file, b.ToString(), Encoding.UTF8);
     }
     public static bool HasKey(string key) => prefs.ContainsKey(key);
-    public static void DeleteKey(string key) { if (prefs.Remove(key)) Save(); }
     public static int GetInt(string key, int defaultValue = 0) => prefs.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
     public static float GetFloat(string key, float defaultValue = 0f) => prefs.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
     public static string GetString(string key, string defaultValue = "") => prefs.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
@@ -149,7 +141,6 @@ namespace UnityEngine {
   public static class Screen {
     public static int width => 1280;
     public static int height => 720;
-    public static float dpi => 320f;
   }
 
   public static class SystemInfo {
@@ -159,7 +150,6 @@ namespace UnityEngine {
   public enum QualityLevel { Fastest, Fast, Simple, Good, Beautiful, Fantastic }
   public class AndroidJavaException : Exception { public AndroidJavaException(string message) : base(message) { } }
   public static class QualitySettings {
-    public static int currentLevel { get; private set; } = 2;
-    public static void SetQualityLevel(int index) => currentLevel = index;
+    public static void SetQualityLevel(int index) { }
   }
 }

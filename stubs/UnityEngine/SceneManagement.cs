@@ -9,8 +9,6 @@ namespace UnityEngine.SceneManagement {
     internal int m_Handle;
     internal SceneManager.Data data => SceneManager.byHandle(m_Handle);
     public string name => data?.name;
-    public int buildIndex => data?.buildIndex ?? -1;
-    public bool isLoaded => data != null && data.loaded;
     public bool IsValid() => data != null;
     public GameObject[] GetRootGameObjects() {
       var l = new List<GameObject>();
@@ -25,7 +23,7 @@ namespace UnityEngine.SceneManagement {
   }
 
   public static class SceneManager {
-    internal sealed class Data { public int handle, buildIndex; public string name; public bool loaded; }
+    internal sealed class Data { public int handle; public string name; }
     static readonly List<Data> scenes = new List<Data>();
     static readonly List<string> buildOrder = new List<string>();
     static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
@@ -41,38 +39,25 @@ namespace UnityEngine.SceneManagement {
     }
     internal static Data byHandle(int h) { foreach (var d in scenes) if (d.handle == h) return d; return ddol != null && ddol.handle == h ? ddol : null; }
     static Scene sc(Data d) => new Scene { m_Handle = d?.handle ?? 0 };
-    static Data newData(string name) => new Data { handle = ++nextHandle, name = name, buildIndex = buildOrder.IndexOf(name) };
+    static Data newData(string name) => new Data { handle = ++nextHandle, name = name };
 
     internal static Scene sceneForNewObjects() {
       if (buildingStack.Count > 0) return sc(buildingStack.Peek());
-      if (active == null) { active = newData("Untitled"); active.loaded = true; scenes.Add(active); }
+      if (active == null) { active = newData("Untitled"); scenes.Add(active); }
       return sc(active);
     }
     internal static Scene ddolScene() {
-      if (ddol == null) ddol = new Data { handle = ++nextHandle, name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+      if (ddol == null) ddol = newData("DontDestroyOnLoad");
       return sc(ddol);
     }
 
-    public static int sceneCount => scenes.Count;
     public static Scene GetActiveScene() { if (active == null) sceneForNewObjects(); return sc(active); }
-    public static bool SetActiveScene(Scene scene) {
-      var d = scene.data;
-      if (d == null || !d.loaded || d == ddol) return false;
-      active = d;
-      return true;
-    }
     public static Scene GetSceneByName(string name) { foreach (var d in scenes) if (d.name == name) return sc(d); return default; }
-    public static Scene CreateScene(string sceneName) {
-      var d = newData(sceneName); d.loaded = true; scenes.Add(d);
-      if (active == null) active = d;
-      return sc(d);
-    }
 
     static string nameOf(int buildIndex) => buildIndex >= 0 && buildIndex < buildOrder.Count ? buildOrder[buildIndex] : null;
     public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { var op = queueLoad(sceneName, mode); if (op != null) op.immediate = true; }
     public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadScene(nameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, mode);
     public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => queueLoad(sceneName, mode);
-    public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => queueLoad(nameOf(sceneBuildIndex) ?? "#" + sceneBuildIndex, mode);
     static AsyncOperation queueLoad(string name, LoadSceneMode mode) {
       if (name == null || !builders.ContainsKey(name)) {
         Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
@@ -84,7 +69,7 @@ namespace UnityEngine.SceneManagement {
     }
     public static AsyncOperation UnloadSceneAsync(Scene scene) {
       var d = scene.data;
-      if (d == null || !d.loaded || d == ddol) { Debug.LogError("Unloading the scene is not valid: " + scene.name); return null; }
+      if (d == null || d == ddol) { Debug.LogError("Unloading the scene is not valid: " + scene.name); return null; }
       var op = new AsyncOperation { onDone = () => unload(d) };
       ops.Add(op);
       return op;
@@ -95,7 +80,6 @@ namespace UnityEngine.SceneManagement {
       if (ops.Count == 0) return;
       foreach (var op in ops.ToArray()) {
         if (!op.immediate && op.progress < 0.9f) { op.progress = Mathf.Min(0.9f, op.progress + 0.3f); if (op.progress < 0.9f) continue; }
-        if (!op.allowSceneActivation) continue;
         ops.Remove(op);
         op.onDone();
         op.finish();
@@ -104,7 +88,6 @@ namespace UnityEngine.SceneManagement {
     static void unload(Data d) {
       Engine.destroyScene(sc(d));
       scenes.Remove(d);
-      d.loaded = false;
       if (active == d) active = scenes.Count > 0 ? scenes[0] : null;
     }
     static void load(string name, LoadSceneMode mode) {
@@ -117,7 +100,6 @@ namespace UnityEngine.SceneManagement {
       try { builders[name](); }
       catch (Exception e) { Debug.LogException(e); }
       finally { buildingStack.Pop(); Engine.building--; }
-      s.loaded = true;
       Engine.activateAll();
     }
     internal static void resetAll() {

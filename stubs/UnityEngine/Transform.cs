@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Transform and RectTransform: hierarchy, local/world position, rotation and scale; rect state.
+// Stand-in for UnityEngine's Transform and RectTransform: hierarchy, local/world position, rotation and scale; rect size.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,27 +15,11 @@ namespace UnityEngine {
     internal Transform() { }
 
     public Transform parent { get => m_parent; set => SetParent(value, true); }
-    public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
-    public int childCount => m_children.Count;
-    public Transform GetChild(int index) => m_children[index];
     public IEnumerator GetEnumerator() => m_children.ToArray().GetEnumerator();
     public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.m_parent) if (t == p) return true; return false; }
-    public int GetSiblingIndex() => m_parent == null ? rootList().IndexOf(m_go) : m_parent.m_children.IndexOf(this);
     public void SetSiblingIndex(int index) {
       if (m_parent == null) return;
       var l = m_parent.m_children; l.Remove(this); l.Insert(Mathf.Clamp(index, 0, l.Count), this);
-    }
-    List<GameObject> rootList() => new List<GameObject>(m_go.scene.GetRootGameObjects());
-    public Transform Find(string n) {
-      var t = this;
-      foreach (var part in n.Split('/')) {
-        if (part == "") continue;
-        Transform found = null;
-        foreach (var c in t.m_children) if (c.m_go.name == part) { found = c; break; }
-        if (found == null) return null;
-        t = found;
-      }
-      return t;
     }
 
     public void SetParent(Transform p) => SetParent(p, true);
@@ -60,7 +44,6 @@ namespace UnityEngine {
     public Vector3 localPosition { get => m_pos; set => m_pos = value; }
     public Quaternion localRotation { get => m_rot; set => m_rot = value; }
     public Vector3 localScale { get => m_scale; set => m_scale = value; }
-    public Vector3 localEulerAngles { get => m_rot.eulerAngles; set => m_rot = Quaternion.Euler(value); }
     public Vector3 position {
       get => m_parent == null ? m_pos : m_parent.TransformPoint(m_pos);
       set => m_pos = m_parent == null ? value : m_parent.InverseTransformPoint(value);
@@ -72,8 +55,6 @@ namespace UnityEngine {
     public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
     public Vector3 lossyScale { get => m_parent == null ? m_scale : Vector3.Scale(m_parent.lossyScale, m_scale); }
     public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
-    public Vector3 forward => rotation * Vector3.forward;
 
     public Vector3 TransformPoint(Vector3 p) {
       for (var t = this; t != null; t = t.m_parent) p = t.m_rot * Vector3.Scale(p, t.m_scale) + t.m_pos;
@@ -85,8 +66,6 @@ namespace UnityEngine {
       return new Vector3(div(p.x, m_scale.x), div(p.y, m_scale.y), div(p.z, m_scale.z));
     }
     public Vector3 TransformDirection(Vector3 d) => rotation * d;
-    public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-    public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? t : TransformDirection(t);
     public void Rotate(Vector3 eulers, Space relativeTo = Space.Self) {
       var q = Quaternion.Euler(eulers);
       if (relativeTo == Space.Self) m_rot = m_rot * q; else rotation = q * rotation;
@@ -98,35 +77,20 @@ namespace UnityEngine {
   }
 
   public sealed class RectTransform : Transform {
-    internal Vector2 m_anchorMin = new Vector2(0.5f, 0.5f), m_anchorMax = new Vector2(0.5f, 0.5f), m_sizeDelta = new Vector2(100, 100), m_pivot = new Vector2(0.5f, 0.5f);
+    // Anchors and pivot are at the centre: the anchored position is the local one.
+    internal Vector2 m_sizeDelta = new Vector2(100, 100);
     internal RectTransform() { }
-    Vector2 parentSize => m_parent is RectTransform p ? p.rect.size : Vector2.zero;
-    Vector2 anchorRef {
-      get {
-        if (!(m_parent is RectTransform p)) return Vector2.zero;
-        var pr = p.rect;
-        var a = new Vector2(m_anchorMin.x + (m_anchorMax.x - m_anchorMin.x) * m_pivot.x, m_anchorMin.y + (m_anchorMax.y - m_anchorMin.y) * m_pivot.y);
-        return pr.position + Vector2.Scale(a, pr.size);
-      }
-    }
-    public Vector2 anchoredPosition {
-      get => (Vector2) localPosition - anchorRef;
-      set { var r = anchorRef; localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
-    }
+    public Vector2 anchoredPosition { get => localPosition; set => localPosition = new Vector3(value.x, value.y, localPosition.z); }
     // A new size is told to the UI behaviours of the rect and under it.
     public Vector2 sizeDelta {
       get => m_sizeDelta;
       set { if (m_sizeDelta == value) return; m_sizeDelta = value; foreach (var b in GetComponentsInChildren<EventSystems.UIBehaviour>()) b.dimensionsChanged(); }
     }
-    public Vector2 anchorMin { get => m_anchorMin; set => m_anchorMin = value; }
-    public Vector2 anchorMax { get => m_anchorMax; set => m_anchorMax = value; }
-    public Vector2 pivot { get => m_pivot; set => m_pivot = value; }
+    // A root canvas fills the screen.
     public Rect rect {
       get {
-        var size = m_parent is RectTransform
-          ? m_sizeDelta + Vector2.Scale(m_anchorMax - m_anchorMin, parentSize)
-          : m_go != null && m_go.GetComponent<Canvas>() != null ? new Vector2(Screen.width, Screen.height) : m_sizeDelta;
-        return new Rect(-Vector2.Scale(m_pivot, size), size);
+        var size = !(m_parent is RectTransform) && m_go != null && m_go.GetComponent<Canvas>() != null ? new Vector2(Screen.width, Screen.height) : m_sizeDelta;
+        return new Rect(-size / 2f, size);
       }
     }
   }

@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Assets.Code.Init;
+using Assets.Code.Screens;
 using Host;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -13,10 +16,7 @@ namespace Game.Tests {
   public abstract class GameTest : IDisposable {
     protected readonly string prefsFile = Path.Combine(Path.GetTempPath(), $"game-test-{Guid.NewGuid():N}.prefs");
 
-    protected GameTest() {
-      Engine.reset();
-      PlayerPrefs.useFile(prefsFile);
-    }
+    protected GameTest() => restart();
 
     // Quits and starts again on the same prefs file.
     protected void restart() {
@@ -65,6 +65,20 @@ namespace Game.Tests {
       host.click("accept");
       host.click("accept");
     }
+    // Boots to world select; from the second session on, the daily reward shows first: closed.
+    protected void toWorldSelect(params (string key, int value)[] prefs) {
+      boot(prefs);
+      host.click("start");
+      if (screen == "Daily Rewards") host.click("close");
+    }
+    // From world select: level n of world 1 with the first car.
+    protected void play(int level) {
+      host.click("Drasator World 1");
+      host.click("Level " + level);
+      host.click("playButton");
+    }
+    protected static Main main => Object.FindObjectOfType<Main>();
+    protected static PlayScreen ps => Object.FindObjectOfType<ScreensBinding>().play;
     protected string screen => host.screen.analyticsScreenName;
     protected string last => seen.Last();
     protected static int coins => PlayerPrefs.GetInt("currency-total");

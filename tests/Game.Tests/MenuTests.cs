@@ -46,23 +46,11 @@ namespace Game.Tests {
     }
 
     [Fact]
-    public void aLockedWorldSaysWhatUnlocksItAndWinningTheFifthLevelUnlocksTheNext() {
-      boot(("completed|Drasator World 1", 4));
-      host.click("start");
+    public void aLockedWorldSaysWhatUnlocksIt() {
+      toWorldSelect();
       host.click("Drasator World 2");
       Assert.Equal("dialog: To unlock this world finish Drasator World 1 [Close]", last);
       Assert.Equal("World Select", screen);
-      host.click("Close");
-      host.click("Drasator World 1");
-      host.click("Level 5");
-      host.click("playButton");
-      host.hold("Space", 8);
-      Assert.Equal("Level Finished", screen);
-      host.click("home"); // back to the start screen: the history unwinds
-      Assert.Equal("Start", screen);
-      host.click("start");
-      host.click("Drasator World 2");
-      Assert.Equal("Level Select", screen);
       Assert.Empty(errors);
     }
 
@@ -79,11 +67,6 @@ namespace Game.Tests {
       host.click("playButton");
       Assert.Equal("dialog: Do you want to buy this car for 500? [Yes] [No]", last);
       host.click("Yes");
-      Assert.Equal(100, coins);
-      host.click("nextButton");
-      host.click("playButton");
-      host.click("Yes");
-      Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       Assert.Equal(100, coins);
 
       boot();

@@ -30,19 +30,12 @@ namespace Game.Tests {
     // World 1 as the mode's world (as the host's --mode=MODE), its level 1 played with the first car.
     void play(string mode) {
       Scenes.mode = mode;
-      boot();
-      toWorld1();
-      host.click("Level 1");
-      host.click("playButton");
+      toWorldSelect();
+      play(1);
       Assert.Equal("Play Drasator World 1 Level 1", screen);
-    }
-    void toWorld1() {
-      host.click("start");
-      host.click("Drasator World 1");
     }
     static T find<T>() where T : Object => Object.FindObjectOfType<T>();
     static bool unlocked(string car) => PlayerPrefs.GetInt("car-permanent|" + car) == 1;
-    void coinsCheat(string label) { DConsole.instance.show(); DConsole.instance.run("GameCoinsModel", label); }
 
     [Fact]
     public void theSurpriseBoxOpensTheLotteryWhereTheFirstBoxWinsACarAndExtraCarsCostCoins() {
@@ -65,7 +58,7 @@ namespace Game.Tests {
       host.click("car \"200\"");
       Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       host.click("No");
-      coinsCheat("Add coins");
+      host.console("GameCoinsModel/Add coins");
       host.click("car \"200\"");
       Assert.Equal(2350, coins);
       Assert.True(unlocked("buggy") && unlocked("monster-truck"));
@@ -73,7 +66,7 @@ namespace Game.Tests {
       host.wait(1);
       Assert.Equal("Start", screen);
 
-      coinsCheat("Remove Coins");
+      host.console("GameCoinsModel/Remove Coins");
       host.click("lottery");
       host.wait(1);
       host.click("buy");
@@ -128,7 +121,8 @@ namespace Game.Tests {
 
       host.wait(2);
       host.click("home");
-      toWorld1();
+      host.click("start");
+      host.click("Drasator World 1");
       Assert.Contains("texts: 1 | 2 | mission | 3 | locked | 4 | locked | 5 | locked | 6 | locked | 4 | fog over levels 3-6", host.look());
       // The level info screen and panel of level 1, on the world's model.
       var world = (IRxVal<WorldModel>) typeof(Assets.Code.Screens.Screen).GetField("selectedWorld", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.screen);
@@ -157,7 +151,7 @@ namespace Game.Tests {
     public void theRcTurboSpeedsTheCarUpForItsTimeThenCoolsDownAndTheFinishTellsThePlace() {
       play("rc");
       var place = Option<FinishPlace>.None;
-      find<PlayScreen>().finished.subscribe(NeverDisposeDisposableTracker.instance, d => place = d.finishPlaceOpt);
+      ps.finished.subscribe(NeverDisposeDisposableTracker.instance, d => place = d.finishPlaceOpt);
       var rc = (Car) car;
       var normal = rc.maxSpeed;
       host.click("turbo");

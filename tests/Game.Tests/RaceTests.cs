@@ -5,22 +5,15 @@ using Assets.Code.Models;
 using Assets.Code.Screens;
 using Assets.Code.Screens.PlayUI;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Game.Tests {
   public class RaceTests : HostTest {
     // Boots (prefs set beforehand: key, value) and starts level n of world 1 with the first car, as a player does.
     void play(int level, params (string key, int value)[] prefs) {
-      boot(prefs);
-      host.click("start");
-      // World 1's button (what it says beside the title follows the missions).
-      host.click(host.screen.GetComponentsInChildren<WorldButton>()
-        .First(b => b.GetComponentsInChildren<Text>().Any(t => t.text == "Drasator World 1")).GetComponentInChildren<UIClickForwarder>().gameObject);
-      host.click("Level " + level);
-      host.click("playButton");
+      toWorldSelect(prefs);
+      base.play(level);
     }
-    static PlayScreen ps => UnityEngine.Object.FindObjectOfType<ScreensBinding>().play;
     static Car car => UnityEngine.Object.FindObjectsOfType<Car>().First(c => c.gameObject.activeInHierarchy);
 
     [Fact]

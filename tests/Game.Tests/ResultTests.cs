@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Code;
 using Assets.Code.Endless;
 using Assets.Code.Models;
-using Assets.Code.Screens;
 using Assets.Code.Screens.ScreenElements;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,19 +12,7 @@ using Xunit;
 namespace Game.Tests {
   // After the race: the results, the endless run, missions, fuel; driven from the host as a player does.
   public class ResultTests : HostTest {
-    // Boots (prefs set beforehand) to world select; from the second session on, the daily reward shows first: closed.
-    void toWorldSelect(params (string key, int value)[] prefs) {
-      boot(prefs);
-      host.click("start");
-      if (screen == "Daily Rewards") host.click("close");
-    }
     const string completed = "completed|Drasator World 1";
-    void play(int level) {
-      host.click("Drasator World 1");
-      host.click("Level " + level);
-      host.click("playButton");
-    }
-    static PlayScreen ps => UnityEngine.Object.FindObjectOfType<PlayScreen>();
     static T find<T>() where T : Component => UnityEngine.Object.FindObjectsOfType<T>().First(c => c.gameObject.activeInHierarchy);
     string texts => host.look().Split('\n').First(l => l.StartsWith("  texts:"));
     string around => host.look().Split('\n').First(l => l.StartsWith("  around:"));
@@ -59,8 +46,11 @@ namespace Game.Tests {
       Assert.Equal("screen: Level Finished", last);
       Assert.Equal(first, bestTime(5)); // a second later: the best time stays
 
-      host.click("home");
+      host.click("home"); // back to the start screen: the history unwinds
       Assert.Equal("screen: Start", last);
+      host.click("start");
+      host.click("Drasator World 2");
+      Assert.Equal("screen: Level Select", last);
       Assert.Empty(errors);
     }
 

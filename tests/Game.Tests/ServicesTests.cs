@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Code;
-using Assets.Code.Init;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -9,7 +8,6 @@ namespace Game.Tests {
   // The shop and purchases, and the services around the menus: daily reward, settings, about, Play Games, ads,
   // analytics, debug console.
   public class ServicesTests : HostTest {
-    static Main main => Object.FindObjectOfType<Main>();
     void clicks(params string[] names) { foreach (var n in names) host.click(n); }
 
     [Fact]
@@ -90,7 +88,8 @@ namespace Game.Tests {
       boot();
       Assert.False(main.backgroundAudio.isPlaying);
       Assert.True(Settings.accelerometerControls.value);
-      clicks("start", "close", "Drasator World 1", "Level 1", "playButton");
+      clicks("start", "close");
+      play(1);
       var engine = Object.FindObjectOfType<CarAudio>().GetComponent<AudioSource>();
       Assert.Equal((true, 0f), (engine.isPlaying, engine.volume));
       Assert.Empty(errors);
@@ -135,8 +134,8 @@ namespace Game.Tests {
 
     [Fact]
     public void fromTheThirdSessionAnInterstitialFollowsAFinishedLevelWhenThereIsOne() {
-      boot(("drasator|sessions", 2)); // two sessions before this one
-      clicks("start", "close", "Drasator World 1", "Level 1", "playButton");
+      toWorldSelect(("drasator|sessions", 2)); // two sessions before this one
+      play(1);
       host.hold("Space", 8);
       Assert.Equal("Level Finished", screen);
       Assert.Contains("[INFO] [LORVARELAds] interstitial on Level Finished: no ad to show", logs);

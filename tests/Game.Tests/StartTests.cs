@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Assets.Code.GameType;
 using Assets.Code.Init;
 using Assets.Code.Screens;
 using Assets.modules.module_sounds;
@@ -11,7 +10,6 @@ using Xunit;
 
 namespace Game.Tests {
   public class StartTests : HostTest {
-    static Main main => UnityEngine.Object.FindObjectOfType<Main>();
     static bool menuMusicPlays => UnityEngine.Object.FindObjectsOfType<ContinuousSoundPlayer>()
       .Single(p => p.sound == main.gameData.menuMusic).GetComponent<AudioSource>() is AudioSource s && s && s.isPlaying;
 

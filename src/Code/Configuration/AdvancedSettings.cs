@@ -4,12 +4,10 @@ namespace Assets.Code.Configuration {
     public readonly int maxFuel;
     public readonly Duration fuelWait;
     public readonly bool freeRefills;
-    public readonly bool randomItemChanceForwardPowerEnabled;
 
     public AdvancedSettings(int refillAmount, Duration refillTime, bool randomItemChanceForwardPowerEnabled) {
       maxFuel = refillAmount;
       fuelWait = refillTime;
-      this.randomItemChanceForwardPowerEnabled = randomItemChanceForwardPowerEnabled;
     }
   }
 }

@@ -10,12 +10,11 @@ using Assets.Code.Screens.Unlock;
 
 namespace Assets.Code.Init {
   public class PurchasesInitPartFKRs : PurchasesInitPart {
-    readonly ScreensInitPartDrasator screensPart;
     readonly ScreensBinding screens;
     readonly GameCoinsModel gameCoins;
     readonly ImmutableList<VirtualCurrencyIAP> buyCoins;
     readonly ShopScreen shopScreen;
-    // The fuel refill of the shop's energy tab; ScreensInitPartDrasator buys it.
+    // The fuel refill of the shop's energy tab (ScreensInitPartDrasator buys it from the game data).
     public ConsumableIAP refillFuelIap { get; set; }
 
     public PurchasesInitPartFKRs(
@@ -29,7 +28,6 @@ namespace Assets.Code.Init {
       cModels, wModels, adsF, screens, iaps, iab, screensPart, noAds, unlockedAll, unlockScreens, buyWholeGameScreens,
       analytics, dialogFactory, noAdsDisabled
     ) {
-      this.screensPart = screensPart;
       this.screens = screens;
       this.gameCoins = gameCoins;
       this.buyCoins = buyCoins;
@@ -67,7 +65,7 @@ namespace Assets.Code.Init {
         analytics.report(new AE_StoreIAP(
           gameCoins.coins, F.none<CarsSkinModel>(), DrasatorPrefs.instance.isPayingUser, AE_StoreIAP.IAPType.CoinsIAP,
           success ? AE_StoreIAP.IAPAction.Success : AE_StoreIAP.IAPAction.Error, pack.amount.some(),
-          iab.getState(pack).storePrice.value.map(p => p.displayPrice), screensPart.highestWorldLevelUnlocked()
+          iab.getState(pack).storePrice.value.map(p => p.displayPrice), screenInitPart.highestWorldLevelUnlocked()
         ));
       });
     }

@@ -56,7 +56,6 @@ namespace Assets.Code.Init {
     private bool reviveEventEmitted;
     readonly Lottery lottery = new Lottery();
     readonly LotteryScreen lotteryScreen;
-    readonly BuyBoxScreen buyBoxScreen;
     readonly BuyBoxButton lotteryButton;
 
     public ScreensInitPartFKR(
@@ -111,7 +110,7 @@ namespace Assets.Code.Init {
 
       // The lottery button opens the surprise box offer; buying the box opens the lottery.
       lotteryScreen = screens.allScreens.OfType<LotteryScreen>().First().init(gameCoins, gameCoinsView, lottery);
-      buyBoxScreen = screens.allScreens.OfType<BuyBoxScreen>().First().init(lottery.boxPrice);
+      var buyBoxScreen = screens.allScreens.OfType<BuyBoxScreen>().First().init(lottery.boxPrice);
       lotteryButton = gameData.currencyModule.lotteryButton.clone(parent: additionalButtonsPanel);
       lotteryButton.gameObject.uiClick().subscribe(lotteryButton.gameObject, _ => {
         sc.changeScreen(buyBoxScreen);
