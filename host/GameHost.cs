@@ -75,6 +75,13 @@ namespace Host {
       ExecuteEvents.ExecuteHierarchy<IPointerUpHandler>(go, ev, (h, e) => h.OnPointerUp((PointerEventData) e));
       settle();
     }
+    // The phone sends the app to the background and, after the time, back.
+    public void background(float seconds) {
+      Engine.applicationPause(true);
+      wait(seconds);
+      Engine.applicationPause(false);
+      settle();
+    }
     public void type(string name, string text) {
       var field = find(name)?.GetComponent<InputField>();
       if (!field) { output($"no input field: {name}"); return; }
@@ -153,8 +160,12 @@ namespace Host {
         lines.Add($"screen: {s.analyticsScreenName}");
         lines.Add($"  buttons: {controls(gs)}");
         lines.Add($"  texts: {texts(gs)}");
-        // In a race the player sees the car: where it is and how fast it goes.
-        foreach (var car in PlayScreen.carInstance) if (s is PlayScreen && car) lines.Add($"  car: x {car.body.position.x:0.0} y {car.body.position.y:0.0}, speed {car.body.velocity.magnitude:0.0}");
+        // In a race the player sees the car: where it is and how fast it goes; and where the race camera is.
+        foreach (var car in PlayScreen.carInstance) if (s is PlayScreen play && car) {
+          lines.Add($"  car: x {car.body.position.x:0.0} y {car.body.position.y:0.0}, speed {car.body.velocity.magnitude:0.0}");
+          var c = play.camera.transform.position;
+          lines.Add($"  camera: x {c.x:0.0} y {c.y:0.0} z {c.z:0.0}");
+        }
       }
       var ps = popups.ToList();
       var others = objects<Transform>().Select(t => t.gameObject)

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Host {
   public static class Program {
-    const string Help = "commands: click NAME | key KEY | hold KEY|BUTTON SECONDS | type NAME TEXT | wait SECONDS | look | console [GROUP/LABEL] | quit";
+    const string Help = "commands: click NAME | key KEY | hold KEY|BUTTON SECONDS | type NAME TEXT | wait SECONDS | background SECONDS | look | console [GROUP/LABEL] | quit";
 
     public static int Main(string[] args) {
       // args: [--logs] [--mode=MODE] [PREFS_FILE]. Without a prefs file every start is a fresh install; logs go to a file unless
@@ -34,6 +34,7 @@ namespace Host {
             case "hold" when w.Length > 2: host.hold(w[1], seconds(w[2])); break;
             case "type" when w.Length > 2: host.type(w[1], w[2]); break;
             case "wait" when w.Length > 1: host.wait(seconds(w[1])); break;
+            case "background" when w.Length > 1: host.background(seconds(w[1])); break;
             case "look": Console.WriteLine(host.look()); break;
             case "console": Console.WriteLine(host.console(w.Length > 1 ? line.Trim().Substring(8).Trim() : null)); break;
             case "quit": return 0;

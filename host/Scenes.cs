@@ -17,8 +17,11 @@ using Assets.Code.Screens.Forwarded;
 using Assets.Code.Screens.PlayUI;
 using Assets.Code.Screens.ScreenElements;
 using Assets.Code.Screens.Unlock;
+using Assets.modules.camera_chase;
+using Assets.modules.code_events_fkr.Triggers;
 using DG.Tweening;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using static UnityEngine.SceneBuilding;
@@ -404,6 +407,23 @@ namespace Host {
       for (var i = 0; i < coins; i++) box("coin", b.transform, 10 + i * 6, 1, 0.6f, 0.6f, true, "coin");
       return b;
     }
+    // The fixed track's level objects, each a trigger the car's body drives through: the camera turns to a lookout ahead,
+    // comes back to the car, then rises; the first race's checkpoints (DrasatorLevelEvents 1-3); an analytics checkpoint.
+    static void trackObjects(Transform part1, Transform part2) {
+      GameObject trigger(string name, Transform part, float x) => box(name, part, x, 2, 1, 6, true);
+      void invokes<T>(string name, Transform part, float x, Func<T, UnityAction> call) where T : Component {
+        var t = trigger(name, part, x);
+        var e = new UnityEvent();
+        e.AddListener(call(t.AddComponent<T>()));
+        set(t.AddComponent<UnityEventOnTrigger>(), "unityEvent", e);
+      }
+      invokes<CameraChaseEvent>("camera chase", part1, 10, c => { c.target = go("lookout", part2, false, 38, 8).transform; return c.invoke; });
+      invokes<CameraResetChaseEvent>("camera back", part2, 0, c => c.invoke);
+      invokes<MoveCameraOffsetOverTime>("camera up", part2, 10, c => { c.offset = new Vector3(0, 4); return c.invoke; });
+      foreach (var (id, part, x) in new[] { (1, part1, 15f), (2, part1, 30f), (3, part2, 20f) })
+        trigger("checkpoint " + id, part, x).AddComponent<DrasatorLevelEvents>().eventId = id;
+      set(trigger("halfway", part2, 5).AddComponent<AnalyticsOnTrigger>(), "eventName", "track_halfway");
+    }
     static void level() {
       var root = go("Level", null);
       var lv = root.AddComponent<Level>();
@@ -412,6 +432,7 @@ namespace Host {
       var templates = holder("Templates", root.transform);
       var finish = box("finish", templates, 0, 2, 1, 6, true, "finish");
       var track = Enumerable.Range(0, 2).Select(i => part("part" + (i + 1), root.transform, i * 40, 3)).ToArray();
+      trackObjects(track[0].transform, track[1].transform);
       var endlessParts = Enumerable.Range(0, 2).Select(i => part("endless" + (i + 1), templates, 0, 2 + i)).ToArray();
       set(endless, "level", lv);
       set(endless, "parts", endlessParts);

@@ -23,6 +23,8 @@ namespace Game.Tests {
       var results = new List<LevelCompletedData>();
       ps.finished.subscribe(new DisposableTracker(), results.Add);
       var start = car.body.position;
+      var camera = ps.camera.transform;
+      var startY = camera.position.y;
       host.wait(1);
       Assert.Equal(start.x, car.body.position.x, 2);
       host.hold("Space", 1);
@@ -30,8 +32,16 @@ namespace Game.Tests {
       var left = UnityEngine.Object.FindObjectsOfType<BoxCollider2D>().Count(c => c.CompareTag("coin"));
       Assert.InRange(left, 3, 5);
       Assert.Equal(50 + 6 - left, coins); // each coin taken is in the total at once
-      host.hold("Space", 4);
+      // The track's camera triggers: the camera chases a lookout far ahead, comes back to the car, then rises.
+      Assert.True(camera.position.x > car.body.position.x + 20);
+      host.hold("Space", 1.5f);
+      Assert.InRange(camera.position.x - car.body.position.x, 2, 8);
+      Assert.True(camera.position.y > startY + 1.5f);
+      host.hold("Space", 1.5f);
       Assert.Equal("screen: Level Finished", last);
+      // The first race's checkpoints.
+      foreach (var a in new[] { "FirstFireSkip", "FirstElevatorCleared", "FirstBehindTheWallsCleared" })
+        Assert.Contains($"[INFO] [LORVARELAnalytics] first_race {{action={a}}}", logs);
       var data = results.Single();
       Assert.True(data.won);
       Assert.Equal(6, data.coins);

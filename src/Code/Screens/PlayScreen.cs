@@ -383,6 +383,7 @@ namespace Assets.Code.Screens {
       customCameraZoomSpeed = F.none<float>();
       customCameraZoom = F.none<float>();
       customCameraMoveSpeed = F.none<float>();
+      customCameraOffset = new CameraOffsetData(Vector3.zero, 0);
       camera.farClipPlane = world.cameraFarClip;
       moveCamera = true;
       levelWon = false;
