@@ -28,14 +28,14 @@ public class Animated : MonoBehaviour
 		renderer.sharedMaterial = dict[instanceID];
 	}
 	
-	static int lastTick = int.MinValue;
+	static readonly Dictionary<Material, int> lastTick = new Dictionary<Material, int>();
 	// Update is called once per frame
 	void Update()
 	{
-		// The static guard lets only the first instance each frame advance; uTime is per instance,
-		// so only that instance's clock drives the shared offset.
-		if (lastTick == Time.frameCount) return;
-		lastTick = Time.frameCount;
+		// The guard lets only the first instance of each shared material advance each frame; uTime is
+		// per instance, so that instance's clock drives the material's offset.
+		if (lastTick.TryGetValue(renderer.sharedMaterial, out var tick) && tick == Time.frameCount) return;
+		lastTick[renderer.sharedMaterial] = Time.frameCount;
 		
 		uTime += Time.deltaTime;
 		

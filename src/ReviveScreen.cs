@@ -126,6 +126,7 @@ public class ReviveScreen : Screen, IMB_OnEnable {
         return DOTween.Sequence()
             .Append(t.DOScale(new Vector3(1.2f, 0.8f, 1f), 0.2f))
             .Append(t.DOScale(new Vector3(0.8f, 1.2f, 1f), 0.2f))
+            .Append(t.DOScale(Vector3.one, 0.2f))
             .SetUpdate(true);
     }
 

@@ -64,6 +64,8 @@ namespace Assets.Code {
       // e.g. 0.8 + 20 * 0.05 = 1.8, capped at maxPitch.
       audio.pitch = initialPitch + (goForward ? (speed * speedPitch) : 0);
       if (audio.pitch > maxPitch) audio.pitch = maxPitch;
+      // The touch fade goes on from the volume that the last frame left.
+      var fadedVolume = audio.volume;
       audio.volume = volume * volumeMultiplier * secondMultiplier;
       if (onlyOnTouch) {
         var touchMultiplier = 0f;
@@ -73,7 +75,7 @@ namespace Assets.Code {
         }
         // Fades toward the target volume on unscaled time, so the fade continues while the game is
         // paused.
-        audio.volume = volumeMultiplier * secondMultiplier * Mathf.Lerp(audio.volume, touchMultiplier, Time.unscaledDeltaTime * touchFadeSpeed);
+        audio.volume = volumeMultiplier * secondMultiplier * Mathf.Lerp(fadedVolume, touchMultiplier, Time.unscaledDeltaTime * touchFadeSpeed);
       } else {
         audio.volume = volume * volumeMultiplier * secondMultiplier;
       }

@@ -31,7 +31,7 @@ namespace Assets.Code {
       modelSubscription = 
         model
         .isUnlocked
-        .subscribe(NoOpDisposableTracker.instance, showNameOrPrice);
+        .subscribe(gameObject, showNameOrPrice);
     }
     
     void showNameOrPrice(bool showName) {

@@ -92,18 +92,18 @@ public static class DurationExts {
 public enum TimeScale {
   // Scaled game time (Time.deltaTime).
   Game,
-  // Real time: passes while the game is frozen (DrasatorEventForcer waits through a frozen game with it).
-  gameTime
+  // Real time: passes while the game is frozen.
+  Realtime
 }
 
 public class TimeContext {
-  public static readonly TimeContext realTime = new TimeContext(TimeScale.gameTime);
+  public static readonly TimeContext realTime = new TimeContext(TimeScale.Realtime);
   public readonly TimeScale timeScale;
   public TimeContext(TimeScale timeScale) { this.timeScale = timeScale; }
 }
 
 static class TimeScaleExts {
-  public static float now(this TimeScale ts) => ts == TimeScale.Game ? Time.time : Time.realtimeSinceStartup;
+  public static float now(this TimeScale ts) => ts == TimeScale.Realtime ? Time.realtimeSinceStartup : Time.time;
 }
 
 public static class WaitForFuture {

@@ -74,6 +74,15 @@ namespace Game.Tests {
       host.click("close"); // the second session: the daily reward first
       host.click("Drasator World 1");
       host.click("Level 1");
+      host.click("playButton"); // no car saved yet (the bought one was not played): the world's unlocked car
+      Assert.Equal("Jeep(Clone)", Object.FindObjectsOfType<Assets.Code.CarSprites>().Single().name);
+      host.key("Escape");
+      host.click("home");
+      host.click("start");
+      host.click("close"); // the daily reward, still not taken
+      host.click("Drasator World 1");
+      host.click("Level 1");
+      host.click("prevButton");
       host.click("playButton"); // the bought car is kept: it starts the level
       Assert.Equal("Play Drasator World 1 Level 1", screen);
       Assert.Equal("Buggy(Clone)", Object.FindObjectsOfType<Assets.Code.CarSprites>().Single().name);

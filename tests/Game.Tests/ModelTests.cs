@@ -49,6 +49,9 @@ namespace Game.Tests {
       Assert.Equal(3, fuel.currentFuel.value);
       fuel.gotFuel();
       Assert.Equal(3, fuel.currentFuel.value);
+      fuel.clearEnergy(); // from full: the refill clock starts again
+      run(1.1f);
+      Assert.Equal(0, fuel.currentFuel.value);
     }
 
     static DateTime lastPlayDay { set => PrefVal.player.dateTime("last-play-day", value).value = value; }

@@ -315,6 +315,11 @@ namespace Game.Tests {
       Assert.InRange(trail.trail.startWidth, 0.45f, 0.5f);
       run(1);
       Assert.InRange(trail.trail.startWidth, 0.1f, 0.15f);
+      Time.timeScale = 0; // paused: no time passes, the width holds
+      Engine.step();
+      Time.timeScale = 1;
+      Engine.step();
+      Assert.InRange(trail.trail.startWidth, 0.1f, 0.15f);
       tab.setActive(true);
       Assert.Same(tab.active, tab.back.sprite);
       tab.setActive(false);
@@ -360,7 +365,7 @@ namespace Game.Tests {
     [Fact]
     public void theSmallComponentsAnimateTilesSwayFitSoundShowCarsAndTimePhysics() {
       Settings.init(); // the sound switch as a fresh game reads it, not as an earlier test left it
-      MeshRenderer tile1 = null, tile2 = null;
+      MeshRenderer tile1 = null, tile2 = null, other = null;
       WindySprite grass = null;
       AspectRatioScalerNew frame = null;
       Transform fitted = null;
@@ -371,8 +376,9 @@ namespace Game.Tests {
       CarButtonWon won = null;
       var source = new Material(Shader.Find("Sprites/Default"));
       scene(() => {
-        MeshRenderer tile(string name) { var r = add<Animated>(name).gameObject.AddComponent<MeshRenderer>(); r.sharedMaterial = source; return r; }
-        (tile1, tile2) = (tile("tile1"), tile("tile2"));
+        MeshRenderer tile(string name, Material m) { var r = add<Animated>(name).gameObject.AddComponent<MeshRenderer>(); r.sharedMaterial = m; return r; }
+        (tile1, tile2) = (tile("tile1", source), tile("tile2", source));
+        other = tile("other", new Material(source)); // another sheet animates too
         grass = add<WindySprite>("grass");
         grass.sprite = sprite();
         frame = add<AspectRatioScalerNew>("frame");
@@ -394,6 +400,8 @@ namespace Game.Tests {
       Assert.NotSame(source, tile1.sharedMaterial);
       Assert.Equal((new Vector2(0.25f, 0.25f), new Vector2(0.5f, 0.5f)), (tile1.sharedMaterial.mainTextureScale, tile1.sharedMaterial.mainTextureOffset));
       Assert.Equal(Vector2.zero, source.mainTextureOffset);
+      Assert.NotSame(tile1.sharedMaterial, other.sharedMaterial);
+      Assert.Equal(tile1.sharedMaterial.mainTextureOffset, other.sharedMaterial.mainTextureOffset);
 
       var mesh = grass.GetComponent<MeshFilter>();
       Assert.Equal(new byte[] { 0, 255, 255, 0 }, mesh.sharedMesh.colors32.Select(c => c.r));
@@ -419,6 +427,10 @@ namespace Game.Tests {
       car.materialChanged = false;
       audio.fixedUpdate(true);
       Assert.Same(audio.audioClip, sound.clip);
+      Settings.soundsEnabled.value = true;
+      audio.onlyOnTouch = true; // its wheels touch nothing: the sound stays faded out
+      run(1);
+      Assert.InRange(sound.volume, 0, 0.5f);
 
       var model = CarsSkinModel.a(jeep);
       lockable.setModel(model);

@@ -81,6 +81,8 @@ namespace Game.Tests {
       host.hold("Space", 1);
       Assert.Contains("[eventButton]", host.look());
       Assert.Equal(0, Time.timeScale); // the race waits for the press
+      host.wait(1.5f);
+      Assert.NotNull(GameObject.Find("forcer/animatedHand")); // and a hand shows it
       var wall = GameObject.Find("wall");
       host.click("eventButton");
       Assert.Equal(1, Time.timeScale);
@@ -117,9 +119,10 @@ namespace Game.Tests {
       Assert.Empty(errors);
     }
 
-    // Level 3 from its start into the gap (past the wall, punched away).
-    void fallIntoTheGap(int coins) {
+    // Level 3 from its start into the gap (past the wall, punched away), with a car that has its own engine sound or not.
+    void fallIntoTheGap(int coins, bool carAudio = true) {
       play(3, ("completed|Drasator World 1", 2), ("currency-total", coins));
+      if (!carAudio) car.carSprites.customAudio = null;
       host.hold("Space", 1);
       host.click("eventButton");
       host.wait(1);
@@ -128,12 +131,12 @@ namespace Game.Tests {
 
     [Fact]
     public void fallingBelowTheDeathLineOpensTheReviveAndCoinsPutTheCarBackOnTheFarSide() {
-      fallIntoTheGap(50);
+      fallIntoTheGap(50, carAudio: false);
       Assert.Equal("screen: Revive", last);
       Assert.Equal(PlayScreen.PlayState.LOST, ps.state.value);
       Assert.Contains("texts: 48", host.look());
       host.click("reviveButton");
-      host.wait(0.2f);
+      host.wait(0.4f);
       Assert.Equal("screen: Play Drasator World 1 Level 3", last);
       Assert.Equal(50 + 3 - 48, coins);
       Assert.InRange(car.body.position.x, 82, 90); // the far part's start
@@ -150,10 +153,11 @@ namespace Game.Tests {
       ps.finished.subscribe(new DisposableTracker(), results.Add);
       Assert.DoesNotContain("watchAdButton", host.look());
       host.click("reviveButton");
-      host.wait(0.2f);
+      host.wait(0.4f);
       Assert.Equal("dialog: Not enough coins. Do you want to buy more? [Yes] [No]", last);
       host.click("No");
       Assert.Equal(13, coins);
+      Assert.Equal(Vector3.one, host.find("reviveButton").transform.localScale); // the tap's squash and stretch is over
       host.click("cancelButton");
       Assert.Equal("screen: Level Finished", last);
       Assert.False(results.Single().won);

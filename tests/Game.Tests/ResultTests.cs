@@ -75,7 +75,7 @@ namespace Game.Tests {
       Assert.Equal(EndlessLevel.GameMode.Endless, data.gameMode);
       Assert.InRange(data.distance, 42, 110);
       host.wait(2);
-      Assert.EndsWith($"Score | {data.distance} | Stars | 5", texts);
+      Assert.EndsWith($"Score | {data.distance} | Stars | 6", texts); // level 6 lost counts as completed: its star too
       Assert.Equal(6, PlayerPrefs.GetInt(completed)); // counts as completed, lost too
       Assert.Empty(errors);
     }
@@ -105,6 +105,10 @@ namespace Game.Tests {
       host.click("Drasator World 1");
       Assert.Equal(new[] { false, true }, host.screen.GetComponentsInChildren<LevelButton>().Take(2).Select(marked));
       Assert.EndsWith("Win Drasator World 1 Level 2", texts);
+      host.click("Level 2");
+      host.click("playButton");
+      host.wait(1.5f);
+      Assert.False(ps.missionCompleted); // the next race's mission: not before it is won
       Assert.Empty(errors);
     }
 

@@ -35,6 +35,7 @@ namespace Game.Tests {
       Assert.NotNull(GameObject.Find("Drasator World 5 backdrop(Clone)"));
       Assert.True(main.backgroundAudio.isPlaying);
       Assert.True(menuMusicPlays);
+      Assert.True(main.canvas.GetComponentsInChildren<ControllerMouseCursor>(true).Single().gameObject.activeSelf); // once the loader is gone
       Assert.Empty(errors);
 
       host.key("Escape");

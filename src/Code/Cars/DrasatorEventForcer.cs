@@ -37,8 +37,8 @@ namespace Assets.Code.Cars
             if (clicked) return;
 
             // The check repeats inside the callback so a tap during the 1.5 s delay keeps the hand
-            // hidden.
-            ASync.WithDelay(1.5f, () => { if (!clicked) animatedHand.gameObject.SetActive(true); }, this, TimeScale.gameTime);
+            // hidden. The delay runs on real time, because the game is frozen until the tap.
+            ASync.WithDelay(1.5f, () => { if (!clicked) animatedHand.gameObject.SetActive(true); }, this, TimeScale.Realtime);
 
             timescale.active = true;
 

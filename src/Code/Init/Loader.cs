@@ -180,7 +180,7 @@ namespace Assets.Code.Init {
           controllerMouseCursorInLoader
             .zip(controllerMouseCursorInScreens)
             .subscribe(
-              gameObject, t => controllerMouseCursor.enabled.value = t._1 && t._2
+              NeverDisposeDisposableTracker.instance, t => controllerMouseCursor.enabled.value = t._1 && t._2
             );
 
 
@@ -451,7 +451,7 @@ namespace Assets.Code.Init {
       // result is only awaited at WaitingForConfigs.
       var configsStage = LORVARELGameLoader.startFetchConfigs(
         waitForBackgroundFetchForCaching.fromSeconds(), deviceGeocoding,
-        new Age(20).some(), immConfigs,
+        age, immConfigs,
         configUrls.lorvarelGame.some(), configUrls.xpromo,
         analytics, timingLog
       );
@@ -516,6 +516,8 @@ namespace Assets.Code.Init {
         bannerAdViewPrefab, interstitialAdViewPrefab,
         consent
       );
+      // From here analytics reports the active screen instead of the loader.
+      screenDataP.complete(() => new CurrentScreenInfo(LORVARELSettings.currentScreen.getOrElse("Loader"), F.none<string>()));
       stageReporting.start(InitStageName.GC);
       yield return null;
       GC.Collect();

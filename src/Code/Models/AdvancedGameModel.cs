@@ -55,7 +55,7 @@ namespace Assets.Code.Models {
       // Dropping from full restarts the refill clock, so time spent at full does not count toward
       // the next unit.
       _currentFuel.changes().subscribe(NeverDisposeDisposableTracker.instance, t => {
-        if (t._1 == maxFuel && t._2 == maxFuel - 1) {
+        if (t._1 == maxFuel && t._2 < maxFuel) {
           lastReFill.value = DateTime.Now;
         }
       });

@@ -149,8 +149,9 @@ namespace Assets.Code.Models {
       
       // world specific code - custom unlocks levels when certain lvl is completed
       if (levelNumber.value == 6) {
-        // Level 6 counts as completed even when it was lost.
+        // Level 6 counts as completed even when it was lost, and a loss pushes the completion too.
         if (isNewLevel) levelsCompleted.value = levelNumber.value;
+        if (isNewLevel && !data.won) anyLevelCompletedObs.push(F.unit);
       }
 
       var advancedLevelResult = F.none<AdvancedLevelResult>();
@@ -194,8 +195,8 @@ namespace Assets.Code.Models {
             ), isNewBestTime
           ).some();
         }
-        // This is pushed after the prefs are written, so refreshStars sees the new values. Losses
-        // push nothing.
+        // This is pushed after the prefs are written, so refreshStars sees the new values. Other
+        // losses push nothing.
         anyLevelCompletedObs.push(F.unit);
       }
 

@@ -47,6 +47,7 @@ namespace Assets.Code.Performance {
         var diff = Time.realtimeSinceStartup - physicsStart;
         if(!startedRecording) { startedRecording = true; lastDiff = diff; }
         else lastDiff = Mathf.Max(lastDiff, diff);
+        physicsStarted = false;
       }
     }
 

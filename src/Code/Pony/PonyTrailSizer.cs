@@ -25,6 +25,8 @@ namespace Assets.Code.Pony {
     /// half max speed gives a target of 0.3.
     /// </summary>
     public void LateUpdate() {
+      // No time passed (paused), so there is no speed to measure.
+      if (Time.deltaTime <= 0) return;
       var pos = transform.position;
       float speed = (pos - lastPos).magnitude / Time.deltaTime;
       lastPos = pos;

@@ -263,6 +263,7 @@ namespace Assets.Code.Screens {
     }
 
     public void LateUpdate() {
+      if (!initialized) return;
       float dt = Time.deltaTime;
 
       // Shortcuts for testing issues only
@@ -387,9 +388,18 @@ namespace Assets.Code.Screens {
       camera.farClipPlane = world.cameraFarClip;
       moveCamera = true;
       levelWon = false;
+      _levelEnded.value = false;
       specialObjectsFound.Clear();
 
       levelGO = GameObject.Find("Level");
+      var startPos = GameObject.Find("Level/Start Position");
+      // Without a level or a start position no car is created and initialized stays false, so
+      // FixedUpdate and LateUpdate do nothing.
+      if (levelGO == null || startPos == null) {
+        ILogExts.error(Log.d, $"Can't initialize level. [scene name={SceneManager.GetActiveScene().name}]" +
+             $"[levelGO={levelGO}][startPos={startPos}]");
+        return this;
+      }
       level = levelGO.GetComponent<Level>();
 
       endless = FindObjectOfType<EndlessLevel>();
@@ -405,15 +415,6 @@ namespace Assets.Code.Screens {
 
       // Without a level-specific delay, the win is reported 0.5 seconds after the finish trigger.
       finishDelaySeconds = level.useFinishDelay ? level.finishDelaySeconds : 0.5f;
-
-      var startPos = GameObject.Find("Level/Start Position");
-      // Without a start position no car is created and initialized stays false, so FixedUpdate
-      // does nothing.
-      if (levelGO == null || startPos == null) {
-        ILogExts.error(Log.d, $"Can't initialize level. [scene name={SceneManager.GetActiveScene().name}]" +
-             $"[levelGO={levelGO}][startPos={startPos}]");
-        return this;
-      }
 
       // ---------------------------------------
       // Fields
@@ -742,7 +743,7 @@ namespace Assets.Code.Screens {
       _state.value = PlayState.LOST;
       if (reviveCount < 6) {
         eventStream.push(new ScreenEventOpenReviveScreen(reviveCount));
-        car.carSprites.customAudio.pause();
+        if (car.carSprites && car.carSprites.customAudio) car.carSprites.customAudio.pause();
       }
       else {
         levelEnded(false);
@@ -758,7 +759,7 @@ namespace Assets.Code.Screens {
     public void continueGame() {
       if (_state.value != PlayState.LOST) return;
 
-      car.carSprites.customAudio.resume();
+      if (car.carSprites && car.carSprites.customAudio) car.carSprites.customAudio.resume();
       stopTime.active = false;
 
       playUI.gameObject.SetActive(true);

@@ -215,7 +215,7 @@ namespace Assets.Code.Screens {
       // With no saved car, the found unlocked car of the current world is used.
       if (lastSku.value.Equals(""))
         foreach (var tuple in world.currentWorldCarsSkinModels.find(x => x.isUnlocked.value)) {
-          lastSelectedCarIndex = skuToIndex(tuple.title);
+          lastSelectedCarIndex = skuToIndex(tuple.uniqueId);
         }
 
       currentPage = indexToPage(lastSelectedCarIndex);

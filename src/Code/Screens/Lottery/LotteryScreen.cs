@@ -95,6 +95,8 @@ namespace Assets.Code.Screens.Lottery {
     }
 
     static void prepareBox(LotteryBoxBinding lotteryBoxBinding) {
+      // A box hidden in an earlier round with fewer cars shows again.
+      lotteryBoxBinding.gameObject.SetActive(true);
       lotteryBoxBinding.opened = false;
       lotteryBoxBinding.openingFlash.gameObject.SetActive(false);
       lotteryBoxBinding.openingFlashBang.gameObject.SetActive(false);

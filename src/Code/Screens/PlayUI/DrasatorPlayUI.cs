@@ -193,7 +193,7 @@ namespace Assets.Code.Screens.PlayUI
       this.car = car;
       this.drasatorEvents = drasatorEvents;
       // Starts with the BOOST model even before the player chooses. The level-based values
-      // computed below, such as timeShiftFrames, use this model's level.
+      // computed below, such as timeShiftFrames, use this model's level until a boost is chosen.
       boostModel = boostModels[BoostType.BOOST];
       this.analytics = analytics;
       this.coins = coins;
@@ -292,6 +292,8 @@ namespace Assets.Code.Screens.PlayUI
 
     void createBoostButton(DrasatorBoostModel model, [NotNull] Action boostUsed, RCPlayUI.CarSpeedParameters initialParameters) {
       boostModel = model;
+      // The rewind window follows the chosen boost's level.
+      timeShiftFrames = (calculateTimeShiftDuration() / Time.fixedDeltaTime).roundToInt();
       // boostIcons must hold an entry for the chosen type, or First throws.
       var boost = Instantiate(boostIcons.First(ele => ele.boostType == boostModel.type));
       boost.transform.SetParent(boostImagePatrent, false);
