@@ -1,40 +1,62 @@
 using System.Collections.Generic;
-using Assets.Code.Currency;
-using Assets.Code.Map.SimpleKingdomRush;
+using Assets.Code.Ads.GreedyGame;
+using Assets.Code.Cars;
+using Assets.Code.Common;
+using Assets.Code.UI;
+using Assets.modules.module_sounds;
 using com.beltelor.LORVARELGame.Purchases;
-using com.beltelor.LORVARELGame.Purchases.Analytics;
+using com.beltelor.LORVARELLib.Components.Interfaces;
 using com.beltelor.LORVARELLib.Extensions;
-using JetBrains.Annotations;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Utilities;
 using UnityEngine;
+using UnityEngine.Serialization;
 
 namespace Assets.Code.GameType {
-  public class DataForGameTypeAdvanced : DataForGameType {
-    [CanBeNull] public IAP refillFuel;
+  public class DataForGameType : MonoBehaviour, IMB_OnValidate {
+
+    public WorldBinding[] worlds;
+
+    public ContinuousSoundInfo gameBackgroundMusic;
+    public ContinuousSoundInfo menuMusic;
 
     /// <summary>
-    /// Appends the fuel refill purchase to the base list under a fixed key; refillFuel may be null.
+    /// FormerlySerializedAs keeps volume values saved under the old field name loading. Without it,
+    /// existing scenes and prefabs would fall back to 1.
     /// </summary>
-    public override IEnumerable<UnvalidatedIAP> allIAPs() =>
-      base.allIAPs().Concat(
-        new UnvalidatedIAP($"{nameof(DataForGameTypeAdvanced)}.{nameof(refillFuel)}", refillFuel)
-      );
-  }
+    [FormerlySerializedAs("backgrounAudioVolume")]
+    public float backgroundAudioVolume = 1;
 
-  public class DataForGameTypeFKR : DataForGameType {
-    public CurrencyModule currencyModule;
+    [SerializeField] [AdvancedInspector.Group("Optional")]
+    private LogoUIBinding _logoUiPrefab;
+    public Option<LogoUIBinding> logoUiPrefab => F.opt(_logoUiPrefab);
 
-    public override IEnumerable<UnvalidatedIAP> allIAPs() {
-      var ret = base.allIAPs();
-      // Keys are numbered from 1 in list order, e.g. the third pack becomes
-      // "DataForGameTypeAdvanced.buyCoin3", so reordering packs changes which key each one gets.
-      for (var i = 0; i < currencyModule.buyCoins.Count; i++) {
-        var coin = currencyModule.buyCoins[i];
-        ret = ret.Concat(
-          new UnvalidatedIAP($"{nameof(DataForGameTypeAdvanced)}.buyCoin{i + 1}", coin)
-        );
-      }
+    public GamePrefabs gamePrefabs;
+    public CarsGroup availableCars;
+    public GameIAPs gameIAPs;
+    public DefaultCarsType defaultCarsType;
 
-      return ret;
+    [SerializeField, FormerlySerializedAs("additionalDefaultCars")]
+    private CarSprites[] _additionalDefaultCars;
+    public CarSprites[] additionalDefaultCars => _additionalDefaultCars.ensureNotNull();
+
+    [SerializeField] private GreedyGameValues _greedyGame;
+    public GreedyGameValues greedyGame => _greedyGame;
+    
+    /// <summary>
+    /// Unity calls this in the editor when inspector values change, so the purchase setup is
+    /// checked on every edit.
+    /// </summary>
+    public void OnValidate() { gameIAPs.OnValidate(); }
+
+    public enum DefaultCarsType {
+      FIRST_WORLD_AND_ADDITIONAL,
+      ADDITIONAL_ONLY,
     }
+
+    /// <summary>
+    /// Virtual so an edition can add its own purchases. The base list holds only gameIAPs.all.
+    /// </summary>
+    public virtual IEnumerable<UnvalidatedIAP> allIAPs() { return gameIAPs.all; }
   }
 }
