@@ -1,4 +1,4 @@
-// Stand-in for the maker's ad services (LORVAREL ads, Beltarix/Nazara API, offerwall, rate-us): no ad network, nothing to show. Test hooks: LORVARELAds.testAvailable and BeltarixApi.testAvailable (static, false) make ads available when a test sets them before the boot.
+// Stand-in for the maker's ad services (LORVAREL ads, Nazara API, offerwall, rate-us): no ad network, nothing to show. Test hooks: LORVARELAds.testAvailable and NazaraApi.testAvailable (static, false) make ads available when a test sets them before the boot.
 using System;
 using UnityEngine;
 using com.beltelor.LORVARELGame.Configuration;
@@ -46,19 +46,19 @@ public class LORVARELAds {
   }
 }
 
-public interface IBeltarixApi {
+public interface INazaraApi {
   IRxVal<bool> videoAvailable { get; }
   bool isVideoAvailable();
-  Future<BeltarixApi.AdCloseResult> showVideo();
-  Future<BeltarixApi.AdCloseResult> showAd();
+  Future<NazaraApi.AdCloseResult> showVideo();
+  Future<NazaraApi.AdCloseResult> showAd();
   void showExitAd();
   bool isCrossPromoAvailable();
   void showCrossPromo();
-  IObservable<BeltarixApi.OfferwallResult> onOfferwallResult { get; }
+  IObservable<NazaraApi.OfferwallResult> onOfferwallResult { get; }
   bool isOfferwallAvailable();
   void showOfferWall();
 }
-public class BeltarixApi : IBeltarixApi {
+public class NazaraApi : INazaraApi {
   public enum AdCloseReason { COMPLETED, Finished = COMPLETED, REASON_COMPLETED = COMPLETED, NOT_AVAILABLE }
 
   public class AdCloseResult {
@@ -83,11 +83,11 @@ public class BeltarixApi : IBeltarixApi {
   public IObservable<OfferwallResult> onOfferwallResult => offerwallResults;
   public IRxVal<bool> videoAvailable { get; } = RxRef.a(testAvailable);
 
-  public static Future<Option<IBeltarixApi>> init(bool isFirstSession, bool fireTv) =>
-    Future.successful(((IBeltarixApi) new BeltarixApi()).some());
+  public static Future<Option<INazaraApi>> init(bool isFirstSession, bool fireTv) =>
+    Future.successful(((INazaraApi) new NazaraApi()).some());
 
   Future<AdCloseResult> show(string what) {
-    Log.d.info($"[{nameof(BeltarixApi)}] {what}: {(testAvailable ? "shown" : "no ad to show")}");
+    Log.d.info($"[{nameof(NazaraApi)}] {what}: {(testAvailable ? "shown" : "no ad to show")}");
     return Future.successful(testAvailable
       ? new AdCloseResult(AdCloseReason.COMPLETED, Option<string>.None, "stand-in")
       : new AdCloseResult(AdCloseReason.NOT_AVAILABLE, "no ad network".some(), "none"));
@@ -108,9 +108,6 @@ public class BeltarixApi : IBeltarixApi {
     });
   }
 }
-
-// The same ad API under its other name.
-public class NazaraApi : BeltarixApi {}
 
 // Asks for a store rating after a level; there is no store to rate in, so it only logs.
 public class RateUs : MonoBehaviour {

@@ -12,7 +12,6 @@ namespace com.beltelor.LORVARELGame.Purchases.IAP {}
 namespace com.beltelor.LORVARELGame.Purchases.sweet_pricing {}
 namespace com.beltelor.LORVARELGame.Services {}
 namespace com.beltelor.LORVARELGame.Util {}
-namespace com.beltelor.LORVARELGame.beltarix {}
 namespace com.beltelor.LORVARELGame.drasator {}
 namespace com.beltelor.LORVARELGame.logging.analytics {}
 namespace com.beltelor.LORVARELGame.lorvarel_adnet.views {}

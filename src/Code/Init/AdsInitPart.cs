@@ -25,7 +25,6 @@ using UnityEngine;
 using UnityEngine.Scripting;
 
 namespace Assets.Code.Init {
-  using INazaraApi = IBeltarixApi;
   public class AdsInitPart {
     /** Screens that banner is shown on */
     public readonly ImmutableArray<ScreensEnum> showBannerScreens;
@@ -48,7 +47,6 @@ namespace Assets.Code.Init {
     /// when ads holds the other side.
     /// </summary>
     public Option<INazaraApi> nazaraAds => ads.rightValue.flatten();
-    public Option<IBeltarixApi> beltarixAds => nazaraAds;
     public Option<LORVARELAds> lorvarelAds => ads.leftValue.flatten();
 
     public AdsInitPart(

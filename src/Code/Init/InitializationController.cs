@@ -13,7 +13,7 @@ using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Components.MouseCursor;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Init;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.Purchases;
 using com.beltelor.LORVARELGame.sweet_pricing;
 using com.beltelor.LORVARELGame.lorvarel_adnet.views;
@@ -43,7 +43,7 @@ namespace Assets.Code.Init {
       ITiming timing, ILog log, Camera canvasCamera,
       ControllerMouseCursor.Init controllerMouseCursor, IRxRef<bool> cmcInScreens,
       Option<Age> playerAge,
-      Either<IDelayedInitSubsystem<LORVARELAds>, Option<IBeltarixApi>> adsSystem,
+      Either<IDelayedInitSubsystem<LORVARELAds>, Option<INazaraApi>> adsSystem,
       LazyVal<LORVARELAdNetBannerAdView> bannerAdView,
       LazyVal<LORVARELAdNetInterstitialAdView> interstitialViewLazy,
       DataCollectionConsent lawSet
@@ -128,7 +128,7 @@ namespace Assets.Code.Init {
         if (Log.d.isDebug()) Log.d.debug("Trying to init LORVARELAds at load");
         lorvarelAds.tryInit();
         // Replaces the incoming ads system so the main controller uses the newly created ads.
-        adsSystem = new Either<IDelayedInitSubsystem<LORVARELAds>, Option<IBeltarixApi>>(lorvarelAds);
+        adsSystem = new Either<IDelayedInitSubsystem<LORVARELAds>, Option<INazaraApi>>(lorvarelAds);
       }
 
       // Already completed, so nothing downstream waits on GreedyGame textures.

@@ -26,7 +26,7 @@ using com.beltelor.LORVARELGame;
 using com.beltelor.LORVARELGame.Data;
 using com.beltelor.LORVARELGame.FacebookCore;
 using com.beltelor.LORVARELGame.Init;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.Services;
 using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Components.Interfaces;
@@ -161,7 +161,7 @@ namespace Assets.Code.Init {
       var initData = new InitData(deviceGeocoding, analytics, experimentNameP);
 
       var androidPermissionAskerExplanations = 
-        (GeneratedBuildInfo.buildTargetAndroid && !Parts.beltarix)
+        (GeneratedBuildInfo.buildTargetAndroid && !Parts.nazara)
         ? AndroidPermissionAskerExplanations.loadFromResource().getOrLog("Can't load android permission explanations!", this)
         : Option<AndroidPermissionAskerExplanations>.None;
       // The cursor and the consent and age gates are set up only after gameStart completes, so
@@ -392,11 +392,11 @@ namespace Assets.Code.Init {
       status.text = texts.startInitialization;
       yield return null;
 
-      Either<IDelayedInitSubsystem<LORVARELAds>, Option<IBeltarixApi>> beltarix = F.none<IBeltarixApi>();
-      if (Parts.beltarix) {
-        var beltarixF = BeltarixApi.init(DrasatorPrefs.instance.isFirstSession, Defines.FIRE_TV);
-        while (!beltarixF.isCompleted) yield return null;
-        beltarix = beltarixF.value.flatten();
+      Either<IDelayedInitSubsystem<LORVARELAds>, Option<INazaraApi>> nazara = F.none<INazaraApi>();
+      if (Parts.nazara) {
+        var nazaraF = NazaraApi.init(DrasatorPrefs.instance.isFirstSession, Defines.FIRE_TV);
+        while (!nazaraF.isCompleted) yield return null;
+        nazara = nazaraF.value.flatten();
       }
 
       DrasatorPrefs.init();
@@ -512,7 +512,7 @@ namespace Assets.Code.Init {
         stageReporting, main, parsedConfigsStage,
         analytics, analyticsSettings, greedyGameInstance, timing,
         timingLog, main.canvasCamera, 
-        controllerMouseCursor, controllerMouseCursorInScreens, age, beltarix, 
+        controllerMouseCursor, controllerMouseCursorInScreens, age, nazara, 
         bannerAdViewPrefab, interstitialAdViewPrefab,
         consent
       );

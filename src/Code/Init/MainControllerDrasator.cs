@@ -22,7 +22,7 @@ using com.beltelor.LORVARELGame.Components.MouseCursor;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Init;
 using com.beltelor.LORVARELGame.LocalNotifications;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.tlpiab;
 using com.beltelor.LORVARELGame.user_consent;
 using com.beltelor.LORVARELLib.Components;
@@ -58,7 +58,7 @@ namespace Assets.Code.Init {
             DialogFactory dialogFactory,
             Future<Unit> noAdsDisabled, Future<Texture2D> mainLogoTextureReplacement,
             Option<GreedyGameLORVARELManager> greedyGameManager,
-            Either<IDelayedInitSubsystem<LORVARELAds>, Option<IBeltarixApi>> adsSystem,
+            Either<IDelayedInitSubsystem<LORVARELAds>, Option<INazaraApi>> adsSystem,
             IDelayedInitSubsystem<LORVARELConfig> lorvarelConfig,
             DataCollectionConsent consent
         ) {
@@ -70,7 +70,7 @@ namespace Assets.Code.Init {
                     delayed => delayed.future.toRxVal().flatMap(adsOpt =>
                         adsOpt.fold<IRxVal<bool>>(() => RxVal.cached(false), api => api.rewardedAdAvailable)
                     ),
-                    beltarixApiOpt => beltarixApiOpt.fold<IRxVal<bool>>(() => RxVal.cached(false), api => api.videoAvailable)
+                    nazaraApiOpt => nazaraApiOpt.fold<IRxVal<bool>>(() => RxVal.cached(false), api => api.videoAvailable)
                 ),
                 modelsInitPart.boostModels.Values.ToImmutableArray()
             );

@@ -19,7 +19,7 @@ using Assets.modules.module_sounds;
 using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Init;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.Purchases;
 using com.beltelor.LORVARELGame.tlpiab;
 using com.beltelor.LORVARELGame.user_consent;
@@ -102,7 +102,7 @@ namespace Assets.Code.Init {
         protected RectTransform settingsButton;
         protected RectTransform backButton;
         protected RxRef<Option<MissionDataWithDesc>> currentMission = new RxRef<Option<MissionDataWithDesc>>(F.none<MissionDataWithDesc>());
-        protected Action<AE_AdShown.ShownAdType, BeltarixApi.AdCloseResult> reportView;
+        protected Action<AE_AdShown.ShownAdType, NazaraApi.AdCloseResult> reportView;
         LoadState loadState = LoadState.MENU;
 
         public ScreensInitPart(
@@ -153,7 +153,7 @@ namespace Assets.Code.Init {
 
             // wModels must not be empty: its first world supplies the play icon here, and
             // screenChanged and the interstitial rule also read index 0.
-            screens.start.init(rateUs, lorvarelConfig.future, gameData.logoUiPrefab, wModels[0].binding.playIcon, mainLogoTextureReplacement, adsPart.beltarixAds, this.gameCoinsTpl._1);
+            screens.start.init(rateUs, lorvarelConfig.future, gameData.logoUiPrefab, wModels[0].binding.playIcon, mainLogoTextureReplacement, adsPart.nazaraAds, this.gameCoinsTpl._1);
             screens.settings.init(iab);
             foreach (var r in rateUs) r.init(lorvarelConfig.future, dialogFactory.pool);
             // Captured before any screen change so that leaving a menu screen can restore the
@@ -300,7 +300,7 @@ namespace Assets.Code.Init {
                     highestWorldLevelUnlocked(), selectedCar, sc.active.value,
                     DrasatorPrefs.instance.isPayingUser,
                     type, AE_AdShown.ShownAdVideoType.Forced,
-                    result.reason == BeltarixApi.AdCloseReason.Finished ? AE_AdShown.ShownAdVideoAction.Watch : AE_AdShown.ShownAdVideoAction.Skip,
+                    result.reason == NazaraApi.AdCloseReason.Finished ? AE_AdShown.ShownAdVideoAction.Watch : AE_AdShown.ShownAdVideoAction.Skip,
                     result.errorInBetween, result.adNetwork
                 ));
             };
@@ -310,8 +310,8 @@ namespace Assets.Code.Init {
                 // Tries interstitial after level 3
                 if (DrasatorPrefs.instance.sessionNumber >= 3 || wModels[0].levelsCompleted.value >= 3) {
                     adNumber++;
-                    foreach (var ads in adsPart.beltarixAds) {
-                        // Set only when a beltarix ads instance is present. A video is preferred
+                    foreach (var ads in adsPart.nazaraAds) {
+                        // Set only when a nazara ads instance is present. A video is preferred
                         // and an interstitial is the fallback, and each result is reported through
                         // reportView.
                         sc.setAdInvokedToTrue();
@@ -481,7 +481,7 @@ namespace Assets.Code.Init {
                 var _event = ((ScreenEventPauseClicked)evt);
                 if(_event.forceAd){
             
-                    foreach (var ads in adsPart.beltarixAds) {
+                    foreach (var ads in adsPart.nazaraAds) {
                         sc.setAdInvokedToTrue();
                              ads.showAd().onComplete(result => reportView(AE_AdShown.ShownAdType.Interstitial, result));
                         }
@@ -489,7 +489,7 @@ namespace Assets.Code.Init {
                 return true;
             } else if(evt is StartScreenBack){
 
-                foreach (var ads in adsPart.beltarixAds){
+                foreach (var ads in adsPart.nazaraAds){
                     ads.showExitAd();
                 }
                 // The exit ad is requested before the quit question is shown. The app quits only

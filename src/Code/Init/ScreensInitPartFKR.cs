@@ -20,7 +20,7 @@ using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Components.MouseCursor;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.Init;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.Purchases.IAP;
 using com.beltelor.LORVARELGame.user_consent;
 using com.beltelor.LORVARELGame.Util;
@@ -143,12 +143,12 @@ namespace Assets.Code.Init {
     }
 
     /// <summary>
-    /// Beltarix ads take precedence: if that option is set, lorvarel ads are never tried. The result
+    /// Nazara ads take precedence: if that option is set, lorvarel ads are never tried. The result
     /// is none only when neither network is configured, and callers then get no future at all.
     /// </summary>
     Option<Future<bool>> tryShowRewarded(string analyticsName) {
-      foreach (var api in adsPart.beltarixAds) {
-        return showBeltarixVideo(api);
+      foreach (var api in adsPart.nazaraAds) {
+        return showNazaraVideo(api);
       }
       
       foreach (var api in adsPart.lorvarelAds) {
@@ -164,7 +164,7 @@ namespace Assets.Code.Init {
     /// is actually shown. The future is true only for a COMPLETED close; any other close reason
     /// counts as not watched.
     /// </summary>
-    Option<Future<bool>> showBeltarixVideo(IBeltarixApi api) {
+    Option<Future<bool>> showNazaraVideo(INazaraApi api) {
       if (api.isVideoAvailable()) {
         sc.setAdInvokedToTrue();
 
@@ -174,7 +174,7 @@ namespace Assets.Code.Init {
             new AE_AdShown(
               gameCoins.coins, highestWorldLevelUnlocked(), selectedCar, sc.active.value, DrasatorPrefs.instance.isPayingUser,
               AE_AdShown.ShownAdType.Video, AE_AdShown.ShownAdVideoType.Reward,
-              reason.reason == BeltarixApi.AdCloseReason.COMPLETED 
+              reason.reason == NazaraApi.AdCloseReason.COMPLETED 
                 ? AE_AdShown.ShownAdVideoAction.Click 
                 : AE_AdShown.ShownAdVideoAction.Show,
               errorMessage: reason.errorInBetween,
@@ -183,7 +183,7 @@ namespace Assets.Code.Init {
           )
         );
 
-        return result.map(reason => reason.reason == BeltarixApi.AdCloseReason.COMPLETED).some();
+        return result.map(reason => reason.reason == NazaraApi.AdCloseReason.COMPLETED).some();
       }
 
       return Option<Future<bool>>.None;
@@ -263,12 +263,12 @@ namespace Assets.Code.Init {
         return true;
       }
 
-      // For each Beltarix API (at most one), an interstitial is started before the revive screen
+      // For each Nazara API (at most one), an interstitial is started before the revive screen
       // opens. The screen change does not wait for the ad or depend on it.
       if (evt is ScreenEventOpenReviveScreen) {
-        foreach (var beltarixApi in adsPart.beltarixAds) {
+        foreach (var nazaraApi in adsPart.nazaraAds) {
           sc.setAdInvokedToTrue();
-          beltarixApi.showAd().onComplete(result => reportView(AE_AdShown.ShownAdType.Interstitial, result));
+          nazaraApi.showAd().onComplete(result => reportView(AE_AdShown.ShownAdType.Interstitial, result));
         }
 
         sc.changeScreen(screens.revive);

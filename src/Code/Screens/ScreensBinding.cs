@@ -7,7 +7,7 @@ using Assets.Code.Screens.Factories;
 using Assets.Code.UI;
 using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.drasator;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.user_consent;
 using JetBrains.Annotations;
 using LORVAREL.UnityUI;

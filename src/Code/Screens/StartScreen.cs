@@ -7,7 +7,7 @@ using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.drasator;
 using com.beltelor.LORVARELGame.Configuration;
 using com.beltelor.LORVARELGame.logging.analytics;
-using com.beltelor.LORVARELGame.beltarix;
+using com.beltelor.LORVARELGame.nazara;
 using com.beltelor.LORVARELGame.tlpiab;
 using com.beltelor.LORVARELLib.Android;
 using com.beltelor.LORVARELLib.Components;
@@ -37,16 +37,16 @@ namespace Assets.Code.Screens {
     [SerializeField, NotNull] UIClickForwarder offerwallButton;
 
     ISubscription abandonedSubscription = Subscription.empty;
-    Option<IBeltarixApi> beltarixApiOpt;
+    Option<INazaraApi> nazaraApiOpt;
     Action animate = null;
 
     public void init(
       Option<RateUs> rateUs, Future<LORVARELConfig> lorvarelConfig, Option<LogoUIBinding> logoUiPrefab, Sprite playIcon,
-      Future<Texture2D> mainLogoTextureReplacement, Option<IBeltarixApi> beltarixApiOpt, GameCoinsModel coinsModel
+      Future<Texture2D> mainLogoTextureReplacement, Option<INazaraApi> nazaraApiOpt, GameCoinsModel coinsModel
     ) {
-      this.beltarixApiOpt = beltarixApiOpt;
-      foreach (var beltarixApi in beltarixApiOpt) {
-        beltarixApi.onOfferwallResult.subscribe(gameObject, result => {
+      this.nazaraApiOpt = nazaraApiOpt;
+      foreach (var nazaraApi in nazaraApiOpt) {
+        nazaraApi.onOfferwallResult.subscribe(gameObject, result => {
           // An error always produces a dialog. A coin result produces one only when the amount is
           // above zero, so zero coins show nothing.
           foreach (var response in 
@@ -67,8 +67,8 @@ namespace Assets.Code.Screens {
         offerwallButton.onClick.subscribe(gameObject, _ => {
           // Availability is checked again at click time, because the button's visibility is only
           // updated on enable.
-          if (beltarixApi.isOfferwallAvailable())
-            beltarixApi.showOfferWall();
+          if (nazaraApi.isOfferwallAvailable())
+            nazaraApi.showOfferWall();
         });
       }
 
@@ -115,7 +115,7 @@ namespace Assets.Code.Screens {
       base.enable(intent);
       // Shown only when the offerwall API is present and reports an available offerwall at the
       // moment of enabling.
-      offerwallButton.gameObject.SetActive(beltarixApiOpt.fold(false, a => a.isOfferwallAvailable()));
+      offerwallButton.gameObject.SetActive(nazaraApiOpt.fold(false, a => a.isOfferwallAvailable()));
       analytics.report(new AE_DrasatorHomeScreen(DrasatorPrefs.instance, AE_DrasatorHomeScreen.Action.Opened));
       // Replaced on each enable and unsubscribed in disable, so the abandon event is reported only
       // while this screen is active.
