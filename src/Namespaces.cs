@@ -1,4 +1,4 @@
-// The game's own namespaces that its files import and that hold nothing.
+// Namespaces that the game's files import and that hold nothing.
 namespace Assets.Code.Adventure {}
 namespace Assets.Code.Async.AsyncEvents {}
 namespace Assets.Code.Audio {}

@@ -1,4 +1,4 @@
-// The game's own analytics event: one step of the player's very first race since install.
+// Analytics event: one step of the player's very first race since install.
 namespace Assets.Code {
   public class AE_FirstRace : AnalyticsEvent {
     public enum Action {

@@ -1,4 +1,4 @@
-// The game's own helper: reports AE_FirstRace steps only around the very first race since install, each once.
+// Helper: reports AE_FirstRace steps only around the very first race since install, each once.
 using System.Collections.Generic;
 
 namespace Assets.Code {

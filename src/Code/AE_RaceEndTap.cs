@@ -1,4 +1,4 @@
-// The game's own analytics event: a button tapped on the race's end (level finished screen or mission popup).
+// Analytics event: a button tapped on the race's end (level finished screen or mission popup).
 using Assets.Code.Init;
 
 namespace Assets.Code {

@@ -1,4 +1,4 @@
-// The game's own base of its AE_* analytics events: one list of named values gives the event's Firebase params.
+// Base of the AE_* analytics events: one list of named values gives the event's Firebase params.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// The game's own switch for testers' keyboard shortcuts and the development analytics; off in a release build.
+// Switch for testers' keyboard shortcuts and the development analytics; off in a release build.
 namespace Assets.Code {
   public static class TestingShortcuts {
     public static bool enabled = false;

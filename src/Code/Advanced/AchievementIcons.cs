@@ -1,4 +1,4 @@
-// The game's own icon pack of the level achievements.
+// Icon pack of the level achievements.
 using UnityEngine;
 
 namespace Assets.Code.Advanced {

@@ -1,4 +1,4 @@
-// The game's own analytics event: an ad was shown and how it ended.
+// Analytics event: an ad was shown and how it ended.
 using Assets.Code.Models;
 using Screen = Assets.Code.Screens.Screen;
 

@@ -1,4 +1,4 @@
-// The game's own analytics event: a fuel refill was bought.
+// Analytics event: a fuel refill was bought.
 namespace Assets.Code.Init {
   public class AE_BuyEnergyIAP : AnalyticsEvent {
     public AE_BuyEnergyIAP(int levelsCompleted, int cents) : base(

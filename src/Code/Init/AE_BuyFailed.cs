@@ -1,4 +1,4 @@
-// The game's own analytics event: buying a fuel refill failed.
+// Analytics event: buying a fuel refill failed.
 namespace Assets.Code.Init {
   public class AE_BuyFailed : AnalyticsEvent {
     public AE_BuyFailed(int levelsCompleted, int cents) : base(

@@ -1,4 +1,4 @@
-// The game's own analytics event: the player left the game, and on which screen.
+// Analytics event: the player left the game, and on which screen.
 namespace Assets.Code.Init {
   public class AE_DrasatorAbandonGame : AnalyticsEvent {
     public AE_DrasatorAbandonGame(DrasatorPrefs prefs, Option<string> currentScreen) : base(

@@ -1,4 +1,4 @@
-// The game's own analytics event: the Google Play Games sign-in of the first session.
+// Analytics event: the Google Play Games sign-in of the first session.
 namespace Assets.Code.Init {
   public class AE_DrasatorFirstGooglePlayServices : AnalyticsEvent {
     public enum Action { PopupShown, AppAbandoned, SignInCompleted, SignInFailed }

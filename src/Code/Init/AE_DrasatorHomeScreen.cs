@@ -1,4 +1,4 @@
-// The game's own analytics event: what the player did on the home (start) screen.
+// Analytics event: what the player did on the home (start) screen.
 namespace Assets.Code.Init {
   public class AE_DrasatorHomeScreen : AnalyticsEvent {
     public enum Action { TapPlay, TapSettings, TapAchievement, TapStore, Opened, AppAbandoned }

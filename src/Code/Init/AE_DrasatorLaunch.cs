@@ -1,4 +1,4 @@
-// The game's own analytics event: the game was launched.
+// Analytics event: the game was launched.
 using UnityEngine;
 
 namespace Assets.Code.Init {

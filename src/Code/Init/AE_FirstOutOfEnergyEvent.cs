@@ -1,4 +1,4 @@
-// The game's own analytics event: the player ran out of fuel for the first time.
+// Analytics event: the player ran out of fuel for the first time.
 namespace Assets.Code.Init {
   public class AE_FirstOutOfEnergyEvent : AnalyticsEvent {
     public AE_FirstOutOfEnergyEvent(string worldTitle, int levelNumber) : base(

@@ -1,4 +1,4 @@
-// The game's own analytics event: the session ended (the app was abandoned).
+// Analytics event: the session ended (the app was abandoned).
 using UnityEngine;
 using Screen = Assets.Code.Screens.Screen;
 

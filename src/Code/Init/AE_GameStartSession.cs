@@ -1,4 +1,4 @@
-// The game's own analytics event: a session started.
+// Analytics event: a session started.
 using Assets.Code.Models;
 using UnityEngine;
 

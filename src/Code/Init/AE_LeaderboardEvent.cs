@@ -1,4 +1,4 @@
-// The game's own analytics event: the player used a leaderboard.
+// Analytics event: the player used a leaderboard.
 namespace Assets.Code.Init {
   public class AE_LeaderboardEvent : AnalyticsEvent {
     public enum Action { VISIT }

@@ -1,4 +1,4 @@
-// The game's own analytics event: a level was finished; timesPlayed comes with a level's first win.
+// Analytics event: a level was finished; timesPlayed comes with a level's first win.
 namespace Assets.Code.Init {
   public class AE_LevelFinished : AnalyticsEvent {
     public AE_LevelFinished(string levelLabel, bool won, float averageFPS, Option<int> timesPlayed) : base(

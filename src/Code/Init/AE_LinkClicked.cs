@@ -1,4 +1,4 @@
-// The game's own analytics event: a link was opened.
+// Analytics event: a link was opened.
 namespace Assets.Code.Init {
   public class AE_LinkClicked : AnalyticsEvent {
     public AE_LinkClicked(string url) : base("link_clicked", ("url", url)) { }

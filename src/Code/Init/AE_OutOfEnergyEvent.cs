@@ -1,4 +1,4 @@
-// The game's own analytics event: the player ran out of fuel again.
+// Analytics event: the player ran out of fuel again.
 namespace Assets.Code.Init {
   public class AE_OutOfEnergyEvent : AnalyticsEvent {
     public AE_OutOfEnergyEvent(string worldTitle, int levelNumber) : base(

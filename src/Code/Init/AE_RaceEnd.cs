@@ -1,4 +1,4 @@
-// The game's own analytics event: a race ended, with its results.
+// Analytics event: a race ended, with its results.
 using Assets.Code.Endless;
 
 namespace Assets.Code.Init {

@@ -1,4 +1,4 @@
-// The game's own analytics event: a race started (after the boost was picked).
+// Analytics event: a race started (after the boost was picked).
 using Assets.Code.Endless;
 using static Assets.Code.Screens.PlayUI.DrasatorPlayUI;
 

@@ -1,4 +1,4 @@
-// The game's own analytics event: days since the first boot and since the last one.
+// Analytics event: days since the first boot and since the last one.
 using System;
 
 namespace Assets.Code.Init {

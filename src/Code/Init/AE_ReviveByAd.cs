@@ -1,4 +1,4 @@
-// The game's own analytics event: the player revived in a race by watching an ad.
+// Analytics event: the player revived in a race by watching an ad.
 using Assets.Code.Endless;
 
 namespace Assets.Code.Init {

@@ -1,4 +1,4 @@
-// The game's own analytics event: the player revived in a race for coins.
+// Analytics event: the player revived in a race for coins.
 using Assets.Code.Endless;
 
 namespace Assets.Code.Init {

@@ -1,4 +1,4 @@
-// The game's own analytics event: an in-app purchase from the store, and whether it went through.
+// Analytics event: an in-app purchase from the store, and whether it went through.
 using Assets.Code.Models;
 
 namespace Assets.Code.Init {

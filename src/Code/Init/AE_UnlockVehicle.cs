@@ -1,4 +1,4 @@
-// The game's own analytics event: a car was unlocked.
+// Analytics event: a car was unlocked.
 namespace Assets.Code.Init {
   public class AE_UnlockVehicle : AnalyticsEvent {
     public AE_UnlockVehicle(RaceEventData race, string carTitle) : base(

@@ -1,4 +1,4 @@
-// The game's own analytics event: a boost was upgraded to a new level.
+// Analytics event: a boost was upgraded to a new level.
 using static Assets.Code.Screens.PlayUI.DrasatorPlayUI;
 
 namespace Assets.Code.Init {

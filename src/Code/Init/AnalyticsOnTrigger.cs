@@ -1,4 +1,4 @@
-// The game's own level trigger that reports an analytics event the first time a body enters it.
+// Level trigger that reports an analytics event the first time a body enters it.
 using UnityEngine;
 
 namespace Assets.Code.Init {

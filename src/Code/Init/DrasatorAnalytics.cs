@@ -1,4 +1,4 @@
-// The game's own analytics helpers: the device id and the moment the player leaves the app.
+// Analytics helpers: the device id and the moment the player leaves the app.
 using UnityEngine;
 
 namespace Assets.Code.Init {

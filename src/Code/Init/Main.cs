@@ -1,4 +1,4 @@
-// The game's own root of the main scene: the scene's objects the loader and the init parts start the game with.
+// Root of the main scene: the scene's objects the loader and the init parts start the game with.
 using System.Collections.Immutable;
 using Assets.Code.GameType;
 using Assets.Code.Screens;

@@ -1,4 +1,4 @@
-// The game's own build parts: the services built in. Each is on where its code runs on a stand-in; openiab is the Android billing init data.
+// Build parts: the services built in; openiab is the Android billing init data.
 namespace Assets.Code.Init {
   public static class Parts {
     public static readonly bool greedygame = true, tlpgame_ads = true, nazara = true, openiab = false;

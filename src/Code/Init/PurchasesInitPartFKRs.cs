@@ -1,4 +1,4 @@
-// The game's own purchases part of the edition with coins and fuel: the base's purchases plus the shop's coin packs, bought through billing and credited to the coins.
+// Purchases part of the edition with coins and fuel: the base's purchases plus the shop's coin packs, bought through billing and credited to the coins.
 using System.Collections.Immutable;
 using Assets.Code.Currency;
 using Assets.Code.GameType;

@@ -1,4 +1,4 @@
-// The game's own data of the race that race analytics events describe.
+// Data of the race that race analytics events describe.
 using System.Linq;
 
 namespace Assets.Code.Init {

@@ -1,4 +1,4 @@
-// The game's own features unlocked for the player; none are.
+// Features unlocked for the player; none are.
 namespace Assets.Code.Init {
   public class UnlockedFeatures {
     public readonly IRxVal<bool> infiniteFuel = RxVal.cached(false);

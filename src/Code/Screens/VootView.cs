@@ -1,4 +1,4 @@
-// The game's own link to the partner video service Voot: opens it and reports the link.
+// Link to the partner video service Voot: opens it and reports the link.
 using Assets.Code.Init;
 using UnityEngine;
 

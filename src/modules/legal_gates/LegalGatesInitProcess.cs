@@ -1,4 +1,4 @@
-// The game's own start-up legal gate: asks the player's date of birth and consent once (the consent and age gate) and remembers the answer.
+// Start-up legal gate: asks the player's date of birth and consent once (the consent and age gate) and remembers the answer.
 using System;
 using Assets.Code;
 

@@ -1,4 +1,4 @@
-// The game's own GreedyGame session: its agent, started once when the session is made.
+// GreedyGame session: its agent, started once when the session is made.
 namespace Assets.Code.Ads.GreedyGame {
   public class GreedyGameInstance {
     public readonly RealGreedyGameAgent agent;

@@ -1,4 +1,4 @@
-// The game's own use of GreedyGame: once a campaign is ready, its texture for the logo unit replaces the main logo.
+// Use of GreedyGame: once a campaign is ready, its texture for the logo unit replaces the main logo.
 using UnityEngine;
 
 namespace Assets.Code.Ads.GreedyGame {

@@ -1,4 +1,4 @@
-// The game's own GreedyGame settings: the native ad unit that brands the main logo.
+// GreedyGame settings: the native ad unit that brands the main logo.
 using System;
 
 namespace Assets.Code.Ads.GreedyGame {

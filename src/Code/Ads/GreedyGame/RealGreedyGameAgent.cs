@@ -1,4 +1,4 @@
-// The game's own adapter of the GreedyGame runtime agent: starts it, hears whether a campaign is ready and hands out its ad units' textures.
+// Adapter of the GreedyGame runtime agent: starts it, hears whether a campaign is ready and hands out its ad units' textures.
 using GreedyGame.Runtime;
 using UnityEngine;
 
