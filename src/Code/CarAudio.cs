@@ -24,7 +24,7 @@ namespace Assets.Code {
     /// <summary>
     /// Set to 0 by pause and to 1 by resume, independent of the sound setting.
     /// </summary>
-    float secondMultiplier = 1;
+    float pauseMultiplier = 1;
     [NotNull] protected BaseCar car;
     protected AudioSource audio;
 
@@ -42,7 +42,7 @@ namespace Assets.Code {
       audio.clip = audioClip;
       audio.loop = true;
       // Must be set after the settings subscription above has set volumeMultiplier.
-      audio.volume = volume * volumeMultiplier * secondMultiplier;
+      audio.volume = volume * volumeMultiplier * pauseMultiplier;
       audio.outputAudioMixerGroup = carAudioGroup;
       // Scheduled on the DSP clock so the loop starts audioDelay seconds after the start sound.
       audio.PlayScheduled(AudioSettings.dspTime + audioDelay);
@@ -66,7 +66,7 @@ namespace Assets.Code {
       if (audio.pitch > maxPitch) audio.pitch = maxPitch;
       // The touch fade goes on from the volume that the last frame left.
       var fadedVolume = audio.volume;
-      audio.volume = volume * volumeMultiplier * secondMultiplier;
+      audio.volume = volume * volumeMultiplier * pauseMultiplier;
       if (onlyOnTouch) {
         var touchMultiplier = 0f;
         // -1 checks all layers, so any ground contact by either wheel counts.
@@ -75,19 +75,19 @@ namespace Assets.Code {
         }
         // Fades toward the target volume on unscaled time, so the fade continues while the game is
         // paused.
-        audio.volume = volumeMultiplier * secondMultiplier * Mathf.Lerp(fadedVolume, touchMultiplier, Time.unscaledDeltaTime * touchFadeSpeed);
+        audio.volume = volumeMultiplier * pauseMultiplier * Mathf.Lerp(fadedVolume, touchMultiplier, Time.unscaledDeltaTime * touchFadeSpeed);
       } else {
-        audio.volume = volume * volumeMultiplier * secondMultiplier;
+        audio.volume = volume * volumeMultiplier * pauseMultiplier;
       }
     }
 
 
     public void pause() {
-      secondMultiplier = 0;
+      pauseMultiplier = 0;
     }
 
     public void resume() {
-      secondMultiplier = 1;
+      pauseMultiplier = 1;
     }
   }
 }

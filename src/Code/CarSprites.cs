@@ -103,14 +103,14 @@ namespace Assets.Code {
             onInitialize.Invoke();
         }
 
-        public void rotateWheels(float ammount) {
+        public void rotateWheels(float amount) {
             if (animator) {
                 // In the menu the animator runs at a fixed speed of 1, whatever the amount passed
                 // in.
                 animator.SetFloat("speed", 1f);
             }
-            leftSprite?.rotateWheelsInMenu(ammount);
-            rightSprite?.rotateWheelsInMenu(ammount);
+            leftSprite?.rotateWheelsInMenu(amount);
+            rightSprite?.rotateWheelsInMenu(amount);
         }
 
         public void initMenu() {

@@ -20,7 +20,7 @@ namespace Assets.Code {
     readonly PrefVal<int> races = PrefVal.player.integer("drasator|races", 0);
     readonly PrefVal<bool> payingUser = PrefVal.player.boolean("drasator|paying-user", false);
     readonly PrefVal<bool> homeExited = PrefVal.player.boolean("drasator|home-exited", false);
-    public readonly PrefVal<int> missionFunnelMissonsCompleted =
+    public readonly PrefVal<int> missionFunnelMissionsCompleted =
       PrefVal.player.integer("drasator|mission-funnel-completed", 0);
 
     public int sessionNumber => sessions.value;

@@ -43,9 +43,7 @@ namespace Assets.Code.Endless {
     
     public GameMode gameMode { get; private set; }
 
-    [NonSerialized]
     public const int ENDLESS_LVL = 6;
-    [NonSerialized]
     public const int WORLD_COUNT = 6;
 
     [SerializeField]

@@ -63,7 +63,7 @@ namespace Assets.Code.Endless {
     }
 
     private RewardState rewardState = RewardState.NotTaken;
-    private float cointTransferDuration = 4;
+    private float coinTransferDuration = 4;
     private int coinTransferAmount = 15;
     /// <summary>
     /// Starts as an empty disposable, so Dispose is harmless before any subscription exists.
@@ -73,7 +73,7 @@ namespace Assets.Code.Endless {
     /// <summary>
     /// Shows the completed mission summary with a reward button.
     /// Pressing the button once adds the coins and draws them flying to the target;
-    /// after <see cref="cointTransferDuration"/> seconds the reward button animates away.
+    /// after <see cref="coinTransferDuration"/> seconds the reward button animates away.
     /// </summary>
     /// <param name="coinTargetPos">Transition target position of coins</param>
     /// <param name="onRewardButtonPressed">Add coins</param>
@@ -94,10 +94,10 @@ namespace Assets.Code.Endless {
         _rewardTap.push(AE_RaceEndTap.ButtonTap.REWARD);
         onRewardButtonPressed();
         rewardState = RewardState.Taken;
-        CoinTransferAnimation.spawnNewCoins(coinTransferAmount, cointTransferDuration.second(),
+        CoinTransferAnimation.spawnNewCoins(coinTransferAmount, coinTransferDuration.second(),
           coinParent.transform, coinPool.pool, () => coinTargetPos);
         // The button retracts once the coin flight has finished, which takes 4 seconds by default.
-        ASync.WithDelay(cointTransferDuration, () => rewardButtonAnim.DOPlayBackwards());
+        ASync.WithDelay(coinTransferDuration, () => rewardButtonAnim.DOPlayBackwards());
         flashParticles.Play();
       });
     }

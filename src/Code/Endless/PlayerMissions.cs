@@ -150,14 +150,14 @@ namespace Assets.Code.Endless {
     Option<MissionDataWithDesc> nextFunnelMission(WorldLevelId topLevelUnlocked) {
       // The funnel counter is persisted and advanced before any checks, so a funnel entry that
       // gets skipped is used up for good.
-      while (missionFunnel.Length > DrasatorPrefs.instance.missionFunnelMissonsCompleted.value) {
-        var mission = missionFunnel[DrasatorPrefs.instance.missionFunnelMissonsCompleted.value++];
+      while (missionFunnel.Length > DrasatorPrefs.instance.missionFunnelMissionsCompleted.value) {
+        var mission = missionFunnel[DrasatorPrefs.instance.missionFunnelMissionsCompleted.value++];
         if (!mission.data.inBounds(topLevelUnlocked)) continue;
         if (mission.data.type == MissionType.CompleteHighestLevel) {
           if (topLevelUnlocked.worldNr != 1) continue;
           // The counter has already been incremented, so this is the entry's 1-based position. For
           // example, the third entry only applies while the top unlocked level is 1-3.
-          if (topLevelUnlocked.levelNr != DrasatorPrefs.instance.missionFunnelMissonsCompleted.value) continue;
+          if (topLevelUnlocked.levelNr != DrasatorPrefs.instance.missionFunnelMissionsCompleted.value) continue;
         }
         return missionDataWithDesc(topLevelUnlocked, mission).some();
       }
@@ -168,7 +168,7 @@ namespace Assets.Code.Endless {
       var possibleMissions = missions.Where(mission =>
         mission.isEnabled &&
         mission.data.inBounds(topLevelUnlocked) &&
-        (mission.data.type != MissionType.CompleteLevel4 || topLevelUnlocked.levelNr != 6) &&
+        (mission.data.type != MissionType.CompleteLevel4 || topLevelUnlocked.levelNr != EndlessLevel.ENDLESS_LVL) &&
         mission.data.missionLevel.fold(true, lvl => topLevelUnlocked >= lvl)
       ).ToList();
       var missionTypes =
@@ -190,17 +190,17 @@ namespace Assets.Code.Endless {
       var type = missionTypes.ToArray().random();
 
       foreach (MissionType t in type) {
-        var rnd = possibleMissions.Where(m => m.data.type == t).ToArray().random();
-        return rnd.map(rnd1 => missionDataWithDesc(topLevelUnlocked, rnd1));
+        var picked = possibleMissions.Where(m => m.data.type == t).ToArray().random();
+        return picked.map(mission => missionDataWithDesc(topLevelUnlocked, mission));
       }
       return F.none<MissionDataWithDesc>();
     }
 
-    MissionDataWithDesc missionDataWithDesc(WorldLevelId topLevelUnlocked, MissionDataEditor rnd) {
+    MissionDataWithDesc missionDataWithDesc(WorldLevelId topLevelUnlocked, MissionDataEditor mission) {
       var desc = "";
-      if (rnd.data.type == MissionType.CompleteHighestLevel) desc = getAddedDescription(topLevelUnlocked);
-      else foreach (var lvl in rnd.data.missionLevel) desc = getAddedDescription(lvl);
-      return new MissionDataWithDesc(rnd, desc);
+      if (mission.data.type == MissionType.CompleteHighestLevel) desc = getAddedDescription(topLevelUnlocked);
+      else foreach (var lvl in mission.data.missionLevel) desc = getAddedDescription(lvl);
+      return new MissionDataWithDesc(mission, desc);
     }
 
     string getAddedDescription(WorldLevelId levelId) {

@@ -34,8 +34,8 @@ namespace Assets.Code.Firefighters {
       .Select(ps => {
         var em = ps.emission;
         // Remembers the starting maximum emission rate so it can be scaled down as hp drops.
-        var rate = em.rate; var constantMax = rate.constantMax;
-        return new ParticleData(em, rate, constantMax);
+        var rate = em.rate;
+        return new ParticleData(em, rate, rate.constantMax);
       })
       .ToArray();
 
@@ -49,10 +49,10 @@ namespace Assets.Code.Firefighters {
       if(sound) sound.play();
     }
 
-    public void takeDamage(float ammount) {
+    public void takeDamage(float amount) {
       // Further damage after extinguishing is ignored, so the event and sounds fire only once.
       if (finished) return;
-      hp -= ammount;
+      hp -= amount;
       if (hp <= 0) {
         finished = true;
         if (fireExtinguished != null) {

@@ -74,7 +74,7 @@ namespace Assets.Code.Init {
       // Keeps a subscription on tlpgame alive for the rest of the process; it is never disposed.
       NeverDisposeDisposableTracker.instance.track(new Subscription(() => tlpgame.forSideEffects()), "init");
 
-      /* init in-aap billing */
+      /* init in-app billing */
       var iapsInSalesOrder = gameData.allIAPs().Select(_ => _.iap).ToImmutableArray();
 
       // With no configured store, billing is still created with no init data and the Amazon store,

@@ -543,17 +543,17 @@ namespace Assets.Code.Init {
       progressEvent(0, stageDuration(), analytics);
       // Loaded additively, so the loader stays on screen while the main scene loads.
       var async = SceneManager.LoadSceneAsync(mainScene.sceneName, LoadSceneMode.Additive);
-      var eventData = 0;
+      var nextEvent = 0;
       while (!async.isDone) {
         // The inner loop reports every threshold crossed since the last frame, so a jump in
-        // progress from 0.2 to 0.8 in one frame still sends both the 25% and 50% events. eventData
+        // progress from 0.2 to 0.8 in one frame still sends both the 25% and 50% events. nextEvent
         // only grows, so each event goes out once.
-        while (eventData < eventsOnProgress.Length && async.progress >= eventsOnProgress[eventData]) {
+        while (nextEvent < eventsOnProgress.Length && async.progress >= eventsOnProgress[nextEvent]) {
           progressEvent(
-            (Mathf.RoundToInt(eventsOnProgress[eventData] * 100.0f)),
+            (Mathf.RoundToInt(eventsOnProgress[nextEvent] * 100.0f)),
             stageDuration(), analytics
           );
-          eventData++;
+          nextEvent++;
         }
         sceneLoadProgress(async.progress);
         yield return null;

@@ -181,12 +181,12 @@ namespace Assets.Code.Init {
                 // DateTime.Now is local time. A clock change during the session skews the reported
                 // duration.
                 var sessionStart = DateTime.Now;
-                var internerReachable = Application.internetReachability;
+                var internetReachability = Application.internetReachability;
                 // Reachability is re-sampled every 10 seconds so the end-session event can report
                 // a recent value without querying it on abandon. The lambda returns true every
                 // time, so the loop is never stopped here.
                 ASync.EveryXSeconds(10, () => {
-                    internerReachable = Application.internetReachability;
+                    internetReachability = Application.internetReachability;
                     return true;
                 });
                 // Subscribed with a tracker that never disposes, so this lives for the whole app.
@@ -194,7 +194,7 @@ namespace Assets.Code.Init {
                 // one sessionStart.
                 DrasatorAnalytics.onAppAbandoned.subscribe(NeverDisposeDisposableTracker.instance, _ => {
                     analytics.report(new AE_GameEndSession(
-                        internerReachable,
+                        internetReachability,
                         gameState.gameCoins.coins,
                         time: (DateTime.Now - sessionStart).toDuration(),
                         screenOnExit: screensPart.sc.active.value,

@@ -132,13 +132,12 @@ namespace Assets.Code.Init {
             this.iab = iab;
             this.selectedWorld = selectedWorld;
             this.useParentalGate = useParentalGate;
-            this.dialogFactory = dialogFactory;
             // With a single world, Start goes straight to car select and world select is skipped.
             singleLevelPack = wModels.Length == 1;
             additionalScreens = additionalScreens ?? ImmutableArray<Screen>.Empty;
 
             // Init boost types
-            var boostTypePref = PrefVal.player.integer("drasator-boost-type", 6);
+            var boostTypePref = PrefVal.player.integer("drasator-boost-type", (int) BoostType.NONE);
             // The stored integer is cast to BoostType without a range check, and every later
             // change is written back to the same preference.
             var rxBoostTypePref = RxRef.a((BoostType) boostTypePref.value);
@@ -330,8 +329,8 @@ namespace Assets.Code.Init {
 
                 // Runs whether or not an ad was tried, so on early sessions the rating prompt can
                 // still appear.
-                foreach ( var rateUs in rateUs ) 
-                    rateUs.show();
+                foreach ( var r in rateUs ) 
+                    r.show();
             });
 
             var backgroundMusic = createPlayer(gameData.gameBackgroundMusic);
@@ -406,15 +405,14 @@ namespace Assets.Code.Init {
 
             }
             
-            var b = screen.isScreenNameInList(adsPart.showBannerScreens);
             if (!(screen is LevelFinishedScreenForwarder)) {
                 foreach (var r in rateUs)
                     r.hide();
             }
 
             // canShowNoAds is true when no lorvarelAds instance exists or its mode is no_ads.
-            var screenActiveWithNoAd = adsPart.lorvarelAds.map(ads => ads.mode.value != AdMode.no_ads).getOrElse(false);
-            adsPart.canShowNoAds.value = !screenActiveWithNoAd;
+            var adsActive = adsPart.lorvarelAds.map(ads => ads.mode.value != AdMode.no_ads).getOrElse(false);
+            adsPart.canShowNoAds.value = !adsActive;
 
             settingsButton.gameObject.SetActive(screen is StartScreen);
             menuTerrain.gameObject.SetActive(screen.useBackground);
@@ -478,8 +476,8 @@ namespace Assets.Code.Init {
                     sc.back();
                 return true;
             }else if (evt is ScreenEventPauseClicked) {
-                var _event = ((ScreenEventPauseClicked)evt);
-                if(_event.forceAd){
+                var pause = ((ScreenEventPauseClicked)evt);
+                if(pause.forceAd){
             
                     foreach (var ads in adsPart.nazaraAds) {
                         sc.setAdInvokedToTrue();
@@ -571,9 +569,7 @@ namespace Assets.Code.Init {
                 // including the level just loaded. Example: on the third load, levelsLoaded is 2
                 // and this is 3.
                 var thisLevelsLoaded = levelsLoaded + 1;
-                // The cast to long compares the unsigned count with the configured threshold
-                // without mixing signed and unsigned types.
-                if((long)thisLevelsLoaded >= DrasatorPrefs.initLORVARELConfigAtNthLevelLoad) {
+                if(thisLevelsLoaded >= DrasatorPrefs.initLORVARELConfigAtNthLevelLoad) {
                     if(Log.d.isDebug()) Log.d.debug($"Trying to init LORVAREL Config at level load {thisLevelsLoaded}");
                     lorvarelConfig.tryInit();
                 }

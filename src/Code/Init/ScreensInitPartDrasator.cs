@@ -60,7 +60,7 @@ namespace Assets.Code.Init {
 
     public ScreensInitPartDrasator(
       DataForGameTypeDrasator gameData, ImmutableArray<WorldModel> wModels, ScreensBinding screens, Camera canvasCamera,
-      ControllerMouseCursor.Init controllerMouseCursor, IRxRef<bool> cmcInScenes, Option<RateUs> rateUs, RectTransform additionalButtonsPanel,
+      ControllerMouseCursor.Init controllerMouseCursor, IRxRef<bool> cmcInScreens, Option<RateUs> rateUs, RectTransform additionalButtonsPanel,
       IRxRef<WorldModel> selectedWorld, AdsInitPart adsPart, Ferr2DT_PathTerrain menuTerrain,
       ImmutableArray<Unlock.IHasBuyWholeGameButton> buyWholeGameScreens, LORVARELAnalytics analytics, ITLPIAB iab, DialogFactory dialogFactory,
       GameCoinsModel gameCoins, GameCoinsView gameCoinsView, Coins.ShopScreen shopScreen, Promise<IRxVal<bool>> inBuyScreenPromise,
@@ -70,7 +70,7 @@ namespace Assets.Code.Init {
       com.beltelor.LORVARELGame.Init.IDelayedInitSubsystem<com.beltelor.LORVARELGame.Configuration.LORVARELConfig> lorvarelConfig,
       com.beltelor.LORVARELGame.user_consent.DataCollectionConsent lawSet
     ) : base(
-      gameData, wModels, screens, canvasCamera, controllerMouseCursor, cmcInScenes, rateUs, additionalButtonsPanel, selectedWorld, adsPart,
+      gameData, wModels, screens, canvasCamera, controllerMouseCursor, cmcInScreens, rateUs, additionalButtonsPanel, selectedWorld, adsPart,
       menuTerrain, buyWholeGameScreens, analytics, iab, dialogFactory, gameCoins, gameCoinsView, shopScreen, dailyRewards, inBuyScreenPromise,
       mainLogoTextureReplacement, lorvarelConfig, lawSet
     ) {
@@ -219,7 +219,7 @@ namespace Assets.Code.Init {
         }
       });
 
-      achievmentsButton.gameObject.uiClick().subscribe(
+      achievementsButton.gameObject.uiClick().subscribe(
         forever, _ => {
           analytics.report(
             new AE_DrasatorHomeScreen(DrasatorPrefs.instance, AE_DrasatorHomeScreen.Action.TapAchievement)
@@ -338,7 +338,7 @@ namespace Assets.Code.Init {
     protected override void screenAction(MonoBehaviour screen) {
       base.screenAction(screen);
       // true includes inactive children, so hidden elements also receive the fuel model.
-      foreach (var ascreen in screen.GetComponentsInChildren<IAdvancedScreenElement>(true)) ascreen.initAdvanced(refillEnergyModel);
+      foreach (var element in screen.GetComponentsInChildren<IAdvancedScreenElement>(true)) element.initAdvanced(refillEnergyModel);
     }
 
     #region LevelCompleted
@@ -512,23 +512,23 @@ namespace Assets.Code.Init {
       if (evt is ScreenEventMissionLevelSelect) return true;
       if (evt is ScreenEventMission) {
         var e = (ScreenEventMission)evt;
-        var data = screens.missionPopup;
-        data.initInfo(e.data.description, e.data.data.reward);
+        var popup = screens.missionPopup;
+        popup.initInfo(e.data.description, e.data.data.reward);
         if (e.mode == ScreenEventMission.PopupMode.Complete) {
-          data.showCompleteOrFailed(true);
+          popup.showCompleteOrFailed(true);
         }
 
-        if (e.mode == ScreenEventMission.PopupMode.ShowMission) data.showMission();
-        if (e.mode == ScreenEventMission.PopupMode.Failed) data.showCompleteOrFailed(false);
+        if (e.mode == ScreenEventMission.PopupMode.ShowMission) popup.showMission();
+        if (e.mode == ScreenEventMission.PopupMode.Failed) popup.showCompleteOrFailed(false);
         // The mission reward is paid only when the mission was completed and the race won. After
         // paying, a new mission is drawn and published.
         if (e.mode == ScreenEventMission.PopupMode.Summary) {
           if (screens.play.missionCompleted && screens.play.levelWon) {
             gameCoins.savedCoins += (int)e.data.data.reward;
-            data.showCompleteSummary(gameCoinsView.iconPosition, () => gameCoins.refreshView());
+            popup.showCompleteSummary(gameCoinsView.iconPosition, () => gameCoins.refreshView());
             gameData.playerMissions.resetMission();
             currentMission.value = gameData.playerMissions.currentMission(highestWorldLevelUnlocked());
-          } else data.showCompleteOrFailed(false);
+          } else popup.showCompleteOrFailed(false);
         }
 
         return true;
@@ -571,7 +571,7 @@ namespace Assets.Code.Init {
             analytics.report(
               new AE_RaceStart(
                 raceEventAnalyticsData, restarted.mapVal(r => r ? AE_RaceStart.AttemptType.Reattempt : AE_RaceStart.AttemptType.First),
-                selectedLevelNumber.value == 6 ? EndlessLevel.GameMode.Endless : EndlessLevel.GameMode.Normal, gameCoins.coins,
+                selectedLevelNumber.value == EndlessLevel.ENDLESS_LVL ? EndlessLevel.GameMode.Endless : EndlessLevel.GameMode.Normal, gameCoins.coins,
                 boostType,
                 (screens.carSelect.currentScreen as CarSelectScreen).opt().fold(() => "Error", carSelectScreen => {
                   // The upgrade flag is read and then cleared, so one upgrade is counted for a

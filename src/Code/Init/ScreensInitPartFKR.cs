@@ -51,7 +51,7 @@ namespace Assets.Code.Init {
 
     private readonly DataForGameTypeFKR gameData;
     public readonly ShopScreen shopScreen;
-    protected readonly RectTransform achievmentsButton;
+    protected readonly RectTransform achievementsButton;
     private readonly RectTransform shoppingcartButton;
     private bool reviveEventEmitted;
     readonly Lottery lottery = new Lottery();
@@ -61,7 +61,7 @@ namespace Assets.Code.Init {
     public ScreensInitPartFKR(
       DataForGameTypeFKR gameData,
       ImmutableArray<WorldModel> wModels, ScreensBinding screens, Camera canvasCamera,
-      ControllerMouseCursor.Init controllerMouseCursor, IRxRef<bool> cmcInScenes, 
+      ControllerMouseCursor.Init controllerMouseCursor, IRxRef<bool> cmcInScreens, 
       Option<RateUs> rateUs, RectTransform additionalButtonsPanel, IRxRef<WorldModel> selectedWorld,
       AdsInitPart adsPart, Ferr2DT_PathTerrain menuTerrain, ImmutableArray<IHasBuyWholeGameButton> buyWholeGameScreens,
       LORVARELAnalytics analytics, ITLPIAB iab, DialogFactory dialogFactory,
@@ -87,7 +87,7 @@ namespace Assets.Code.Init {
         sc.active.map((s) => s == shopScreen || s is PlayScreen)
       );
       
-      achievmentsButton = gameData.gamePrefabs.leaderBoardButton
+      achievementsButton = gameData.gamePrefabs.leaderBoardButton
         .clone(parent: additionalButtonsPanel);
       
       shoppingcartButton = gameData.gamePrefabs.shoppingcartButton
@@ -229,7 +229,7 @@ namespace Assets.Code.Init {
           F.opt(gameData as DataForGameTypeDrasator)
           .flatMap(data => 
           data.playerMissions.currentMission(
-            (PlayerMissions.WorldLevelId)highestWorldLevelUnlocked())),
+            highestWorldLevelUnlocked())),
           screens.play.missionCompleted);
         if (((ScreenEventRevive) evt).type == ScreenEventRevive.ReviveType.AD)
         {
@@ -321,7 +321,7 @@ namespace Assets.Code.Init {
       lotteryButton.gameObject.SetActive(screen is StartScreen);
       // The achievements button is only shown on the start screen of builds that have a Samsung
       // store.
-      achievmentsButton.gameObject.SetActive(
+      achievementsButton.gameObject.SetActive(
         screen is StartScreen &&
         GeneratedBuildInfo.iapStore.exists(store => store.storeKind == StoreKind.Samsung)
       );

@@ -17,9 +17,9 @@ namespace Assets.Code.Models {
       this.unlocked = unlocked;
       // Keys use the enum's number, so reordering BoostType would move saved progress to another
       // boost.
-      var typeName = (int)type;
-      _level = PrefVal.player.integer("boost-level|" + typeName);
-      tutorialShown = PrefVal.player.boolean("tutorial-shown|" + typeName);
+      var typeNumber = (int)type;
+      _level = PrefVal.player.integer("boost-level|" + typeNumber);
+      tutorialShown = PrefVal.player.boolean("tutorial-shown|" + typeNumber);
       boostSelected = new RxRef<bool>();
     }
 

@@ -15,6 +15,7 @@ using System.Linq;
 using com.beltelor.LORVARELLib.Data.scenes;
 using System.Collections.Specialized;
 using Assets.Code.Init;
+using Assets.Code.Endless;
 
 namespace Assets.Code.Models {
   public class WorldModel {
@@ -33,11 +34,11 @@ namespace Assets.Code.Models {
     readonly PrefVal<DateTime> unlockedEndDate;
     public readonly IAPState purchaseInfo;
 
-    readonly System.Collections.Generic.List<PrefVal<int>> timesPlayed = new List<PrefVal<int>>();
-    readonly System.Collections.Generic.List<PrefVal<float>> bestTimes = new List<PrefVal<float>>();
+    readonly List<PrefVal<int>> timesPlayed = new List<PrefVal<int>>();
+    readonly List<PrefVal<float>> bestTimes = new List<PrefVal<float>>();
     public readonly Subject<Unit> anyLevelCompletedObs = new Subject<Unit>();
     public readonly bool isAdvanced;
-    readonly System.Collections.Generic.List<PrefVal<int>> achievements = new List<PrefVal<int>>();
+    readonly List<PrefVal<int>> achievements = new List<PrefVal<int>>();
     public readonly IOnLevelLoad[] onLoadCallbacks;
     public readonly RxRef<int> totalStars = new RxRef<int>(0);
     readonly IDisposableTracker tracker = NeverDisposeDisposableTracker.instance;
@@ -67,7 +68,6 @@ namespace Assets.Code.Models {
       // This is built from binding.cars alone and ignores the type filter above.
       currentWorldCarsSkinModels = binding.cars.Select(CarsSkinModel.a).ToImmutableArray();
       onLoadCallbacks = binding.GetComponents<IOnLevelLoad>();
-      this.binding = binding;
       isAdvanced = binding.advancedMode;
       // Keys include binding.prefix, so two worlds with the same prefix share progress.
       levelsCompleted = PrefVal.player.integer("completed|" + binding.prefix, 0);
@@ -139,16 +139,16 @@ namespace Assets.Code.Models {
       var isNewLevel = levelNumber.value > levelsCompleted.value;
       // This is true only on the first win of a level beyond levelsCompleted, and only then is the
       // play count reported.
-      var isNewOrBestWin = data.won && isNewLevel;
+      var isNewLevelWin = data.won && isNewLevel;
       analytics.report(new AE_LevelFinished(
         getLevelLabel(levelNumber), data.won, data.averageFPS,
-        isNewOrBestWin
+        isNewLevelWin
           ? timesPlayed[levelNumber.value - 1].value.some()
           : Option<int>.None
       ));
       
       // world specific code - custom unlocks levels when certain lvl is completed
-      if (levelNumber.value == 6) {
+      if (levelNumber.value == EndlessLevel.ENDLESS_LVL) {
         // Level 6 counts as completed even when it was lost, and a loss pushes the completion too.
         if (isNewLevel) levelsCompleted.value = levelNumber.value;
         if (isNewLevel && !data.won) anyLevelCompletedObs.push(F.unit);
@@ -157,7 +157,7 @@ namespace Assets.Code.Models {
       var advancedLevelResult = F.none<AdvancedLevelResult>();
 
       if (data.won) {
-        if (isNewOrBestWin) levelsCompleted.value = levelNumber.value;
+        if (isNewLevelWin) levelsCompleted.value = levelNumber.value;
         var id = (LevelId) levelNumber;
         var bestTimePref = bestTimes[id.value];
         var isNewBestTime = false;
@@ -261,9 +261,9 @@ namespace Assets.Code.Models {
       totalStars.value >= carRequiredStars(car);
 
     public int carRequiredStars(CarSprites car) {
-      var conditionOpt = car.GetComponent<CarUnlockCondition>();
+      var condition = car.GetComponent<CarUnlockCondition>();
       // A missing component converts to false, so the car needs 0 stars.
-      if (conditionOpt) return conditionOpt.starCount;
+      if (condition) return condition.starCount;
       return 0;
     }
 

@@ -39,9 +39,9 @@ namespace Assets.Code.Pony {
       submeshInstructions.submeshInstructions.Clear(true);
       submeshInstructions.submeshInstructions.AddRange(instruction.submeshInstructions);
 
-      var mam = generator.GenerateMesh(submeshInstructions);
-      mf.strict.mesh = mam.mesh;
-      mr.strict.sharedMaterials = mam.materials;
+      var meshAndMaterials = generator.GenerateMesh(submeshInstructions);
+      mf.strict.mesh = meshAndMaterials.mesh;
+      mr.strict.sharedMaterials = meshAndMaterials.materials;
     }
 
     /// <summary>

@@ -308,7 +308,7 @@ namespace Assets.Code.Screens {
         moveC = false;
 
       // Level 6 shows distance in metres, every other level shows seconds.
-      if (currentWorldLevel.levelNr == 6) {
+      if (currentWorldLevel.levelNr == EndlessLevel.ENDLESS_LVL) {
         timeDistanceText.text = $"{distance}";
         timeDistanceLetter.text = "m";
       }

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Assets.Code.Ads.GreedyGame {
   public class RealGreedyGameAgent : IAgentListener {
     readonly GreedyGameAgent agent;
-    // The campaign's id once one is ready; the agent only ever tells that there is none.
+    // The campaign's id once one is ready.
     public readonly Future<string> campaign = Future.unfulfilled<string>();
 
     public RealGreedyGameAgent(GreedyGameAgent agent) { this.agent = agent; }
