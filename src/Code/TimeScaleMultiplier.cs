@@ -18,7 +18,7 @@ namespace Assets.Code {
 
     public bool active {
       set {
-        // A time scale that is not ours means the engine was reset for a new run: the old run's go.
+        // A time scale set elsewhere drops the multipliers that were active before it.
         if (Time.timeScale != applied) actives.Clear();
         actives.Remove(this);
         if (value) actives.Add(this);

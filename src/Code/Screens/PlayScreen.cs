@@ -364,13 +364,13 @@ namespace Assets.Code.Screens {
       Option<MissionDataWithDesc> missionOpt, WorldLevelId currentWorldLevel, WorldLevelId highestLevel,
       GameCoinsModel coinsModel, Option<Act<DrasatorPlayUI.BoostType>> boostChosen) {
 
-      CameraChaseEvent.onEvent_.subscribe(tracker, evt => 
+      CameraChaseEvent.onEvent.subscribe(tracker, evt => 
         setChase(evt.transformToChase, evt.duration, evt.zoom)
       );
-      CameraResetChaseEvent.onEvent_.subscribe(tracker, evt => 
+      CameraResetChaseEvent.onEvent.subscribe(tracker, evt => 
         resetChase(evt.duration)
       );
-      MoveCameraOffsetOverTime.onEvent_.subscribe(tracker, evt => 
+      MoveCameraOffsetOverTime.onEvent.subscribe(tracker, evt => 
         customCameraOffset = new CameraOffsetData(evt.offset, evt.duration)
       );
 

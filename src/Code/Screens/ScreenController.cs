@@ -37,11 +37,10 @@ namespace Assets.Code.Screens {
       this.binding = binding;
       this.analytics = analytics;
       setAdInvokedToTrue = () => adShownFromCurrentScreen = true;
-      var streamHere = new Subject<ScreenEvent>();
-      eventStream = streamHere;
+      eventStream = new Subject<ScreenEvent>();
       foreach (var screen in binding.allScreens)
         screen.init(
-          selectedWorld, streamHere, analytics, boostType, 
+          selectedWorld, eventStream, analytics, boostType, 
           screenAction, dialogFactory
         );
 

@@ -41,7 +41,7 @@ namespace Assets.Code.Screens {
     public void init(
       IEnumerable<Screen> additionalScreens, DataCollectionConsent lawSet
     ) {
-      var _allScreens = new List<Screen> {
+      var screens = new List<Screen> {
         start, carSelect, levelSelect, worldSelect, play, levelFinished, loading,
         settings, revive
       };
@@ -51,15 +51,15 @@ namespace Assets.Code.Screens {
         aboutScreenPrefab, start.transform.parent
       );
       aboutScreen.lawSet = lawSet;
-      _allScreens.Add(aboutScreen);
+      screens.Add(aboutScreen);
       foreach (var screen in additionalScreens) {
         screen.transform.SetParent(start.transform.parent, false);
         // Each extra screen is inserted at sibling index 1, so a later addition lands ahead of
         // earlier ones in draw order.
         screen.transform.SetSiblingIndex(1);
-        _allScreens.Add(screen);
+        screens.Add(screen);
       }
-      allScreens = _allScreens.ToArray();
+      allScreens = screens.ToArray();
       foreach (var screen in allScreens) screen.gameObject.SetActive(false);
     }
   }

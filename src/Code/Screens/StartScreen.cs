@@ -81,7 +81,7 @@ namespace Assets.Code.Screens {
         ggLogo.replaceSpriteTexture(texture);
       });
       
-      vootTv.gameObject.SetActive(false);
+      vootTv.SetActive(false);
       vootTv.uiClick().subscribe(gameObject, _ => {
         VootView.show(analytics);
       });

@@ -48,34 +48,33 @@ namespace Assets.Code.Screens {
       this.worlds = worlds;
       this.dialogFactory = dialogFactory;
       for (int i = 0; i < worlds.Length; i++) {
-        var wB = Instantiate(button);
+        var worldButton = Instantiate(button);
         var worldBinding = worlds[i].binding as WorldBindingDrasator;
         
         // Only Drasator bindings that have an image get a custom icon. All other worlds keep the
         // template's icon.
         if (worldBinding != null && worldBinding.worldImage != null) {
-          var worldImage = Instantiate((worlds[i].binding as WorldBindingDrasator).worldImage);
+          var worldImage = Instantiate(worldBinding.worldImage);
           
-          wB.worldIcon.localScale = Vector3.one * worldBinding.worldImageScale;
-          wB.worldIcon.localPosition = worldBinding.worldImageOffset;
-          worldImage.transform.SetParent(wB.worldIcon, false);
-          // Layer 5 is Unity's built-in UI layer.
-          worldImage.setLayerRecursively(5);
+          worldButton.worldIcon.localScale = Vector3.one * worldBinding.worldImageScale;
+          worldButton.worldIcon.localPosition = worldBinding.worldImageOffset;
+          worldImage.transform.SetParent(worldButton.worldIcon, false);
+          worldImage.setLayerRecursively((int) SRLayers.UI);
           
           var spriteRenderers = worldImage.GetComponentsInChildren<SpriteRenderer>();
           foreach (var spriteRenderer in spriteRenderers) {
-            spriteRenderer.sortingLayerName = "Foreground";
+            spriteRenderer.sortingLayerName = SRSortingLayers.Foreground;
           }
         }
         
-        wB.transform.SetParent(grid.transform, false);
-        wB.gameObject.SetActive(true);
+        worldButton.transform.SetParent(grid.transform, false);
+        worldButton.gameObject.SetActive(true);
         // Copy of the loop index so each click handler captures its own world index.
         var number = i;
-        wB.onClick.subscribe(backing.gameObject, _ => worldClicked(number));
+        worldButton.onClick.subscribe(backing.gameObject, _ => worldClicked(number));
         // The displayed index is 1-based.
-        wB.setIndex(i + 1);
-        buttons.Add(wB);
+        worldButton.setIndex(i + 1);
+        buttons.Add(worldButton);
       }
       
       var controllerScrolling = 
@@ -120,7 +119,7 @@ namespace Assets.Code.Screens {
     void worldClicked(int number) {
       var world = worlds[number];
       if(world.isUnlocked.value) {
-        _worldClick.push(worlds[number]);
+        _worldClick.push(world);
       } else {
         dialogFactory.createShortInfo(string.Format(
           "To unlock this world finish {0}", worlds[number-1].binding.iapData.defaultLanguageListing.title
@@ -133,7 +132,7 @@ namespace Assets.Code.Screens {
     /// and 5 or higher to the far right.
     /// </summary>
     public void centerAtWorld(uint worldNr) {
-      switch (worldNr) { //Suboptimal way of positinginng
+      switch (worldNr) { //Suboptimal way of positioning
         case 0:
         case 1:
         case 2:

@@ -7,7 +7,7 @@ namespace Assets.modules.camera_chase {
   /// </summary>
   public class CameraChaseEvent : MonoBehaviour {
     static readonly Subject<CameraChaseEvent> _onEvent = new Subject<CameraChaseEvent>();
-    public static IObservable<CameraChaseEvent> onEvent_ => _onEvent;
+    public static IObservable<CameraChaseEvent> onEvent => _onEvent;
 
     public Transform target;
     public Vector3 position;

@@ -60,8 +60,8 @@ namespace Assets.modules.module_sounds {
 
     void apply() {
       if (!source) return;
-      var distance = target ? SoundEffectPlayer.volumeFromPosition(target.transform.position) : 1;
-      source.volume = (sound ? sound.volume : 1) * volume * fade * distance;
+      var distanceVolume = target ? SoundEffectPlayer.volumeFromPosition(target.transform.position) : 1;
+      source.volume = (sound ? sound.volume : 1) * volume * fade * distanceVolume;
     }
 
     void Update() {

@@ -146,7 +146,7 @@ namespace Assets.Code.Screens.Events {
       this.forceAd = forceAd;
     }
     public static ScreenEventPauseClicked
-      instanceSkipdAd = new ScreenEventPauseClicked(false);
+      instanceSkipAd = new ScreenEventPauseClicked(false);
     public static ScreenEventPauseClicked
       instanceForceAd = new ScreenEventPauseClicked(true);
   }

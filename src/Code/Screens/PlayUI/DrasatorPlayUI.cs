@@ -118,7 +118,7 @@ namespace Assets.Code.Screens.PlayUI
     DrasatorPhysicsBinding drasatorBinding;
     DrasatorCarParticles drasatorParticles;
     int timeShiftFrames;
-    Rigidbody2D[] carBodys;
+    Rigidbody2D[] carBodies;
     bool runRocketBoost;
     Vector2 rocketVelocity;
     float currentRocketDirection;
@@ -200,7 +200,7 @@ namespace Assets.Code.Screens.PlayUI
       this.camera = camera;
       this.eventStream = eventStream;
       drasatorBinding = car.GetComponent<DrasatorPhysicsBinding>();
-      goIcon.SetActive(true);;
+      goIcon.SetActive(true);
       // Without the physics binding, init stops here. The boost popup, tutorial and buttons below
       // are then never set up.
       if (drasatorBinding == null) {
@@ -212,7 +212,7 @@ namespace Assets.Code.Screens.PlayUI
         p => drasatorParticles = p
       );
       #pragma warning disable CS0618
-      carBodys = car.GetComponentsInChildren<Rigidbody2D>();
+      carBodies = car.GetComponentsInChildren<Rigidbody2D>();
       #pragma warning restore CS0618
       var initialParameters = new RCPlayUI.CarSpeedParameters(car);
       // Sets how many physics frames of history FixedUpdate keeps for the rewind. For example, 1.5
@@ -250,8 +250,7 @@ namespace Assets.Code.Screens.PlayUI
             boostPopup.gameObject.SetActive(false);
             boostSelectOpened = false;
             if (shouldShowTutorial) {
-              var future = showTutorial();
-              future.onComplete(_ => resume());
+              showTutorial().onComplete(_ => resume());
             }
             else resume();
             // The button is created only after the choice, so the cooldown and icon match the
@@ -269,7 +268,7 @@ namespace Assets.Code.Screens.PlayUI
           showTutorial().onComplete(_ => resume());
         }
       }
-      pausePanel.gameObject.SetActive(false);
+      pausePanel.SetActive(false);
       new PlayUIButton(
         eventButton.gameObject, new[] {eventButton.gameObject}, new[] {InputController.playerActions.a}
       ).onDown.subscribe(
@@ -344,10 +343,10 @@ namespace Assets.Code.Screens.PlayUI
     /// Drops any camera zoom or move overrides so a new boost starts from the default camera.
     /// </summary>
     void resetCarStuff() {
-      foreach (var _ in PlayScreen.instance) {
-        _.customCameraZoomSpeed = F.none<float>();
-        _.customCameraZoom = F.none<float>();
-        _.customCameraMoveSpeed = F.none<float>();
+      foreach (var playScreen in PlayScreen.instance) {
+        playScreen.customCameraZoomSpeed = F.none<float>();
+        playScreen.customCameraZoom = F.none<float>();
+        playScreen.customCameraMoveSpeed = F.none<float>();
       }
     }
 
@@ -364,7 +363,7 @@ namespace Assets.Code.Screens.PlayUI
       var speed = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle)) * rocketSpeed;
       while (Time.time < endTime) {
         car.body.rotation = rocketDirection;
-        foreach (var rigidBody in carBodys) {
+        foreach (var rigidBody in carBodies) {
           rigidBody.velocity = speed;
         }
         yield return waitFixed;
@@ -627,10 +626,10 @@ namespace Assets.Code.Screens.PlayUI
       yield return waitFixed;
       var startTime = Time.time;
       var endTime = startTime + calculateBreakDuration();
-      var extraendTime = endTime + afterBreakDuration.Evaluate(boostModel.level.value);
+      var extraEndTime = endTime + afterBreakDuration.Evaluate(boostModel.level.value);
       var body = car.body;
       var startSpeed = Mathf.Abs(body.velocity.x);
-      while (Time.time < extraendTime) {
+      while (Time.time < extraEndTime) {
         var speedFactor = Mathf.InverseLerp(endTime, startTime, Time.time);
 
         var targetSpeed = startSpeed * speedFactor;
@@ -715,7 +714,7 @@ namespace Assets.Code.Screens.PlayUI
         );
         car.body.rotation = currentRocketDirection;
         // Every rigidbody gets the same velocity so wheels and body move together.
-        foreach (var rigidBody in carBodys) {
+        foreach (var rigidBody in carBodies) {
           rigidBody.velocity = (new Vector2(
             Mathf.Cos(currentRocketDirection * Mathf.Deg2Rad),
             Mathf.Sin(currentRocketDirection * Mathf.Deg2Rad)
@@ -748,11 +747,11 @@ namespace Assets.Code.Screens.PlayUI
         pauseState = PauseState.PAUSED;
         isPaused.value = true;
         stopTime.active = true;
-        pausePanel.gameObject.SetActive(true);
+        pausePanel.SetActive(true);
         goIcon.SetActive(false);
         // skipAd pauses come from the picker or from the app being backgrounded. Player-requested
         // pauses use the force-ad event.
-        eventStream.push(skipAd ? ScreenEventPauseClicked.instanceSkipdAd : ScreenEventPauseClicked.instanceForceAd);
+        eventStream.push(skipAd ? ScreenEventPauseClicked.instanceSkipAd : ScreenEventPauseClicked.instanceForceAd);
         analytics.report(new AE_DrasatorPauseGame(coins.coins));
       }
     }
@@ -762,7 +761,7 @@ namespace Assets.Code.Screens.PlayUI
         pauseState = PauseState.PLAYING;
         isPaused.value = false;
         stopTime.active = false;
-        pausePanel.gameObject.SetActive(false);
+        pausePanel.SetActive(false);
         goIcon.SetActive(true);
       }
     }

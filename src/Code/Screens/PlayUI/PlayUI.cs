@@ -78,8 +78,7 @@ namespace Assets.Code.Screens.PlayUI {
         this.actions = actions;
 
         // A null extraPrecondition means the button is always active.
-        Fn<bool> isActive = extraPrecondition ?? (() => true);
-        this.isActive = isActive;
+        isActive = extraPrecondition ?? (() => true);
 
         others = others ?? ImmutableList<Fn<bool>>.Empty;
 
@@ -89,9 +88,9 @@ namespace Assets.Code.Screens.PlayUI {
         gameObject.EnsureComponent<UpdateForwarder>().onEvent.subscribe(gameObject, _ => {
           // Deactivating the button while a gamepad input is held counts as a release, so onUp and
           // onClick fire.
-          var downControllerDown = isActive() &&
+          var controllerDown = isActive() &&
                                    (this.actions.anyGCFree(a => a) || others.anyGCFree(a => a()));
-          if (downControllerDown) {
+          if (controllerDown) {
             // Events fire only on a change of state, not on every frame the input is held.
             if (!isControllerDown) {
               onControllerDown.push(F.unit);
@@ -111,7 +110,7 @@ namespace Assets.Code.Screens.PlayUI {
         downUpForwarders = objects.Select(go => go.EnsureComponent<UIDownUpForwarder>()).ToImmutableList();
 
         var downs = downUpForwarders.Select(forwarder => forwarder.onDown).ToList();
-        var ups = downUpForwarders.Select(go => go.onUp).ToList();
+        var ups = downUpForwarders.Select(forwarder => forwarder.onUp).ToList();
         var clicks = objects.Select(go => go.EnsureComponent<UIClickForwarder>().onClick).ToList();
 
         // Buttons without the effect yield an empty option, so these lists stay aligned one-to-one

@@ -34,11 +34,11 @@ namespace Assets.Code.Screens.PlayUI {
       // never rethrown.
       foreach (var e in F.doTry(delegate {
         base.init(selectedWorld);
-        moveGUIUp.subscribe(gameObject, (Act<bool>) (b => {
+        moveGUIUp.subscribe(gameObject, b => {
           // Setting the whole vector also resets x and z to zero, so any offset set on those axes
           // in the editor is lost.
-          uIPosition.localPosition = new Vector3(0.0f, (float) (b ? bannerOffsetY : 0));
-        }));
+          uIPosition.localPosition = new Vector3(0.0f, b ? bannerOffsetY : 0);
+        });
       }).exception) {
         if (Log.d.isWarn()) Log.d.warn(e.Message);
       }

@@ -46,10 +46,10 @@ namespace Assets.Code.Screens.PlayUI {
     
   public void shootProjectile(CarProjectileBinding binding, BaseCar car)
   {
-    var l_ = binding.shotPosition.right;
+    var direction = binding.shotPosition.right;
     // Recoil pushes the car opposite to the barrel's right axis, the direction the shell is fired
     // in.
-    car.body.AddForce(-l_ * binding.pushBackForce, ForceMode2D.Impulse);
+    car.body.AddForce(-direction * binding.pushBackForce, ForceMode2D.Impulse);
     
     ProjectileMovement clone = Instantiate(binding.projectilePrefab);
             clone.changeImageRotation(binding.shotPosition.rotation);
@@ -57,7 +57,7 @@ namespace Assets.Code.Screens.PlayUI {
             // The shell is placed at the muzzle before its impulse is applied, so it starts from
             // the barrel.
             clone.transform.position = binding.shotPosition.position;
-            clone.body.AddForce(l_ * binding.fireForce, ForceMode2D.Impulse);
+            clone.body.AddForce(direction * binding.fireForce, ForceMode2D.Impulse);
     }
 
     public override void init(BaseCar car) {

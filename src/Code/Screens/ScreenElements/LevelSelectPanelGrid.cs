@@ -36,27 +36,24 @@ namespace Assets.Code.Screens.ScreenElements {
 		public void init(WorldModel world) {
 			base.init(world);
 
-			var leftTofill = 0;
 			GameObject currentGrid = null;
 			carousel.editElements(list => {
 				for (int i = 0; i < world.binding.numberOfLevels; i++) {
 					if (i%levelsPerScreen == 0) {
-						currentGrid = ((GameObject) GameObject.Instantiate(grid));
+						currentGrid = GameObject.Instantiate(grid);
 						list.Add(new CarouselGameObject(currentGrid));
-						leftTofill = levelsPerScreen;
 					}
 					// A clone of the button template per level goes into the current page and the
 					// panel's button list.
-					var b = ((LevelButton) GameObject.Instantiate(button));
+					var b = GameObject.Instantiate(button);
 					b.transform.SetParent(currentGrid.transform, false);
 					buttons.Add(b);
-					leftTofill -= 1;
 				}
 			}, false);
 
 			// The templates are hidden after cloning so they do not show next to the pages.
 			button.gameObject.SetActive(false);
-			grid.gameObject.SetActive(false);
+			grid.SetActive(false);
 
 			refresh();
 

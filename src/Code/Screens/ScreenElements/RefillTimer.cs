@@ -31,7 +31,7 @@ namespace Assets.Code.Screens.ScreenElements {
 				var time = model.timeTillRefill();
 				// Shows minutes and two-digit seconds, e.g. 3 minutes 7 seconds gives prefix then
 				// 3:07.
-				timer.text = string.Format("{0}{1}:{2:D2}", prefix, (int) time.Minutes, (int) time.Seconds);
+				timer.text = string.Format("{0}{1}:{2:D2}", prefix, time.Minutes, time.Seconds);
 			}
 			else {
 				timer.text = "";

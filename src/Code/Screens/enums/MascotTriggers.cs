@@ -15,7 +15,7 @@ namespace Assets.Code.Screens.enums {
   /// <summary>
   /// Matching is exact and case-sensitive; each string equals the member name.
   /// </summary>
-  public class MascotTriggers2 {
+  public class MascotTriggersParser {
     /// <summary>
     /// Returns None for unknown names instead of throwing.
     /// </summary>

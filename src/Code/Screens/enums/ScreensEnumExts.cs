@@ -26,7 +26,7 @@ namespace Assets.Code.Screens.enums {
       else if (name == "Settings") return Either<string, ScreensEnum>.Right(ScreensEnum.Settings);
       else if (name == "Lottery") return Either<string, ScreensEnum>.Right(ScreensEnum.Lottery);
       else if (name == "Currency Dialogs") return Either<string, ScreensEnum>.Right(ScreensEnum.Currency);
-      else return Either<string, ScreensEnum>.Left($"Unkown screen name '{name}'");
+      else return Either<string, ScreensEnum>.Left($"Unknown screen name '{name}'");
     }
   }
 }

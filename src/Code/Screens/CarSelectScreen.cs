@@ -72,17 +72,17 @@ namespace Assets.Code.Screens {
       // boost exists.
       Action initiateForcing = () => { };
 
-      foreach (var boostBloc in boostList) {
-        var boostModel = boostModels[boostBloc.boostType];
+      foreach (var boostIconPrefab in boostList) {
+        var boostModel = boostModels[boostIconPrefab.boostType];
         var boostBindingClone = boostBindingPrefab.clone(parent: boostsGrid);
-        var boostInstance = Instantiate(boostBloc);
+        var boostInstance = Instantiate(boostIconPrefab);
         boostInstance.transform.SetParent(boostBindingClone.iconSpace, false);
         boostBindingClone.gameObject.SetActive(true);
         // Up to 15 level pips are drawn; higher levels show as a number instead.
         boostBindingClone.levels.maxActions = 15;
         boostBindingClone.boostName.text = boostInstance.boostName;
 
-        if (boostBloc.boostType == DrasatorPlayUI.BoostType.BOOST)
+        if (boostIconPrefab.boostType == DrasatorPlayUI.BoostType.BOOST)
           initiateForcing = () => {
             forcingHand.transform.SetParent(boostBindingClone.handPosition);
             forcingHand.customPos = Vector3.zero.some();
@@ -214,8 +214,8 @@ namespace Assets.Code.Screens {
       var lastSelectedCarIndex = skuToIndex(lastSku.value);
       // With no saved car, the found unlocked car of the current world is used.
       if (lastSku.value.Equals(""))
-        foreach (var tuple in world.currentWorldCarsSkinModels.find(x => x.isUnlocked.value)) {
-          lastSelectedCarIndex = skuToIndex(tuple.uniqueId);
+        foreach (var car in world.currentWorldCarsSkinModels.find(x => x.isUnlocked.value)) {
+          lastSelectedCarIndex = skuToIndex(car.uniqueId);
         }
 
       currentPage = indexToPage(lastSelectedCarIndex);
@@ -233,7 +233,6 @@ namespace Assets.Code.Screens {
 
         var button = Instantiate(buttonPrefab);
         button.transform.SetParent(currentGrid.transform, false);
-        button.gameObject.SetActive(true);
         button.gameObject.SetActive(true);
         button.setModel(cars[index]);
         button.playButtonText.text = cars[index].title;
