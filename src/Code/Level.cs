@@ -12,7 +12,7 @@ namespace Assets.Code {
     // Played in the editor without the menu: EndlessLevel then starts the level itself.
     public bool isTestMode;
     // Height of the current part's floor; the death line and the camera floor follow it.
-    [NonSerialized] public float bottomLineZ;
+    [NonSerialized] public float bottomLineY;
 
     void Start() => onLevelStart?.Invoke(this);
   }

@@ -130,13 +130,10 @@ public static class GameObjectExts {
   public static IObservable<Unit> uiClick(this GameObject go) => go.EnsureComponent<UIClickForwarder>().onClick;
   public static IObservable<Unit> uiClick(this Component c) => c.gameObject.uiClick();
 
-  // A copy of a prefab (GameObject or component), optionally placed and put under a parent (callers
-  // name the parent `parent`, `transform` or `parentTransform`).
+  // A copy of a prefab (GameObject or component), optionally placed and put under a parent.
   public static A clone<A>(
-    this A prefab, Vector3? position = null, Quaternion? rotation = null, Transform parent = null,
-    Transform transform = null, Transform parentTransform = null
+    this A prefab, Vector3? position = null, Quaternion? rotation = null, Transform parent = null
   ) where A : Object {
-    if (!parent) parent = transform ? transform : parentTransform;
     var a = parent ? Object.Instantiate(prefab, parent, false) : Object.Instantiate(prefab);
     var t = a is GameObject go ? go.transform : (a as Component)?.transform;
     if (t) {

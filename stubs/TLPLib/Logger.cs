@@ -27,7 +27,3 @@ public static class Log {
     public void error(object msg, System.Exception e) => Debug.LogError($"[ERROR] {msg}: {e}");
   }
 }
-
-public static class ILogExts {
-  public static void error(ILog log, string msg) => log.error(msg);
-}

@@ -145,7 +145,7 @@ namespace Assets.Code.Endless {
       while (posX > currentDriving.Value.endPos.position.x && currentDriving.Next != null) {
         currentDriving = currentDriving.Next;
       }
-      level.bottomLineZ = currentDriving.Value.startPos.position.y + currentDriving.Value.deathOffset;
+      level.bottomLineY = currentDriving.Value.startPos.position.y + currentDriving.Value.deathOffset;
     }
 
     private bool destroyOldStuff() {

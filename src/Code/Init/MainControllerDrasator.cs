@@ -105,16 +105,16 @@ namespace Assets.Code.Init {
                 infiniteFuel: unlockedFeatures.infiniteFuel
             );
             var gameEnergyView = gameData.currencyModule.GameEnergyView
-                .clone(transform: additionalButtonsPanel)
+                .clone(parent: additionalButtonsPanel)
                 .init(fuelGameModel.currentFuel, fuelGameModel.maxFuel);
             var gameCoinsView = gameData.currencyModule.gameCoinsView
-                .clone(transform: additionalButtonsPanel)
+                .clone(parent: additionalButtonsPanel)
                 .init(gameState.gameCoins.rx, availableIab);
             var buyCoinsScreen = gameData.currencyModule.shopScreen
                 .clone()
                 .init(fuelGameModel, dialogFactory);
             var dailyRewards = gameData.currencyModule.dailyRewards
-                .clone(transform: screens.transform);
+                .clone(parent: screens.transform);
 
             // If noAdsDisabled is already complete, the callback runs right away.
             noAdsDisabled.onComplete(

@@ -50,7 +50,6 @@ namespace Assets.Code.Screens {
             LazyVal<DialogFactory> dialogFactory,
             DataCollectionConsent lawSet
 		) {
-			var backing = this;
 			privacyPolicy.onClick.subscribe(
 			    gameObject,
 			    _ => eventStream.push(new ScreenEventOpenUrl("http://kids-studio.example/KidsPrivacyPolicy.html", baseScreenName))
@@ -89,8 +88,8 @@ namespace Assets.Code.Screens {
                   gameObject,
                   __ => { 
                      // Instantiate a new instance of the consent UI prefab.
-                     var instance = backing.gdprPrefab.prefab.clone( 
-                        parentTransform: backing.transform 
+                     var instance = gdprPrefab.prefab.clone( 
+                        parent: transform 
                      );
                
                      // Set up back functionality

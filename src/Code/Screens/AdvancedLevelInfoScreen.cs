@@ -21,8 +21,8 @@ namespace Assets.Code.Screens {
 			// which swaps in the other button.
 			Settings.accelerometerControls.subscribe(gameObject, accel =>
 			{
-				controlsTilt.gameObject.SetActive(accel);
-				controlsButtons.gameObject.SetActive(!accel);
+				controlsTilt.SetActive(accel);
+				controlsButtons.SetActive(!accel);
 			});
 		}
 

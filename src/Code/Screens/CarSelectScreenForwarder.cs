@@ -15,13 +15,13 @@ namespace Assets.Code.Screens {
 
     readonly Subject<CarsSkinModel> _carClick = new Subject<CarsSkinModel>();
     public Observable<CarsSkinModel> carClick => _carClick;
-    Act<CarSelectScreen> boosts = _ => { };
+    Act<CarSelectScreen> setUpBoosts = _ => { };
 
     protected override CarSelectScreenBase getScreen(WorldModel world) => screenPrefab;
     protected override string screenName => "Car Select";
 
     protected override ISubscription initScreen() {
-      if (currentScreen is CarSelectScreen s) boosts(s);
+      if (currentScreen is CarSelectScreen s) setUpBoosts(s);
       return currentScreen.carClick.subscribe(currentScreen.gameObject, _carClick.push);
     }
 
@@ -29,8 +29,8 @@ namespace Assets.Code.Screens {
       Dictionary<BoostType, DrasatorBoostModel> boostModels, DialogFactory dialogFactory, GameCoinsModel coins,
       string[] worldNames, IRxVal<bool> tips
     ) {
-      boosts = s => s.boostInit(boostModels, dialogFactory, coins, worldNames, tips);
-      if (currentScreen is CarSelectScreen s) boosts(s);
+      setUpBoosts = s => s.boostInit(boostModels, dialogFactory, coins, worldNames, tips);
+      if (currentScreen is CarSelectScreen s) setUpBoosts(s);
     }
   }
 }

@@ -21,10 +21,10 @@ namespace Assets.Code.Screens {
       }
 
       PlayerAction action(string name, params Key[] keys) {
-        var a = CreatePlayerAction(name);
+        var playerAction = CreatePlayerAction(name);
         // One binding per key: any of them triggers the action.
-        foreach (var k in keys) a.AddDefaultBinding(k);
-        return a;
+        foreach (var k in keys) playerAction.AddDefaultBinding(k);
+        return playerAction;
       }
     }
   }

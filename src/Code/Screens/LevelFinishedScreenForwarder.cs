@@ -31,7 +31,7 @@ namespace Assets.Code.Screens {
     protected override ISubscription initScreen() {
       currentScreen.showInterstitial.subscribe(currentScreen.gameObject, _showInterstitial.push);
       currentScreen.showIncentivized.subscribe(currentScreen.gameObject, _showIncentivized.push);
-      return currentScreen is Forwarded.LevelFinishedScreenDrasator d ? mz(d) : Subscription.empty;
+      return currentScreen is Forwarded.LevelFinishedScreenDrasator d ? forwardButtonTaps(d) : Subscription.empty;
     }
 
     public LevelFinishedScreenForwarder() {
@@ -42,18 +42,18 @@ namespace Assets.Code.Screens {
       LevelCompletedData data,
       Option<AdvancedLevelResult> advancedResult,
       Option<System.Tpl<GameCoinsModel, Currency.GameCoinsView>> gameCoinsTpl,
-      Option<uint> nextWorldLocked,
+      Option<uint> nextWorldUnlocked,
       System.Action<bool, bool> onExit
     ) {
       // Passes all arguments unchanged to the screen being shown.
-      currentScreen.refresh(levelId, data, advancedResult, gameCoinsTpl, nextWorldLocked, onExit);
+      currentScreen.refresh(levelId, data, advancedResult, gameCoinsTpl, nextWorldUnlocked, onExit);
     }
 
     /// <summary>
     /// Re-pushes the screen's button taps through this forwarder; the no-op tracker does not
     /// dispose the subscription.
     /// </summary>
-    private ISubscription mz(Forwarded.LevelFinishedScreenDrasator finish) =>
+    private ISubscription forwardButtonTaps(Forwarded.LevelFinishedScreenDrasator finish) =>
       finish.buttonTapped.subscribe(
         com.tinylabproductions.TLPLib.dispose.NoOpDisposableTracker.instance,
         b => _buttonTapped.push(b)

@@ -9,7 +9,6 @@ using com.tinylabproductions.TLPLib.Reactive;
 using com.tinylabproductions.TLPLib.TLPCoroutine;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using Ø = Assets.Code.Models.Settings.PermanentBoostType;
 
 namespace Assets.Code.Screens {
   /// <summary>

@@ -251,8 +251,8 @@ namespace Assets.Code.Screens {
 
       // One distance step per 4 world units from the start, e.g. car x 103 with start x 3 gives
       // 25. Without an endless level it counts from x 0. Negative values become 0.
-      var distanceFloat = Mathf.FloorToInt((car.body.transform.position.x - (endless?.playerStartPos.x ?? 0f)) / 4f);
-      distance = distanceFloat > 0 ? distanceFloat : 0;
+      var distanceSteps = Mathf.FloorToInt((car.body.transform.position.x - (endless?.playerStartPos.x ?? 0f)) / 4f);
+      distance = distanceSteps > 0 ? distanceSteps : 0;
     }
 
     /// <summary>
@@ -280,13 +280,12 @@ namespace Assets.Code.Screens {
 
       // Zoom follows speed, e.g. initialCameraZoom -20, cameraSpeedZoom 0.5 and speed 10 give z
       // -25. A custom zoom replaces it entirely.
-      float zoomDefault = world.initialCameraZoom - world.cameraSpeedZoom * car.body.velocity.magnitude;
-      float zoom = zoomDefault;
+      float zoom = world.initialCameraZoom - world.cameraSpeedZoom * car.body.velocity.magnitude;
       foreach (var customZoom in customCameraZoom) zoom = customZoom;
       Vector3 cameraPos = new Vector3(bodyPos.x, bodyPos.y, zoom);
 
       // The floor applies to the car's own height, before the world's cameraY offset is added.
-      if (cameraPos.y < MIN_CAMERA_Y + level.bottomLineZ) cameraPos.y = MIN_CAMERA_Y + level.bottomLineZ;
+      if (cameraPos.y < MIN_CAMERA_Y + level.bottomLineY) cameraPos.y = MIN_CAMERA_Y + level.bottomLineY;
       cameraPos.x += 7f;
       // Add custom Y positioning
       cameraPos.y += world.cameraY;
@@ -344,7 +343,7 @@ namespace Assets.Code.Screens {
       // the car low or stop it.
       if (!drasatorEvents.eventRunning && !drasatorBoostRunning()) {
         // Lose condition
-        if (bodyPos.y < DEATH_Y + level.bottomLineZ) lose();
+        if (bodyPos.y < DEATH_Y + level.bottomLineY) lose();
         // Another lose condition
         if (car.lost) lose();
       }
@@ -396,7 +395,7 @@ namespace Assets.Code.Screens {
       // Without a level or a start position no car is created and initialized stays false, so
       // FixedUpdate and LateUpdate do nothing.
       if (levelGO == null || startPos == null) {
-        ILogExts.error(Log.d, $"Can't initialize level. [scene name={SceneManager.GetActiveScene().name}]" +
+        Log.d.error($"Can't initialize level. [scene name={SceneManager.GetActiveScene().name}]" +
              $"[levelGO={levelGO}][startPos={startPos}]");
         return this;
       }
@@ -406,7 +405,7 @@ namespace Assets.Code.Screens {
 
       worldLp = F.opt(level.worldBindingLp).getOrElse(
         () => {
-          ILogExts.error(Log.d, $"Level.worldBindingLp is empty on {label}");
+          Log.d.error($"Level.worldBindingLp is empty on {label}");
           return new WorldBindingLevelPart();
         }
       );
@@ -475,7 +474,7 @@ namespace Assets.Code.Screens {
               break;
             case 3: analytics.report(AE_FirstRace.Action.FirstBehindTheWallsCleared); 
               break;
-            default: ILogExts.error(Log.d, $"Invalid Drasator Level Event ID [{eventId}]");
+            default: Log.d.error($"Invalid Drasator Level Event ID [{eventId}]");
               break;
           }
         });
@@ -501,7 +500,7 @@ namespace Assets.Code.Screens {
 
       car.init(true);
       foreach (var advancedCar in F.opt(car as AdvancedCar)) advancedCar.initAdvanced(_state);
-      foreach (var a in F.opt(playUI as AdvancedPlayUI)) foreach (var c in F.opt(car as AdvancedCar)) a.init(this, c, world.getAchievements(levelId));
+      foreach (var advancedUI in F.opt(playUI as AdvancedPlayUI)) foreach (var advancedCar in F.opt(car as AdvancedCar)) advancedUI.init(this, advancedCar, world.getAchievements(levelId));
 
       // ---------------------------------------
       // Start pos
@@ -527,13 +526,13 @@ namespace Assets.Code.Screens {
           var t = go.transform;
           // The coin rises 80 units over 1.5 seconds, reaches scale 2 within the first 0.5
           // seconds, and is then destroyed.
-          var tweenSeq = DOTween.Sequence()
+          DOTween.Sequence()
             .Append(t.DOMove(new Vector3(t.position.x, t.position.y + 80, t.position.z), 1.5f).SetEase(Ease.OutCubic))
             .Insert(0, t.DOScale(2, 0.5f))
             .OnComplete(() => Destroy(go));
-          var customCoinSoundOpt = worldLp.customCoinSound;
-          if (customCoinSoundOpt) {
-            customCoinSoundOpt.play();
+          var customCoinSound = worldLp.customCoinSound;
+          if (customCoinSound) {
+            customCoinSound.play();
           }
           else {
             AudioPlayer.play(coinAudio);
@@ -563,7 +562,7 @@ namespace Assets.Code.Screens {
       // Incomplete entries are skipped.
       foreach (var data in worldLp.hitSoundData) {
         if (data.sprite == null || data.sound == null) {
-          ILogExts.error(Log.d, $"Hit Sound Data element is not set in [{worldLp.name}]");
+          Log.d.error($"Hit Sound Data element is not set in [{worldLp.name}]");
           continue;
         }
         var id = data.sprite.GetInstanceID();
@@ -583,7 +582,7 @@ namespace Assets.Code.Screens {
       // sprite takes over the mapping.
       foreach (var data in worldLp.driveSoundData) {
         if (data.sprite == null || data.sound == null) {
-          ILogExts.error(Log.d, $"Drive Sound Data element is not set in [{worldLp.name}]");
+          Log.d.error($"Drive Sound Data element is not set in [{worldLp.name}]");
           continue;
         }
         var id = data.sprite.GetInstanceID();
@@ -774,8 +773,8 @@ namespace Assets.Code.Screens {
       }
       car.lost = false;
 
-      var protoNextPart = F.opt(endless.currentDriving.Next);
-      car.body.transform.position = protoNextPart.fold(() => endless.currentDriving.Value, part => part.Value)
+      var nextPart = F.opt(endless.currentDriving.Next);
+      car.body.transform.position = nextPart.fold(() => endless.currentDriving.Value, part => part.Value)
         .playerStartPos.position;
   
       car.body.transform.rotation = Quaternion.identity;

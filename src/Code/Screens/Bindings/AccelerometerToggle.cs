@@ -9,9 +9,8 @@ namespace Assets.Code.Screens.Bindings {
       // Clicking sets this toggle's value instead of flipping it, so a pair of these toggles acts
       // like radio buttons.
       uiClick.subscribe(gameObject, _ => Settings.accelerometerControls.value = enablesAccelerometer);
-      // Equal to b == enablesAccelerometer, so the toggle is on when the setting matches its
-      // value.
-      Settings.accelerometerControls.subscribe(gameObject, b => setEnabled(b ^ !enablesAccelerometer));
+      // The toggle is on when the setting matches its value.
+      Settings.accelerometerControls.subscribe(gameObject, b => setEnabled(b == enablesAccelerometer));
     }
   }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 namespace Assets.Code.Screens.Bindings
 {
 	/// <summary>
-	/// Holds scene references for the pause panel; only sets no behaviour.
+	/// Holds scene references for the pause panel; it has no behaviour.
 	/// </summary>
 	public class AdvancedPausePanelBinding : MonoBehaviour
 	{
@@ -23,7 +23,7 @@ namespace Assets.Code.Screens.Bindings
         public GameObject touchCheck;
 
         /// <summary>
-        /// Each setting has paired on and off objects, presumably toggled as a pair.
+        /// Each setting has an on and an off object.
         /// </summary>
         public GameObject soundOn;
         public GameObject soundOff;

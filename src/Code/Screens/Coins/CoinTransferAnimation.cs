@@ -33,7 +33,7 @@ namespace Assets.Code.Screens.Coins
             {
                 // Launches are staggered evenly, coin i at i/amount of the fly time; amount zero
                 // or less spawns nothing and the stream never pushes.
-                ASync.WithDelay((float)i/(float)amount*coinFlyTime, () =>
+                ASync.WithDelay((float)i/amount*coinFlyTime, () =>
                 {
                     GameObject newCoin = pool.borrow();
                     newCoin.transform.SetParent(parent, false);

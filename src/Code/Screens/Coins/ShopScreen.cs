@@ -80,7 +80,7 @@ namespace Assets.Code.Screens.Coins
 
             // Each button gets its own copy of the index so the handler switches to its own tab
             // rather than the loop's last value.
-            tabButtons[0].selected = true;
+            tabButtons[Tab.COINS].selected = true;
             for (int i = 0; i < tabButtons.Length; i++)
             {
                 int innerIndex = i;
@@ -128,8 +128,8 @@ namespace Assets.Code.Screens.Coins
         /// </summary>
         public void switchTabs(int index)
         {
-            buyCoinsTab.gameObject.SetActive(index == 0);
-            buyEnergyTab.gameObject.SetActive(index == 1);
+            buyCoinsTab.gameObject.SetActive(index == Tab.COINS);
+            buyEnergyTab.gameObject.SetActive(index == Tab.ENERGY);
             foreach (var tabButton in tabButtons)
             {
                 tabButton.selected = false;
@@ -153,8 +153,8 @@ namespace Assets.Code.Screens.Coins
         {
             buyCoinsTab.gameObject.SetActive(true);
             buyEnergyTab.gameObject.SetActive(false);
-            tabButtons[0].selected = true;
-            tabButtons[1].selected = false;
+            tabButtons[Tab.COINS].selected = true;
+            tabButtons[Tab.ENERGY].selected = false;
         }
 
         public void disableNoAds()

@@ -93,7 +93,7 @@ namespace Assets.Code.Screens.Forwarded {
 
     public virtual void Update() {
       // Removes each counter once it has finished.
-      if (numbers.nonEmpty()) numbers.RemoveAll(time => time.update());
+      if (numbers.nonEmpty()) numbers.RemoveAll(counter => counter.update());
     }
   }
 }

@@ -86,9 +86,9 @@ namespace Assets.Code.Screens.Forwarded {
         }
       }
 
-      var worldLevelId = (LevelNumber) levelId;
-      levelLabel.text = $"Level {worldLevelId.value}";
-      levelFailed.text = $"Level {worldLevelId.value} Failed";
+      var levelNumber = (LevelNumber) levelId;
+      levelLabel.text = $"Level {levelNumber.value}";
+      levelFailed.text = $"Level {levelNumber.value} Failed";
 
 
       if (data.won) {
@@ -117,11 +117,11 @@ namespace Assets.Code.Screens.Forwarded {
       return $"{intTime / 10 / 60}:{intTime / 10 % 60:D2}{msecs}";
     }
 
-    private void doStarStuff(AdvancedLevelResult.StarState starState, StarWithParticlesBinding go) {
+    private void doStarStuff(AdvancedLevelResult.StarState starState, StarWithParticlesBinding star) {
       // Stars won earlier show at once; stars won now stay hidden until their delayed animation.
-      go.setActive(starState == AdvancedLevelResult.StarState.GOT_BEFORE);
+      star.setActive(starState == AdvancedLevelResult.StarState.GOT_BEFORE);
       if (starState == AdvancedLevelResult.StarState.GOT_NOW) {
-        ASync.WithDelay(starDelay++ * DELAY_BETWEEN_STARS, go.animate);
+        ASync.WithDelay(starDelay++ * DELAY_BETWEEN_STARS, star.animate);
       }
     }
   }

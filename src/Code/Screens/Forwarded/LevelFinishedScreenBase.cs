@@ -126,7 +126,7 @@ namespace Assets.Code.Screens.Forwarded {
           .OnComplete(() => restartOnWin.transform.DOScale(Vector3.one, buttonAnimInDuration).SetEase(Ease.InOutElastic).Play()
           .OnComplete(() => next.transform.DOScale(Vector3.one, buttonAnimInDuration).Play()
                             .OnComplete(() => {
-                              foreach (var playButton in playButtonSinScale) playButton.enabled = true;
+                              foreach (var sinScale in playButtonSinScale) sinScale.enabled = true;
                             })));
 
         // The lose side runs the same chain at the same time with only home and retry, then starts
@@ -134,7 +134,7 @@ namespace Assets.Code.Screens.Forwarded {
         homeOnLose.transform.DOScale(Vector3.one, buttonAnimInDuration).SetEase(Ease.InOutElastic).Play()
           .OnComplete(() => restartOnLose.transform.DOScale(Vector3.one, buttonAnimInDuration).SetEase(Ease.InOutElastic).Play()
             .OnComplete(() => {
-              foreach (var playButton in restart2ButtonSinScale) playButton.enabled = true;
+              foreach (var sinScale in restart2ButtonSinScale) sinScale.enabled = true;
             }));
       }
     }

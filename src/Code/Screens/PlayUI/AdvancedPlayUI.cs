@@ -107,8 +107,8 @@ namespace Assets.Code.Screens.PlayUI {
       });
       
       // Any value above zero replays the star effect, including repeated pushes of the same count.
-      playScreen.achievementStars.subscribe(gameObject, stars => {
-        if (stars > 0) {
+      playScreen.achievementStars.subscribe(gameObject, count => {
+        if (count > 0) {
           starFoundAnim.runAnimations();
           playSoundIfExists(starCollectSound);
         }
@@ -135,7 +135,7 @@ namespace Assets.Code.Screens.PlayUI {
       playScreen.achievementStars.subscribe(gameObject, _ => refreshAchievements());
 
       //pause        
-      pausePanel.gameObject.SetActive(false);
+      pausePanel.SetActive(false);
       pauseButton.uiClick().subscribe(gameObject, _ => togglePause());
       pausePanelResume.uiClick().subscribe(gameObject, _ => resume());
       // Home and restart only resume here, which clears the time stop before any other handler of
@@ -224,7 +224,7 @@ namespace Assets.Code.Screens.PlayUI {
       if (pauseState == PauseState.PLAYING) {
         pauseState = PauseState.PAUSED;
         stopTime.active = true;
-        pausePanel.gameObject.SetActive(true);
+        pausePanel.SetActive(true);
       }
     }
 
@@ -232,7 +232,7 @@ namespace Assets.Code.Screens.PlayUI {
       if (pauseState == PauseState.PAUSED) {
         pauseState = PauseState.PLAYING;
         stopTime.active = false;
-        pausePanel.gameObject.SetActive(false);
+        pausePanel.SetActive(false);
       }
     }
 
