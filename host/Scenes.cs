@@ -21,6 +21,7 @@ using Assets.modules.camera_chase;
 using Assets.modules.code_events_fkr.Triggers;
 using DG.Tweening;
 using UnityEngine;
+using unity_setting_handles;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -241,10 +242,10 @@ namespace Host {
         b.gameObject.layer = layer;
         return b;
       }
-      car.body = piece("body", 0, 0.6f, 8);
+      car.body = piece("body", 0, 0.6f, (int) Layers.Body);
       car.body.gameObject.AddComponent<BoxCollider2D>().size = new Vector2(2.4f, 0.6f);
-      car.leftWheel = piece("leftWheel", -0.9f, 0, 9);
-      car.rightWheel = piece("rightWheel", 0.9f, 0, 9);
+      car.leftWheel = piece("leftWheel", -0.9f, 0, (int) Layers.Wheel);
+      car.rightWheel = piece("rightWheel", 0.9f, 0, (int) Layers.Wheel);
       foreach (var wheel in new[] { car.leftWheel, car.rightWheel }) {
         wheel.transform.SetParent(car.body.transform, true); // on the body: moving the body (a revive) moves them
         wheel.gameObject.AddComponent<CircleCollider2D>().radius = 0.4f;

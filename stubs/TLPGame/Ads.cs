@@ -59,7 +59,7 @@ public interface INazaraApi {
   void showOfferWall();
 }
 public class NazaraApi : INazaraApi {
-  public enum AdCloseReason { COMPLETED, Finished = COMPLETED, REASON_COMPLETED = COMPLETED, NOT_AVAILABLE }
+  public enum AdCloseReason { COMPLETED, NOT_AVAILABLE }
 
   public class AdCloseResult {
     public readonly AdCloseReason reason;

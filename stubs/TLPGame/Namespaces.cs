@@ -1,4 +1,4 @@
-// Stand-in for the maker's game-services library: its namespaces that hold no type here (every type is global), so the first commit's using lines compile.
+// Stand-in for the maker's game-services library: its namespaces that hold no type here (every type is global), so the scripts' using lines compile.
 namespace com.beltelor.GoogleAnalytics {}
 namespace com.beltelor.LORVARELGame.AdNetworks {}
 namespace com.beltelor.LORVARELGame.Analytics {}

@@ -23,7 +23,6 @@ public static class CollectionExts {
     if (!dict.TryGetValue(key, out var v)) dict[key] = v = create();
     return v;
   }
-  public static A a<A>(this A[] arr, int index) => arr[index];
   public static Option<A> random<A>(this IList<A> list) =>
     list.Count == 0 ? Option<A>.None : list[UnityEngine.Random.Range(0, list.Count)].some();
   public static bool anyGCFree<A>(this IList<A> list, Fn<A, bool> p) {

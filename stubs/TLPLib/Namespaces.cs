@@ -1,4 +1,4 @@
-// Stand-in for the maker's general library: its namespaces that hold no type here (every type is global), so the first commit's using lines compile.
+// Stand-in for the maker's general library: its namespaces that hold no type here (every type is global), so the scripts' using lines compile.
 namespace TLPLib.Extensions {}
 namespace com.beltelor.CalroRa.Components.Interfaces {}
 namespace com.beltelor.CalroRa.Data {}

@@ -18,6 +18,7 @@ using Assets.modules.code_events_fkr.Triggers;
 using Host;
 using Spine.Unity;
 using UnityEngine;
+using unity_setting_handles;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -207,7 +208,7 @@ namespace Game.Tests {
       return g.AddComponent<T>();
     }
     // A body that shows up at x (in a trigger there), on a layer, with a tag.
-    static Rigidbody2D at(float x, int layer = 8, string tag = "Untagged") {
+    static Rigidbody2D at(float x, int layer = (int) Layers.Body, string tag = "Untagged") {
       var b = new GameObject("body") { layer = layer, tag = tag }.AddComponent<Rigidbody2D>();
       b.gameObject.AddComponent<BoxCollider2D>();
       b.position = new Vector2(x, 0);
@@ -218,7 +219,7 @@ namespace Game.Tests {
     public void levelTriggersPushOrSetWhatTheirLayerAndTagRulesLetInAfterTheirCooldownAndRaiseTheirEventsOnceOrPerEntry() {
       Physics2D.gravity = Vector2.zero;
       trigger<ForceOnTrigger>(0);
-      trigger<ForceOnTriggerLayer>(10).layerMask = 1 << 9;
+      trigger<ForceOnTriggerLayer>(10).layerMask = 1 << (int) Layers.Wheel;
       trigger<ForceOnTriggerTag>(20).tag = "crate";
       trigger<VelocityOnTrigger>(30);
       int once = 0, each = 0, enter = 0, exit = 0;
@@ -232,15 +233,15 @@ namespace Game.Tests {
       Count preciseIn = count(), preciseOut = count();
       SceneBuilding.set(SceneBuilding.set(precise, "onEnterCodeEvent", new CodeEvent[] { preciseIn }), "onExitCodeEvent", new CodeEvent[] { preciseOut });
 
-      Rigidbody2D body = at(0), other = at(0, 0), wheel = at(10, 9), bodyOnWheelPad = at(10), crate = at(20, 0, "crate"), set = at(30, 0, "crate");
-      Rigidbody2D hit1 = at(40), hit2 = at(50), miss = at(50, 9), in1 = at(60), in2 = at(60), inPrecise = at(70);
+      Rigidbody2D body = at(0), other = at(0, 0), wheel = at(10, (int) Layers.Wheel), bodyOnWheelPad = at(10), crate = at(20, 0, "crate"), crateOnVelocityPad = at(30, 0, "crate");
+      Rigidbody2D hit1 = at(40), hit2 = at(50), miss = at(50, (int) Layers.Wheel), in1 = at(60), in2 = at(60), inPrecise = at(70);
       run(0.1f);
       Assert.Equal(new Vector2(0, 10), body.velocity);
       Assert.Equal(Vector2.zero, other.velocity);
       Assert.Equal(new Vector2(0, 10), wheel.velocity);
       Assert.Equal(Vector2.zero, bodyOnWheelPad.velocity);
       Assert.Equal(new Vector2(0, 10), crate.velocity);
-      Assert.Equal(Vector2.zero, set.velocity);
+      Assert.Equal(Vector2.zero, crateOnVelocityPad.velocity);
       var tooSoon = at(0);
       run(0.9f);
       Assert.Equal(Vector2.zero, tooSoon.velocity);
@@ -283,14 +284,14 @@ namespace Game.Tests {
     [Fact]
     public void thePonySkinDrawsItsCurrentSkeletonsMeshItsTrailWidensWithSpeedAndItsTabShowsItsState() {
       PonySkinHelper skin = null;
-      SkeletonAnimation a = null, b = null;
+      SkeletonAnimation pony = null, unicorn = null;
       PonyTrailSizer trail = null;
       PonyTabButton tab = null;
       scene(() => {
         skin = add<PonySkinHelper>("skin");
         skin.gameObject.AddComponent<MeshFilter>();
         skin.gameObject.AddComponent<MeshRenderer>().enabled = false;
-        (a, b) = (add<SkeletonAnimation>("pony"), add<SkeletonAnimation>("unicorn"));
+        (pony, unicorn) = (add<SkeletonAnimation>("pony"), add<SkeletonAnimation>("unicorn"));
         trail = add<PonyTrailSizer>("trail");
         trail.trailWidthRange = new RangeFloat { min = 0.1f, max = 0.5f };
         (trail.maxMoveSpeed, trail.changeSpeed) = (30, 10);
@@ -298,15 +299,15 @@ namespace Game.Tests {
         (tab.active, tab.inactive) = (sprite(), sprite());
       });
       var mesh = skin.GetComponent<MeshFilter>();
-      skin.setAnimation(a);
+      skin.setAnimation(pony);
       Engine.step();
       Assert.True(skin.GetComponent<MeshRenderer>().enabled && mesh.sharedMesh);
-      skin.setAnimation(b);
-      b.enabled = false;
+      skin.setAnimation(unicorn);
+      unicorn.enabled = false;
       mesh.sharedMesh = null;
       Engine.step();
       Assert.Null(mesh.sharedMesh);
-      b.enabled = true;
+      unicorn.enabled = true;
       Engine.step();
       Assert.NotNull(mesh.sharedMesh);
 
@@ -436,7 +437,7 @@ namespace Game.Tests {
       lockable.setModel(model);
       won.setModel(model);
       var icon = lockable.GetComponentInChildren<CarSprites>();
-      Assert.Equal((5, Vector3.one * 30), (icon.gameObject.layer, icon.transform.localScale));
+      Assert.Equal(((int) SRLayers.UI, Vector3.one * 30), (icon.gameObject.layer, icon.transform.localScale));
       Assert.Equal(("Jeep", true, false), (lockable.carName.text, lockable.lockGO.activeSelf, lockable.playButton.activeSelf));
       model.unlockTemporary();
       Assert.Equal((false, true), (lockable.lockGO.activeSelf, lockable.playButton.activeSelf));

@@ -61,11 +61,11 @@ namespace Game.Tests {
       play(6);
       ps.finished.subscribe(new DisposableTracker(), results.Add);
       host.hold("Space", 4);
-      var car = find<Car>().body.position.x;
+      var carX = find<Car>().body.position.x;
       var parts = UnityEngine.Object.FindObjectsOfType<EndlessPartBinding>().Where(p => p.gameObject.activeInHierarchy).ToList();
-      Assert.True(parts.Max(p => p.endPos.position.x) >= car + 200);
+      Assert.True(parts.Max(p => p.endPos.position.x) >= carX + 200);
       Assert.Matches(@"texts: (\d+) \| m$", texts);
-      Assert.InRange(int.Parse(texts.Split(' ')[3]), Mathf.FloorToInt((car - 2) / 4) - 1, Mathf.FloorToInt((car - 2) / 4));
+      Assert.InRange(int.Parse(texts.Split(' ')[3]), Mathf.FloorToInt((carX - 2) / 4) - 1, Mathf.FloorToInt((carX - 2) / 4));
 
       host.hold("Space", 30); // every 5-10 parts a pit: the car falls in
       Assert.Equal("screen: Revive", last);

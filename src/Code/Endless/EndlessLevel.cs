@@ -72,7 +72,7 @@ namespace Assets.Code.Endless {
     public void startLevel(int lvlNumber, BaseCar car) {
       this.gameMode = GameMode.Normal;
       this.car = car;
-      LevelFromParts level = levels.a(lvlNumber);
+      LevelFromParts level = levels[lvlNumber];
       foreach (EndlessPartBinding part in level.parts) {
         activeParts.AddLast(part);
         pointsForBackgroundGen.Add(part.startPos.position);

@@ -299,7 +299,7 @@ namespace Assets.Code.Init {
                     highestWorldLevelUnlocked(), selectedCar, sc.active.value,
                     DrasatorPrefs.instance.isPayingUser,
                     type, AE_AdShown.ShownAdVideoType.Forced,
-                    result.reason == NazaraApi.AdCloseReason.Finished ? AE_AdShown.ShownAdVideoAction.Watch : AE_AdShown.ShownAdVideoAction.Skip,
+                    result.reason == NazaraApi.AdCloseReason.COMPLETED ? AE_AdShown.ShownAdVideoAction.Watch : AE_AdShown.ShownAdVideoAction.Skip,
                     result.errorInBetween, result.adNetwork
                 ));
             };

@@ -463,14 +463,14 @@ namespace Assets.Code.Init {
                   new AE_AdShown(
                     gameCoins.coins, highestWorldLevelUnlocked(), selectedCar, sc.active.value, DrasatorPrefs.instance.isPayingUser,
                     AE_AdShown.ShownAdType.Video, AE_AdShown.ShownAdVideoType.Reward,
-                    reason.reason == NazaraApi.AdCloseReason.REASON_COMPLETED
+                    reason.reason == NazaraApi.AdCloseReason.COMPLETED
                       ? AE_AdShown.ShownAdVideoAction.Completed
                       : AE_AdShown.ShownAdVideoAction.Closed,
                     reason.errorInBetween, reason.adNetwork
                   )
                 );
                 // Only a fully watched video grants the reward. Closing early gives nothing.
-                if (reason.reason == NazaraApi.AdCloseReason.REASON_COMPLETED) {
+                if (reason.reason == NazaraApi.AdCloseReason.COMPLETED) {
                   rewardSuccess();
                 }
               });
