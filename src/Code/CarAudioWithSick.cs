@@ -1,5 +1,5 @@
-using com.beltelor.CalroRa.Components.Interfaces;
-using com.beltelor.CalroRa.Reactive;
+using com.beltelor.TLPLib.Components.Interfaces;
+using com.beltelor.TLPLib.Reactive;
 using UnityEngine;
 using UnityEngine.Audio;
 using Assets.modules.module_sounds;

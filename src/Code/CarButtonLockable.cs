@@ -1,5 +1,5 @@
 using Assets.Code.Models;
-using com.beltelor.CalroRa.Reactive;
+using com.beltelor.TLPLib.Reactive;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,7 @@
 using Assets.Code.Models;
-using com.beltelor.CalroRa.Data;
-using com.beltelor.CalroRa.dispose;
-using com.beltelor.CalroRa.Reactive;
+using com.beltelor.TLPLib.Data;
+using com.beltelor.TLPLib.dispose;
+using com.beltelor.TLPLib.Reactive;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,11 +1,5 @@
 // Stand-in for the maker's general library: its namespaces that hold no type here (every type is global), so the scripts' using lines compile.
 namespace TLPLib.Extensions {}
-namespace com.beltelor.CalroRa.Components.Interfaces {}
-namespace com.beltelor.CalroRa.Data {}
-namespace com.beltelor.CalroRa.Extensions {}
-namespace com.beltelor.CalroRa.Logger {}
-namespace com.beltelor.CalroRa.Reactive {}
-namespace com.beltelor.CalroRa.dispose {}
 namespace com.beltelor.LORVARELLib.Android.Bindings.com.google.firebase.analytics {}
 namespace com.beltelor.LORVARELLib.Components.DebugConsole {}
 namespace com.beltelor.LORVARELLib.Components.Interfaces {}

@@ -1,4 +1,4 @@
-using com.beltelor.CalroRa.Logger;
+using com.beltelor.TLPLib.Logger;
 using JetBrains.Annotations;
 using unity_setting_handles;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using AdvancedInspector;
-using com.beltelor.CalroRa.Logger;
+using com.beltelor.TLPLib.Logger;
 using JetBrains.Annotations;
 using unity_setting_handles;
 using UnityEngine;

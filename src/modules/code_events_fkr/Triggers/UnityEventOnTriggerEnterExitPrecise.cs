@@ -1,6 +1,6 @@
 using AdvancedInspector;
 using Assets.modules.code_events.Events;
-using com.beltelor.CalroRa.Components.Interfaces;
+using com.beltelor.TLPLib.Components.Interfaces;
 using JetBrains.Annotations;
 using unity_setting_handles;
 using UnityEngine;
