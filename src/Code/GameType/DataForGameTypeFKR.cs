@@ -1,11 +1,6 @@
 using System.Collections.Generic;
-using Assets.Code.Currency;
-using Assets.Code.Map.SimpleKingdomRush;
 using com.beltelor.LORVARELGame.Purchases;
-using com.beltelor.LORVARELGame.Purchases.Analytics;
 using com.beltelor.LORVARELLib.Extensions;
-using JetBrains.Annotations;
-using UnityEngine;
 
 namespace Assets.Code.GameType {
   public class DataForGameTypeFKR : DataForGameType {
